@@ -1,0 +1,10 @@
+using System.Windows;
+using Talrelia.SystemManager.AudioManager.ViewModel;
+
+namespace Talrelia.SystemManager.AudioManager.View
+{
+	public interface IAudioManagerView
+	{
+		IAudioManagerViewModel ViewModel { get; set; }
+	}
+}

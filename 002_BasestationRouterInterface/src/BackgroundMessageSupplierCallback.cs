@@ -1,0 +1,4 @@
+namespace BasestationRouterInterface
+{
+    public delegate byte[] BackgroundMessageSupplierCallback();
+}

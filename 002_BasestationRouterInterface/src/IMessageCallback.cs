@@ -1,0 +1,9 @@
+using System;
+
+namespace BasestationRouterInterface
+{
+    public interface IMessageCallback
+    {
+        void OnNewMessage(byte[] message, uint basestation, String location);     
+    }
+}

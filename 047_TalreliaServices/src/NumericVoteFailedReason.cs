@@ -1,0 +1,11 @@
+namespace Talrelia.Services
+{
+    public enum NumericVoteFailedReason
+    {
+        Unknown,
+        NotSupported,
+        Unlicensed,
+        DeviceError,
+        Invalid
+    }
+}

@@ -1,0 +1,9 @@
+using Talrelia.SystemManager.HandsetManager.ViewModel;
+
+namespace Talrelia.SystemManager.HandsetManager.View
+{
+    public interface IHandsetManagerView
+    {
+        IHandsetManagerViewModel ViewModel { get; set; }
+    }
+}

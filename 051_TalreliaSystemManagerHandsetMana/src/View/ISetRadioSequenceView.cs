@@ -1,0 +1,9 @@
+using Talrelia.SystemManager.HandsetManager.ViewModel;
+
+namespace Talrelia.SystemManager.HandsetManager.View
+{
+    public interface ISetRadioSequenceView
+    {
+        ISetRadioSequenceViewModel ViewModel { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Talrelia.SystemManager.HandsetManager.View;
+
+namespace Talrelia.SystemManager.HandsetManager.ViewModel
+{
+    public interface IReindexHandsetsViewModel
+    {
+        IReindexHandsetsView View { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Practices.Composite.Presentation.Events;
+using System.Collections.Generic;
+using Talrelia.Data;
+
+namespace Talrelia.Modules
+{
+    public class ItemsUpdatedEvent : CompositePresentationEvent<List<FundraiserItem>>
+    {
+
+    }
+}

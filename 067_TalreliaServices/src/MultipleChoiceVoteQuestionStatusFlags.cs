@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Talrelia.Services
+{
+	[Flags]
+	[DataContract]
+	public enum MultipleChoiceVoteQuestionStatusFlags
+	{
+		[EnumMember]
+		Stopped = 0x01,
+		[EnumMember]
+		Ready = 0x02,
+		[EnumMember]
+		Started = 0x04,
+		[EnumMember]
+		Cancelled = 0x08,
+		[EnumMember]
+		Failed = 0x16
+	}
+}

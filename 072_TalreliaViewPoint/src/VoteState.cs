@@ -1,0 +1,4 @@
+namespace Talrelia.ViewPoint
+{
+    public enum VoteState { Inactive, Waiting, Opening, Polling, Saving, Cancelling, Failing, Invalid };
+}

@@ -1,0 +1,9 @@
+using MicrophoneManager.ViewModel;
+
+namespace MicrophoneManager.View
+{    
+    public interface IMicrophoneManagerView
+    {
+        IMicrophoneManagerViewModel ViewModel { get; set; }
+    }
+}

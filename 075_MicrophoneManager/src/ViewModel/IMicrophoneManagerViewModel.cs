@@ -1,0 +1,9 @@
+using MicrophoneManager.View;
+
+namespace MicrophoneManager.ViewModel
+{
+    public interface IMicrophoneManagerViewModel
+    {
+        IMicrophoneManagerView View { get; }
+    }
+}

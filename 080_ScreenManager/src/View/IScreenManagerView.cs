@@ -1,0 +1,7 @@
+namespace ScreenManager.View
+{
+    public interface IScreenManagerView
+    {
+        ViewModel.IScreenManagerViewModel ViewModel { get; set; }
+    }
+}

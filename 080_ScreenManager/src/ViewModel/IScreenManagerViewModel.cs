@@ -1,0 +1,9 @@
+using ScreenManager.View;
+
+namespace ScreenManager.ViewModel
+{
+    public interface IScreenManagerViewModel
+    {
+        IScreenManagerView View { get; }
+    }
+}
