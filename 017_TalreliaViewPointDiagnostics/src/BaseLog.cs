@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 
-namespace Talrelia.ViewPoint.Diagnostics
+namespace Talrelia.Diagnostics
 {
 	public static class BaseLog
 	{

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Reflection;
 using Logging.Properties;
 
-namespace Talrelia.ViewPoint.Diagnostics
+namespace Talrelia.Diagnostics
 {
 	/// <summary>
 	/// This acts as basic logging utility class for Viewpoint logging requirements.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Talrelia.ViewPoint.Diagnostics
+namespace Talrelia.Diagnostics
 {
 	public class LogEventArgs : EventArgs
 	{
