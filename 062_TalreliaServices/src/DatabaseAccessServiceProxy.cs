@@ -55,9 +55,9 @@ namespace Talrelia.Services
 
         #region Action Methods
 
-        public Talrelia.Data.Action GetAction(int actionId)
+        public Talrelia.Data.VoteAction GetAction(int actionId)
         {
-            return base.Invoke<Talrelia.Data.Action>(System.Reflection.MethodBase.GetCurrentMethod().Name, actionId);
+            return base.Invoke<Talrelia.Data.VoteAction>(System.Reflection.MethodBase.GetCurrentMethod().Name, actionId);
         }
 
         public List<Talrelia.Data.Agenda> GetAllAgendas()
