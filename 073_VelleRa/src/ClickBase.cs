@@ -8,6 +8,22 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using System.Windows.Forms;
+using VelleRa.Packets.MTC11;
+using VelleRa.Packets.MTC13;
+using VelleRa.Packets.MTC14;
+using VelleRa.Packets.MTC15;
+using VelleRa.Packets.MTC16;
+using VelleRa.Packets.MTC17;
+using VelleRa.Packets.MTC18;
+using VelleRa.Packets.MTC19;
+using VelleRa.Packets.MTC1D;
+using VelleRa.Packets.MTC20;
+using VelleRa.Packets.MTC21;
+using VelleRa.Packets.MTC22;
+using VelleRa.Packets.MTC23;
+using VelleRa.Packets.MTC24;
+using VelleRa.Packets.MTC27;
+using VelleRa.Packets.MTC28;
 
 namespace VelleRa
 {
@@ -2482,7 +2498,7 @@ namespace VelleRa
             FireDebug("Connect(" + SerialNumber + ")");
             if(CommType == TCommType.None)
                 CommType = TCommType.USB;
-            if(SerialNumber.Length < 0 && CommType == TCommType.USB)
+            if(SerialNumber.Length < 1 && CommType == TCommType.USB)
             {
                 FireError("Connect(): Serial Number is required.  Please call GetAvailableBases() method!");
                 return false;
@@ -4473,8 +4489,8 @@ namespace VelleRa
         #region Enumerations
         public enum AddrMode
         {
-            Dynamic,
-            Static
+            Dynamic = 1,
+            Static = 0
         }
         public enum AnswerType
         {

@@ -46,17 +46,17 @@ namespace VelleRa
 
       if (this.DynamicAddressTimeout == TDynamicAddressTimeout.SEC_15)
       {
-        sendData[2] = (byte)0x10;
+        sendData[2] |= 0x10;
       }
 
       if (this.DynamicAddressTimeout == TDynamicAddressTimeout.SEC_30)
       {
-        sendData[2] = (byte)0x20;
+        sendData[2] |= 0x20;
       }
 
       if (this.DynamicAddressTimeout == TDynamicAddressTimeout.SEC_00)
       {
-        sendData[2] = (byte)0x30;
+        sendData[2] |= 0x30;
       }
 
       sendData[3] = 0;

@@ -255,8 +255,8 @@ namespace ClickController
 						try
 						{
 							_baseStn.BeginQuestion(1, isMultiDigit
-								? ClickBase.AnswerType.PLUSMINUSABCDEF
-								: ClickBase.AnswerType.MCA);
+								? ClickBase.AnswerType.MultiAlphaNumeric
+								: ClickBase.AnswerType.SingleDigit);
 							_isMultiDigitVote = isMultiDigit;
 							if (VoteModeChanged != null)
 							{
@@ -291,7 +291,7 @@ namespace ClickController
                 if (BaseStationStatus.Status == BaseStationStatus.StatusEnum.Connected)
                 {
                     Log.Info(string.Format("ClickController - ConfigureBaseStation. Dynamic = {0}. Channel = {1}", isAddressModeDynamic, channelNumber));
-                    _baseStn.AddressMode = isAddressModeDynamic ? ClickBase.AddrMode.DYNAMIC_ADDRS : ClickBase.AddrMode.FIXED_ADDRS;
+                    _baseStn.AddressMode = isAddressModeDynamic ? ClickBase.AddrMode.Dynamic : ClickBase.AddrMode.Static;
                     _baseStationStatus.AddressingMode = isAddressModeDynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Fixed;
                     _baseStn.BaseChannel = channelNumber;
                     _baseStationStatus.Channel = channelNumber;
@@ -326,7 +326,7 @@ namespace ClickController
             {
                 SetIsAV3ClickDynamicSetup(channelNumber, startIndex);
                 Log.Info(string.Format("ClickController - Starting training mode for channel/base {0} startIndex {1}", channelNumber, startIndex));
-                _baseStationStatus.TrainingMode = _baseStn.SetToTraining(ClickBase.TrainMode.CONTINUOUS, ClickBase.BasePowerLevel.HIGH);
+                _baseStationStatus.TrainingMode = _baseStn.SetToTraining(ClickBase.TrainMode.tmTraining, ClickBase.BasePowerLevel.High);
                 if (_baseStationStatus.TrainingMode)
                 {
                     _trainingIndex = startIndex;
@@ -346,7 +346,7 @@ namespace ClickController
             lock (this)
             {
                 Log.Info("ClickController - stop Training");
-                _baseStationStatus.TrainingMode = !_baseStn.SetToTraining(ClickBase.TrainMode.OFF, ClickBase.BasePowerLevel.HIGH);
+                _baseStationStatus.TrainingMode = !_baseStn.SetToTraining(ClickBase.TrainMode.tmNormal, ClickBase.BasePowerLevel.High);
             }
             return !_baseStationStatus.TrainingMode;
         }
@@ -562,7 +562,7 @@ namespace ClickController
 
                                 SetupClickPollingGroups();
 
-                                _baseStn.BeginQuestion(0, ClickBase.AnswerType.MCA);
+                                _baseStn.BeginQuestion(0, ClickBase.AnswerType.SingleDigit);
                                 _isMultiDigitVote = false;
                                 if (VoteModeChanged != null)
                                 {
@@ -795,8 +795,8 @@ namespace ClickController
 									k.SerialNumber = elements[0];
 									k.Version = elements[3];
 									k.Response = elements[5];
-									k.KeypadType = elements[6];
-									k.QuestionNumber = byte.Parse(elements[7]);
+									k.KeypadType = elements[7];
+									k.QuestionNumber = byte.Parse(elements[6]);
 									int timeStamp;
 									if (int.TryParse(elements[2], out timeStamp)) k.TimeStamp = timeStamp;
 									try
@@ -976,7 +976,7 @@ namespace ClickController
                     }
                     else if (baseStationStatus == BaseStationStatus.StatusEnum.Connected)
                     {
-                        _baseStationStatus.AddressingMode = _baseStn.AddressMode == ClickBase.AddrMode.DYNAMIC_ADDRS ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Fixed;
+                        _baseStationStatus.AddressingMode = _baseStn.AddressMode == ClickBase.AddrMode.Dynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Fixed;
                         _baseStationStatus.Channel = _baseStn.BaseChannel;
                         _baseStationStatus.Id = _baseStn.BaseSerial;
                         _baseStationStatus.IsLicensed = IsReceiverLicensed();

@@ -1,6 +1,6 @@
 /*
  * Collects short keypad messages, each with a group and an address, and packs them into a payload
- * for command 27. TMessages is a plain holder whose F-prefixed properties wrap public fields.
+ * for command 0x27. TMessages is a plain holder whose F-prefixed properties wrap public fields.
  * TMTC27 keeps an ordered list that AddMessage appends to and GetRecord reads by position.
  * GetSendBytes sizes the buffer from the count the caller passes: one count byte, then 14 bytes
  * per message.
@@ -116,7 +116,7 @@ namespace VelleRa.Packets.MTC27
                   info2 += 14;
                 } while (rr.MoveNext());
               }
-              return token.FormatSend(27, fTMTC27, count);
+              return token.FormatSend(0x27, fTMTC27, count);
             }
         }   
     }

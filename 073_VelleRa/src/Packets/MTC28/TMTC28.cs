@@ -1,5 +1,5 @@
 /*
- * Packs one page of long keypad messages from KeypadMessages into a payload for command 28 and
+ * Packs one page of long keypad messages from KeypadMessages into a payload for command 0x28 and
  * returns the TClick.FormatSend result. msgIndex chooses the page, which starts at entry msgIndex
  * times 10. numbOfMessages sets how many 23-byte records the buffer holds after the 2-byte header.
  * Each record has the same layout as in the command 29 packet: group, address, a 19-byte text
@@ -114,7 +114,7 @@ namespace VelleRa.Packets.MTC28
                         }
                     }
                 }
-                return token.FormatSend(28, fTMTC28, count);
+                return token.FormatSend(0x28, fTMTC28, count);
             }
         }
     }
