@@ -37,7 +37,7 @@ namespace ConnectorScreenManagementAPI
 		public ConnectorScreenManagementService(IHubUID uidProvider, IBasestationRouter usbRouter, IBasestationMonitor basestationManager)
 		{
 			_hubUID = uidProvider.GetHubUID();
-			Log.Info("Audio Service Starting");
+			Log.Info("Screen Management Service Starting");
 
 			_screenData = new Dictionary<uint, BasestationScreenInformation>();
 
@@ -175,7 +175,7 @@ namespace ConnectorScreenManagementAPI
 							break;
 						case BasestationSubFeature.ActiveLinkMenuDescription:
 							ActiveLinkMenuDescription linkMenuDescription = ActiveLinkMenuDescription.FromBytes(message);
-							bssInfo.LinkMenuDescription = linkMenuDescription.Description;
+							bssInfo.LinkMenuDescription = (LinkMenuDescriptionType)(byte)linkMenuDescription.Description;
 							bssInfo.LinkMenuDescriptionCustomValue = linkMenuDescription.DescriptionCustomValue;
 							break;
 						case BasestationSubFeature.ActiveCustomScreensComplete:

@@ -72,6 +72,13 @@ namespace ConnectorScreenManagementAPI
 		
 		[global::System.Runtime.Serialization.EnumMemberAttribute()]
 		Ok = 2,
+		
+		// Names the hub service (006) and the screen manager (080) use; not sent on the wire.
+		NotApplicable = NoCustomScreens,
+		NotReady = BasestationConfigInconsistency,
+		Invalid = BasestationConfigInconsistency,
+		Available = Ok,
+		Valid = Ok,
 	}
 	
 	[global::System.Runtime.Serialization.DataContractAttribute()]
@@ -123,6 +130,9 @@ namespace ConnectorScreenManagementAPI
 		
 		[global::System.Runtime.Serialization.EnumMember()]
 		Custom = 8,
+		
+		[global::System.Runtime.Serialization.EnumMember()]
+		Default = 9,
 	}
 }
 

@@ -76,8 +76,11 @@ namespace SatelliteConnectionManager
             EndpointAddress endpointAddress = new EndpointAddress(_satelliteUri, EndpointIdentity.CreateSpnIdentity(String.Empty));
             NetTcpBinding tcpBinding = new NetTcpBinding();
             tcpBinding.OpenTimeout = new TimeSpan(0, 0, 10);
+            if (tcpBinding.ReliableSession != null) // Mono's NetTcpBinding has no reliable session
+            {
             tcpBinding.ReliableSession.InactivityTimeout = new TimeSpan(0, 0, 30);
             tcpBinding.ReliableSession.Enabled = true;
+            }
             tcpBinding.Security.Mode = SecurityMode.None;
 
             _proxy = new SatelliteInformationSubscriptionServiceProxy(String.Empty, Environment.MachineName, this, eventNames, tcpBinding, endpointAddress);

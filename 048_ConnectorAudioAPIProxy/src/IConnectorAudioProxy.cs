@@ -1,0 +1,9 @@
+using ConnectorAudioAPI;
+
+namespace ConnectorAudioAPIProxy
+{
+    public interface IConnectorAudioProxy
+    {
+        void RequestSetAudioSettings(ConnectorAudioSettings settings);
+    }
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using ConnectorMessaging;
+
+namespace Connector.RadioMessaging
+{
+    public enum IdentityType : byte
+    {
+        ChargeConnectorIcon = 1,
+        PortConnectorIcon = 2
+    }
+
+    public class DisplayIdentityCommand : RadioCommand
+    {
+        private readonly IdentityType _identity;
+        private readonly bool _userCloseable;
+        private readonly byte _timeout;
+
+        public DisplayIdentityCommand(uint handsetAddress, IdentityType identity, bool userCloseable, byte timeout)
+            : base(handsetAddress, BasestationFeature.Display, BasestationSubFeature.DisplayIdentity)
+        {
+            _identity = identity;
+            _userCloseable = userCloseable;
+            _timeout = timeout;
+        }
+
+        protected override void WritePayload(List<byte> payload)
+        {
+            payload.Add((byte)_identity);
+            payload.Add((byte)(_userCloseable ? 1 : 0));
+            payload.Add(_timeout);
+        }
+    }
+
+    /// <summary>The first line of a text message and the number of parts it has.</summary>
+    public class DisplayMessageStringCommand : RadioCommand
+    {
+        private readonly bool _userCloseable;
+        private readonly byte _timeout;
+        private readonly byte _sequenceNo;
+        private readonly byte _partCount;
+        private readonly string _text;
+
+        public DisplayMessageStringCommand(uint handsetAddress, bool userCloseable, byte timeout, byte sequenceNo, byte partCount, string text)
+            : base(handsetAddress, BasestationFeature.Display, BasestationSubFeature.DisplayMessageString)
+        {
+            _userCloseable = userCloseable;
+            _timeout = timeout;
+            _sequenceNo = sequenceNo;
+            _partCount = partCount;
+            _text = text;
+        }
+
+        protected override void WritePayload(List<byte> payload)
+        {
+            payload.Add((byte)(_userCloseable ? 1 : 0));
+            payload.Add(_timeout);
+            payload.Add(_sequenceNo);
+            payload.Add(_partCount);
+            SerializeHelpers.WriteString(payload, _text);
+        }
+    }
+
+    /// <summary>A further part (section 2 and up) of a text message.</summary>
+    public class DisplayMessageStringMultiPartCommand : RadioCommand
+    {
+        private readonly byte _sequenceNo;
+        private readonly byte _section;
+        private readonly string _text;
+
+        public DisplayMessageStringMultiPartCommand(uint handsetAddress, byte sequenceNo, byte section, string text)
+            : base(handsetAddress, BasestationFeature.Display, BasestationSubFeature.DisplayMessageStringMultiPart)
+        {
+            _sequenceNo = sequenceNo;
+            _section = section;
+            _text = text;
+        }
+
+        protected override void WritePayload(List<byte> payload)
+        {
+            payload.Add(_sequenceNo);
+            payload.Add(_section);
+            SerializeHelpers.WriteString(payload, _text);
+        }
+    }
+}
