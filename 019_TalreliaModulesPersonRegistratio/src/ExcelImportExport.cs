@@ -96,7 +96,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
             }
 
             Microsoft.Win32.OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Filter = "Excel Files (*.xlsx, *.xls, *.csv ) |*.xlsx|*.xls|*.csv";
+            dialog.Filter = "Excel Files (*.xlsx, *.xls, *.csv)|*.xlsx;*.xls;*.csv";
             dialog.Title = Properties.Resources.ImportExcelFileDialogTitle;
 
             if (dialog.ShowDialog() == true)
@@ -612,6 +612,8 @@ namespace Talrelia.Modules.PersonRegistrationModule
 
                     if (_vm != null)
                         _vm.ProgressText = String.Empty;
+
+                    return;
                 }
 
 

@@ -1,8 +1,7 @@
 /*
  * Registers the person editor, attribute settings, person registration and smartcard message types
  * in the Unity container, then attaches the registration screen to the UI. It resolves the
- * registration view model once and binds its menu items and view into two named regions. The
- * smartcard message view is added to the same region as the registration screen. All registrations
+ * registration view model once and binds its menu items and view into two named regions. All registrations
  * come first because the resolves that follow depend on them.
  */
 using System;
@@ -70,10 +69,8 @@ namespace Talrelia.Modules.PersonRegistrationModule
             var view = _container.Resolve<IPersonRegistrationView>();
             view.ViewModel = vm;
 
-            var messageViewModel = _container.Resolve<ISmartcardMessageViewModel>();
-            // This is a second registration on PersonRegistrationRegion, so that region gets both
-            // vm.View and the smartcard message view.
-            _regionManager.RegisterViewWithRegion("PersonRegistrationRegion", () => messageViewModel.View);
+            // The smartcard message is shown inside the registration view, bound to the view model's
+            // SmartcardMessageBeingDisplayed.
         }
 
         public void Dispose()

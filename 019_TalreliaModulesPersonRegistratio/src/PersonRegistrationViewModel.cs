@@ -169,6 +169,12 @@ namespace Talrelia.Modules.PersonRegistrationModule
                 Parameter = _dataService
             });
 
+            _menuComponents.Add(new MenuComponent()
+            {
+                Items = new string[] { Resources.File, Resources.AttributeSettings },
+                Command = EditAttributeSettingsCommand
+            });
+
             AttributeSettingsViewModel = attributeSettingsViewModel;
             _personViewModelCollectionView = new ListCollectionView(_personViewModelCollection);
             PersonViewModels = _personViewModelCollectionView;
@@ -276,6 +282,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
                 }
 
                 _personViewModelCollectionView = new ListCollectionView(_personViewModelCollection);
+                ApplySortObject();
                 IsFiltering = false;
                 OnPropertyChanged("PersonViewModels");
             }
@@ -933,7 +940,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
                             _smartcard = e.Card;
                             _nameForSmartcard = helper.MakeSmartcardName(this.PersonViewModelBeingEdited.FirstName, this.PersonViewModelBeingEdited.LastName);
                             String smartcardIdTyped = this.PersonViewModelBeingEdited.SmartCardId;
-                            String smartcardIdInserted = FormatSmartcardUID(_smartcard.CardUid);
+                            String smartcardIdInserted = _smartcard.CardUid.ToString();
 
                             smartcardIdTyped = smartcardIdTyped == null ? string.Empty : smartcardIdTyped.Trim();
 
@@ -1129,7 +1136,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
         {
             try
             {
-                PersonEditorViewModel vm = (PersonEditorViewModel)_container.Resolve<ViewModels.IPersonEditorViewModel>();
+                PersonEditorViewModel vm = (PersonEditorViewModel)_container.Resolve<IPersonEditorViewModel>();
                 vm.Parent = this;
 
                 vm.Person = new Person();
@@ -1147,8 +1154,8 @@ namespace Talrelia.Modules.PersonRegistrationModule
                     //
                     // Only select out the active handset index entries, as we know
                     //   these are all the ones we are interested in.
-                    IEnumerable<int> people = _personViewModelCollection
-                        .SelectMany(p => p.Person.Identities, (p, i) => new { p, i })
+                    IEnumerable<int> people = _persons
+                        .SelectMany(p => p.Identities, (p, i) => new { p, i })
                         .Where(a => a.i is HandsetIndexIdentity && a.i.IsActive)
                         .Select(a => ((HandsetIndexIdentity)a.i).HandsetIndex);
 
@@ -1613,7 +1620,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
                 {
                     try
                     {
-                        List<int> registeredIndexIdentities = _personViewModelCollection.Where(p => p.IsSelected == false && p.Person.GetActiveIdentity(typeof(HandsetIndexIdentity)) != null).Select(p => ((HandsetIndexIdentity)p.Person.GetActiveIdentity(typeof(HandsetIndexIdentity))).HandsetIndex).ToList();
+                        List<int> registeredIndexIdentities = _persons.Where(p => !tempPeople.Any(t => t.Person.PersonId == p.PersonId) && p.GetActiveIdentity(typeof(HandsetIndexIdentity)) != null).Select(p => ((HandsetIndexIdentity)p.GetActiveIdentity(typeof(HandsetIndexIdentity))).HandsetIndex).ToList();
 
                         ProgressText = Resources.RegisteringHandsetIds;
                         ProgressSubText = Resources.GeneratingUniqueData;
@@ -1746,7 +1753,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
                         HashSet<string> usernamesSoFar = new HashSet<string>();
                         HashSet<string> passwordsSoFar = new HashSet<string>();
 
-                        _personViewModelCollection.Where(p => p.IsSelected == false).Select(p=>p.Person).ToList().ForEach(a => 
+                        _persons.Where(p => !tempPeople.Any(t => t.Person.PersonId == p.PersonId)).ToList().ForEach(a => 
                         {
                             UsernamePasswordIdentity identity = (UsernamePasswordIdentity)a.GetActiveIdentity(typeof(UsernamePasswordIdentity));
                             if (identity != null)
@@ -1869,7 +1876,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
             {
                 _random.GetBytes(buffer);
             }
-            return (int)(BitConverter.ToUInt32(buffer, 0) % 9);
+            return (int)(BitConverter.ToUInt32(buffer, 0) % 10);
         }
 
         private IEnumerable<char> RemoveDiacriticsEnum(String src, bool compatNorm, Func<char, char> customFolding)

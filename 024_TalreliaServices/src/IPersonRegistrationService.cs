@@ -2,7 +2,6 @@ using System.ServiceModel;
 using Talrelia.Data;
 using System.Collections.Generic;
 using Talrelia.ServiceModel;
-using ServiceStatus;
 
 namespace Talrelia.Services
 {

@@ -89,7 +89,12 @@ namespace Talrelia.Services
         /// <summary>
         /// The service is open for the service bus
         /// </summary>
-        Open
+        Open,
+        // the same states under the names other services and clients use
+        Initialised = Open,
+        Ready = Open,
+        Complete = Open,
+        Uninitialised = Closed
     }
 
     /// <summary>
@@ -100,6 +105,9 @@ namespace Talrelia.Services
         /// <summary>
         /// Service is being opened
         /// </summary>
-        Open
+        Open,
+        ServiceInitialisationStatusChanged,
+        Status,
+        ServiceAvailabilityAndConfiguration
     }
 }

@@ -3,7 +3,6 @@ using System.ServiceModel;
 
 using Talrelia.Data;
 using Talrelia.ServiceModel;
-using Talrelia.Services.PersonRegistrationServiceContracts;
 
 namespace Talrelia.Services
 {

@@ -5,10 +5,8 @@ using Talrelia.Data;
 using Talrelia.Diagnostics;
 using System.Linq;
 using Talrelia.Services.Utilities;
-using Talrelia.Services.PersonRegistrationServiceProxy;
 using APIInterfaces;
 using System.Threading.Tasks;
-using ServiceStatus;
 
 namespace Talrelia.Services
 {
@@ -36,7 +34,7 @@ namespace Talrelia.Services
         private IdentityCache()
         {
             // Create the proxy that will be used by this singleton to communicate with the Person Registration Service
-            _personRegistrationService = new PersonRegistrationServiceProxy(this, "PersonRegistrationServiceClient", "net.pipe://localhost");
+            _personRegistrationService = new PersonRegistrationServiceProxy(this, "PersonRegistrationServiceClient");
         }
 
         public Person GetPerson(int personId)
@@ -70,7 +68,7 @@ namespace Talrelia.Services
         {
             person = null;
             Identity identity = null;
-            SmartcardIdentity registeredSmartcardIdentity = null;
+            Talrelia.Data.SmartcardIdentity registeredSmartcardIdentity = null;
             var handsetIdentities = IdentityUtilities.GetPrioritisedIdentitiesOfAHandset(talreliaHubIdentities);
 
             // Fetch identity from cache or fetch from Person Registration Service
@@ -87,15 +85,15 @@ namespace Talrelia.Services
                         break;
                     }
                     else 
-                        if (identity is SmartcardIdentity)
-                        registeredSmartcardIdentity = identity as SmartcardIdentity;
+                        if (identity is Talrelia.Data.SmartcardIdentity)
+                        registeredSmartcardIdentity = identity as Talrelia.Data.SmartcardIdentity;
                 }
             }
 
-            if (identity != null)
+            if (identity == null || identity.PersonId == null)
             {
                 //unregistered smartcard identity returned due to no registered identity found
-                if (identity.PersonId == null && registeredSmartcardIdentity != null)
+                if (registeredSmartcardIdentity != null)
                     return registeredSmartcardIdentity;
             }
 
@@ -194,11 +192,12 @@ namespace Talrelia.Services
             lock (this)
             {
                 // Subscribe for Identity updates from the Person Registration Service
-                _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.IdentityAndPersonUpdates, GetType().Name);
+                _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.IdentitiesUpdated, GetType().Name);
+                _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, GetType().Name);
 
                 // Subscribe for reset notifications from the Person Registration Service
                 _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.PersonRegistrationServiceReset, GetType().Name);
-                _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.RegistrationActionsUpdates, GetType().Name);
+                _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.RegistrationActionsUpdated, GetType().Name);
             }
         }  
 

@@ -126,7 +126,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
 					updateErrors.Add(new UpdatePersonError
 					{
 						PersonInError = error.PersonInError,
-						Result = error.Result,
+						Result = (UpdatePersonError.ResultCode)error.Result,
 						ResultParams = (List<object>)error.ResultParams
 					});
 				}
@@ -160,7 +160,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
 					updateErrors.Add(new UpdatePersonError
 					{
 						PersonInError = error.PersonInError,
-						Result = error.Result,
+						Result = (UpdatePersonError.ResultCode)error.Result,
 						ResultParams = (List<object>)error.ResultParams
 					});
 				}
@@ -287,11 +287,11 @@ namespace Talrelia.Modules.PersonRegistrationModule
 			    {
                     Log.Verbose ("ServiceDataAdapter - CreateProxy " + endpointAddress);
                     _proxy = new PersonRegistrationServiceProxy(this, "PersonRegistrationServiceClient", endpointAddress);
-                    _proxy.Subscribe(PersonRegistrationServiceSubscriptionTopics.PersonsChanged, "PersonRegServiceAdaptor");
+                    _proxy.Subscribe(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, "PersonRegServiceAdaptor");
                     _proxy.Subscribe(PersonRegistrationServiceSubscriptionTopics.RegistrationActionsUpdated, "PersonRegServiceAdaptor");
                     _proxy.Subscribe(PersonRegistrationServiceSubscriptionTopics.PersonSelfRegistrationStarted, "PersonRegServiceAdaptor");
                     _proxy.Subscribe(PersonRegistrationServiceSubscriptionTopics.PersonSelfRegistrationStopped, "PersonRegServiceAdaptor");                    
-		            _proxy.Subscribe ( PersonRegistrationServiceSubscriptionTopics.ServiceReset, "PersonRegServiceAdaptor" );
+		            _proxy.Subscribe ( PersonRegistrationServiceSubscriptionTopics.PersonRegistrationServiceReset, "PersonRegServiceAdaptor" );
                     Log.Verbose ("ServiceDataAdapter - CreateProxy finished");
                 }
                 catch (Exception ex)
@@ -341,7 +341,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
 				Log.Error("Error in Person Registration Service adapter.EndpointAddressChanged : " + ex);
 			}
 			_connected = true;
-			_error = ServiceConnectorError.None;
+			_error = ServiceConnectorError.NoError;
 		}
 
 		private void MeetingConnected(MeetingConnectedData data)
