@@ -71,7 +71,8 @@ namespace SubscriptionServices
             _retryIfInitialSubscribeFails = retryIfInitialSubscribeFails;
             _createFactory = createFactory;
             _callbackContext = new InstanceContext(new CallbackReceiver { Owner = callbackObject });
-            _timer = new Timer(OnTimer, null, 0, Timeout.Infinite);
+            _timer = new Timer(OnTimer);
+            _timer.Change(0, Timeout.Infinite);
         }
 
         public bool Subscribed { get; private set; }
@@ -152,7 +153,7 @@ namespace SubscriptionServices
             {
                 if (!_everSubscribed && !_retryIfInitialSubscribeFails)
                 {
-                    _callbackObject.OnEvent(new FaultedEvent(_hubId));
+                    Notify(new FaultedEvent(_hubId));
                     return;
                 }
             }
@@ -183,8 +184,8 @@ namespace SubscriptionServices
                 ((ICommunicationObject)channel).Faulted += (s, e) => HandleLost(channel);
 
                 foreach (EventBase theEvent in current)
-                    _callbackObject.OnEvent(theEvent);
-                _callbackObject.OnEvent(new SubscribedEvent(_hubId));
+                    Notify(theEvent);
+                Notify(new SubscribedEvent(_hubId));
                 return true;
             }
             catch (Exception ex)
@@ -206,8 +207,20 @@ namespace SubscriptionServices
                 Subscribed = false;
             }
             ((ICommunicationObject)channel).Abort();
-            _callbackObject.OnEvent(new FaultedEvent(_hubId));
+            Notify(new FaultedEvent(_hubId));
             Schedule(RetryIntervalMs);
+        }
+
+        private void Notify(EventBase theEvent)
+        {
+            try
+            {
+                _callbackObject.OnEvent(theEvent);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Handing {0} to the subscriber failed: {1}", theEvent.GetType().Name, ex);
+            }
         }
 
         private void Schedule(int dueMs)

@@ -12,7 +12,11 @@ namespace DisplayAPIProxy
 	public class DisplayHubManager : SubscriptionServiceProxyAggregatorBase<DisplayStateProxy, DisplayStateProxyFactory>, IDisposable
 	{
 		#region Constructors
-		
+		public DisplayHubManager()
+		{
+			_eventDispatcher.RegisterHandlerForType(typeof(FeatureStatusEvent), FeatureAvailabilityChanged);
+			_eventDispatcher.RegisterHandlerForType(typeof(ModalStateEvent), HandleModalStateEvent);
+		}
 		#endregion
 		
 		#region Events

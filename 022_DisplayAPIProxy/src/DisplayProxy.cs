@@ -69,6 +69,17 @@ namespace DisplayAPIProxy
         {
             return Invoke<APIMethodInvocationResult>(MethodBase.GetCurrentMethod().Name, new object[] { identityToRouteTo, identityTypeToDisplay, userClosable, timeout, alert });
         }
+
+        // IDisplay: the hub's own operations
+        public virtual APIMethodInvocationResult DisplayMessage(IIdentity identityToRouteTo, string message, bool userCloseable, byte timeout)
+        {
+            return Invoke<APIMethodInvocationResult>(MethodBase.GetCurrentMethod().Name, new object[] { identityToRouteTo, message, userCloseable, timeout });
+        }
+
+        public virtual APIMethodInvocationResult DisplayIdentity(IIdentity identityToRouteTo, FixedIdentityType identityToDisplay, bool userCloseable, byte timeout)
+        {
+            return Invoke<APIMethodInvocationResult>(MethodBase.GetCurrentMethod().Name, new object[] { identityToRouteTo, identityToDisplay, userCloseable, timeout });
+        }
 		#endregion
 
 		#region Utilities

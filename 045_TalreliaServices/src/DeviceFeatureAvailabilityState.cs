@@ -11,6 +11,14 @@ namespace Talrelia.Services {
         [EnumMember]
         ThisAppFeatureIsUsingDevice,
         [EnumMember]
-        AnotherAppFeatureIsUsingDevice
+        AnotherAppFeatureIsUsingDevice,
+
+        // names other parts use for the same states (not sent)
+        Null = Unknown,
+        OK = DeviceIsAvailable,
+        NotAvailable = DeviceIsAvailable,
+        Available = ThisAppFeatureIsUsingDevice,
+        Blocked = AnotherAppFeatureIsUsingDevice,
+        AbleToPerform = DeviceIsAvailable
     }
 }

@@ -8,6 +8,14 @@ namespace Talrelia.Services {
         [EnumMember]
         Closed,
         [EnumMember]
-        Open
+        Open,
+
+        // names other parts use for the same states (not sent)
+        Unknown = Disconnected,
+        Null = Disconnected,
+        NoHub = Disconnected,
+        NotAvailable = Closed,
+        Available = Open,
+        AbleToPerform = Open
     }
 }
