@@ -75,7 +75,7 @@ namespace Talrelia.Services
                 {
                     action(receiver.Callback);
                 }
-                catch (Exception)
+                catch (Exception exception) when (exception is CommunicationException || exception is TimeoutException || exception is ObjectDisposedException)
                 {
                     // the subscriber has gone: drop all its subscriptions
                     ((ICommunicationObject)receiver.Callback).Abort();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -55,12 +56,28 @@ namespace Talrelia.Services
 
         protected void Invoke(string operationName, params object[] args)
         {
-            OperationInvoker.Invoke(OperationInvoker.Find(typeof(TService), operationName), GetChannel(), args);
+            Call(operationName, args);
         }
 
         protected T Invoke<T>(string operationName, params object[] args)
         {
-            return OperationInvoker.Result<T>(OperationInvoker.Invoke(OperationInvoker.Find(typeof(TService), operationName), GetChannel(), args));
+            return OperationInvoker.Result<T>(Call(operationName, args));
+        }
+
+        private object Call(string operationName, object[] args)
+        {
+            TService channel = GetChannel();
+            try
+            {
+                return OperationInvoker.Invoke(OperationInvoker.Find(typeof(TService), operationName), channel, args);
+            }
+            catch (Exception exception) when (!(exception is FaultException) &&
+                (exception is CommunicationException || exception is TimeoutException || exception is IOException))
+            {
+                // the channel is broken though it may still say Opened (Mono): the next call opens a new one and renews the topics
+                ((ICommunicationObject)channel).Abort();
+                throw;
+            }
         }
 
         protected void Subscribe(Enum topic, string subscriberName)

@@ -63,7 +63,7 @@ namespace ConnectorSystemManagerPlugin
             var u = new UriBuilder();
             u.Host = string.Empty;
             u.Scheme = Uri.UriSchemeFile;
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase).Substring(6);
+            string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             u.Path = path + "/" + filename;
             Uri uri = u.Uri;
             return uri.ToString();

@@ -44,7 +44,7 @@ namespace DisplayAPI
             _subscriberAccess.RegisterGetForType(typeof(SupportedIdentitiesEvent).FullName, () => _displayController.GetSupportedIdentities());
 
             _deviceMonitor = deviceMonitor;
-            _deviceMonitor.SubscribeForDeviceUpdates(this);
+            _deviceMonitor.AccessPointListUpdateEvent += AccessPointListUpdate;
         }
 
         #endregion

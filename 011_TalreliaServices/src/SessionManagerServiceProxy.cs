@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Reflection;
 using Talrelia.Data;
 using Talrelia.ServiceModel;
-using Talrelia.ServiceModel.Interfaces;
 // ReSharper disable RedundantUsingDirective
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using Talrelia.Services.SessionManagerServiceContracts;
 // ReSharper restore RedundantUsingDirective
 
 #endregion

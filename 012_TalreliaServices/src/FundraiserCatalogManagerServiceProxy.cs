@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ServiceModel;
 using Talrelia.Data;
-using ServiceStatus;
 
 
 namespace Talrelia.Services

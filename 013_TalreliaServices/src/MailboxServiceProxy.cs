@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Talrelia.ServiceModel;
 using System.ServiceModel;
-using Talrelia.Services.ServiceContracts;
 using System.Reflection;
 
 namespace Talrelia.Services

@@ -1,5 +1,4 @@
 using Talrelia.ServiceModel;
-using Talrelia.Services.ServiceContracts;
 
 namespace Talrelia.Services
 {

@@ -8,9 +8,7 @@ using System.Threading.Tasks;
 using APIInterfaces;
 using APIStatusProxy;
 using Talrelia.Diagnostics;
-using Talrelia.Services.WorkflowManagerServiceContracts;
 using Microsoft.Win32;
-using StaticApplicationInitialisation;
 using SubscriptionServices;
 
 namespace Talrelia.Services

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.ServiceModel;
+using Talrelia.ServiceModel;
 
 using Talrelia.Data;
 

@@ -81,7 +81,7 @@ namespace Talrelia.Modules
         {
             Log.Info("MailboxServiceProxyModule - CreateProxy " + endpointAddress);
             _proxy = new MailboxServiceProxy(this, "MailboxServiceClient", endpointAddress);
-            _proxy.Subscribe(MailBoxServiceSubscriptionTopics.NotSet, GetType().Name);
+            _proxy.Subscribe(MailBoxServiceSubscriptionTopics.ServiceAvailabilityAndConfiguration, GetType().Name);
             Log.Info("MailboxServiceProxyModule - CreateProxy finished");
         }
 

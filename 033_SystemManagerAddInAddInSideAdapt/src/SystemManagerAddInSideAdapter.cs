@@ -3,13 +3,14 @@ using System.AddIn;
 using System.AddIn.Contract;
 using System.AddIn.Pipeline;
 using SystemManager.AddIn.AddInViews;
+using SystemManager.AddIn.Contracts;
 
 namespace SystemManager.AddIn.AddInSideAdapters
 {
     #region contract adapter
 
     [AddInAdapter]
-    public class SystemManagerAddInSideAdapter : ContractBase, IContract, IDisposable
+    public class SystemManagerAddInSideAdapter : ContractBase, ISystemManagerAddInContract, IDisposable
     {
 
         #region Constructor

@@ -4,7 +4,6 @@ using Talrelia.Services;
 using SubscriptionServices;
 using Microsoft.Practices.Composite.Events;
 using Talrelia.Modules;
-using Talrelia.Services.TalreliaHubStateProxies;
 using System.Linq;
 
 namespace Talrelia.ViewPoint

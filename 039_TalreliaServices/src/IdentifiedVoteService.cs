@@ -134,10 +134,10 @@ namespace Talrelia.Services
 
             _sessionManagerService.Subscribe(SessionManagerServiceSubscriptionTopics.SessionsUpdated, GetType().Name);
             _sessionManagerService.Subscribe(SessionManagerServiceSubscriptionTopics.SessionsDeleted, GetType().Name);
-            _sessionManagerService.Subscribe(SessionManagerServiceSubscriptionTopics.NewServiceSubscribed, GetType().Name);
+            _sessionManagerService.Subscribe(SessionManagerServiceSubscriptionTopics.SessionStarted, GetType().Name);
 
             _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, GetType().Name);
-            _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.ServiceReset, GetType().Name);
+            _personRegistrationService.Subscribe(PersonRegistrationServiceSubscriptionTopics.PersonRegistrationServiceReset, GetType().Name);
 
             _attendanceService.Subscribe(AttendanceServiceSubscriptionTopics.ServiceReset, GetType().Name);
         }
@@ -628,13 +628,14 @@ namespace Talrelia.Services
             });
         }
 
-        public void MultipleChoiceVoteQuestionStatusChanged(VoteActionStatusFlags newStatus)
+        public void MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags newStatus)
         {
             EnqueueTask(() =>
             {
                 lock (_lock)
                 {
-                    _currentVoteActionStatus = newStatus;
+                    _currentVoteActionStatus = newStatus == MultipleChoiceVoteQuestionStatusFlags.Voting ? VoteActionStatusFlags.Active
+                        : newStatus == MultipleChoiceVoteQuestionStatusFlags.New ? VoteActionStatusFlags.ReadyToStart : (VoteActionStatusFlags)newStatus;
                     PublishVoteStatusChangedEvent();
                 }
             });
@@ -782,7 +783,7 @@ namespace Talrelia.Services
                 {
                     callback.IdentifiedVotesUpdated(notificationList);
                 };
-                _subscriberAccess.Publish(IdentifiedVoteServiceSubscriptionTopics.IdentifiedVotesWhoVotedChanged, action);
+                _subscriberAccess.Publish(IdentifiedVoteServiceSubscriptionTopics.IdentifiedVotesUpdated, action);
             }
         }
 

@@ -5,16 +5,14 @@ namespace Talrelia.Services
     using System.ServiceModel;
 
     using Talrelia.Data;
-    using Talrelia.Services.AttendanceContracts;
     using Talrelia.ServiceModel;
-    using ServiceStatus;
 
     using ISubscriptionServiceProxy = Talrelia.ServiceModel.ISubscriptionServiceProxy;
 
     /// <summary>
     /// The attendance service proxy.
     /// </summary>
-    public class AttendanceServiceProxy : SubscriptionServiceProxyBase<IAttendanceSubscriptionService, IAttendanceServiceEvents>, IAttendanceServiceProxy, IAttendanceSubscriptionService, IAttendanceService, IServiceStatus, ISubscriptionServiceProxy, ISubscriptionService, ICommunicationObject, System.IDisposable, IAttendanceServiceEvents, IServiceStatusEvents
+    public class AttendanceServiceProxy : SubscriptionServiceProxyBase<IAttendanceSubscriptionService, IAttendanceServiceEvents>, IAttendanceServiceProxy, IAttendanceSubscriptionService, IAttendanceService, IServiceStatus, ISubscriptionServiceProxy, ISubscriptionService, ICommunicationObject, System.IDisposable
     {
         #region Constructors and Destructors
 
@@ -24,9 +22,13 @@ namespace Talrelia.Services
         /// <param name="endpointConfigurationName">
         /// The endpoint configuration name.
         /// </param>
-        public AttendanceServiceProxy(string endpointConfigurationName)
+        public AttendanceServiceProxy(IAttendanceServiceEvents callbackInstance, string endpointConfigurationName)
+            : base(callbackInstance, endpointConfigurationName)
         {
-            this.Initialize(this, endpointConfigurationName);
+        }
+
+        public AttendanceServiceProxy()
+        {
         }
 
         #endregion

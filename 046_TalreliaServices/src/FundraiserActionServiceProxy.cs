@@ -87,6 +87,11 @@ namespace Talrelia.Services
             Invoke(MethodBase.GetCurrentMethod().Name, payments);
         }
 
+        public bool IsAccumulatePledgesSupported()
+        {
+            return Invoke<bool>(MethodBase.GetCurrentMethod().Name);
+        }
+
         public FundraiserActionServiceStatus GetServiceStatus()
         {
             return Invoke<FundraiserActionServiceStatus>(MethodBase.GetCurrentMethod().Name);

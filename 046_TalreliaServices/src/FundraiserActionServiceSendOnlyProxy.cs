@@ -27,7 +27,7 @@ namespace Talrelia.Services
             throw new NotImplementedException();
         }
 
-        public void CurrentFundraiserActionUpdated(FundraiserAction fundraiserAction)
+        public void CurrentFundraiserActionUpdated(FundraiserAction fundraiserAction, bool isAccumulatePledgesSupported)
         {
             throw new NotImplementedException();
         }

@@ -23,5 +23,5 @@ namespace Talrelia.Modules
         string NextButtonText { set; }
     }
     
-    public enum MeetingEditMode { None, CreateMeeting, MeetingHost, RestoreMeeting, Mirroring };
+    public enum MeetingEditMode { None, CreateMeeting, MeetingHost, RestoreMeeting, Mirroring, Hidden = None };
 }

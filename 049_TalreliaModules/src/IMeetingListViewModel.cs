@@ -22,5 +22,5 @@ namespace Talrelia.Modules
         string ServerName { set; }
     }
 
-    public enum MeetingListMode { None, Join, OpenExisting, Delete };
+    public enum MeetingListMode { None, Join, OpenExisting, Delete, Hidden = None };
 }

@@ -47,7 +47,7 @@ namespace Talrelia.Modules
     /// <summary>
     /// AttemptConnectionIfLocal restricts the startup connection attempt to a local server.
     /// </summary>
-    public enum MeetingManagerStartupModeEnum { AttemptConnection, AttemptConnectionIfLocal };
+    public enum MeetingManagerStartupModeEnum { AttemptConnection, AttemptConnectionIfLocal, Always = AttemptConnection };
 
     #endregion
 

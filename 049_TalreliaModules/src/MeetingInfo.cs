@@ -32,10 +32,10 @@ namespace Talrelia.Modules
     { 
       get 
       {
-        // Shows the database name without its first four characters. With no Database set, the
+        // Shows the database name without its "Talrelia_" prefix. With no Database set, the
         // shown name is empty.
         if (Database != null)
-          return Database.DatabaseName.Substring(4); 
+          return Database.DatabaseName.Substring("Talrelia_".Length); 
         else
           return string.Empty;
       } 

@@ -35,7 +35,7 @@ namespace Talrelia.Modules
     using Microsoft.Win32;
     using Talrelia.Xaml;
     using System.Windows.Media;
-    using LiveDatabaseBackup;
+    using global::LiveDatabaseBackup;
 
     /// <summary>
     /// Acts as the meeting manager view model, menu model and disposable owner of the live backup
@@ -328,7 +328,7 @@ namespace Talrelia.Modules
             }
             if (Database.DatabaseName.StartsWith("Talrelia_"))
             {
-                return Database.DatabaseName.Substring(4);
+                return Database.DatabaseName.Substring("Talrelia_".Length);
             }
             return Database.DatabaseName;
         }
@@ -363,7 +363,7 @@ namespace Talrelia.Modules
                 // The TransparentOverlay style uses white text and a white spinner over the
                 // overlay. Every other style gets a fixed 350 by 100 white box with black text,
                 // which the overlay branch never sets.
-                if (_behaviour.SpinnerStyle == MeetingManagerSpinnerStyleEnum.TransparentOverlay)
+                if (_behaviour.SpinnerStyle == SpinnerStyleEnum.FullScreen)
                 {
                     _loadingPanel.Alignment = "Center";
                     _loadingPanel.TextColour = "White";
@@ -754,6 +754,7 @@ namespace Talrelia.Modules
                                             _backupDatabaseHandle = databaseManagerProxy.BackupDatabase();
                                             if (_backupDatabaseHandle == 0)
                                             {
+                                                HideLoadingPanel();
                                                 ShowMessagePanel(Properties.Resources.DatabaseBackup, Properties.Resources.ServiceBusy);
                                                 Log.Error("Backup meeting failed: Service Not reserved");
                                             }
@@ -769,12 +770,14 @@ namespace Talrelia.Modules
                                 }
                                 else
                                 {
+                                    HideLoadingPanel();
                                     ShowMessagePanel(Properties.Resources.DatabaseBackup, Properties.Resources.ServiceWrongVersion);
                                     Log.Error("Backup meeting failed: Service wrong version. Service version is : " + serviceVersion);
                                 }
                             }
                             else
                             {
+                                HideLoadingPanel();
                                 ShowMessagePanel(Properties.Resources.DatabaseBackup, Properties.Resources.ServiceNotReady);
                                 Log.Error("Backup meeting failed: Service not yet initialised");
                             }
@@ -1079,7 +1082,7 @@ namespace Talrelia.Modules
                             // version and its server name, which the plugin request needs.
                             Database mirrorDB = mirrorDBProxy.GetDatabaseInfo("master");
 
-                            SetLoadingPanelSubMessage(Talrelia.Modules.Properties.Resources.MirroringHostFound);
+                            SetLoadingPanelSubMessage(string.Format(Talrelia.Modules.Properties.Resources.MirroringHostFound, mirroringServerName));
 
                             // Principal and mirror must share major and minor version, and the
                             // principal must be major 11 or higher. Example: 11.0 against 10.50
@@ -1092,7 +1095,7 @@ namespace Talrelia.Modules
                             }
                             else if (_database.Version.Major < 11)
                             {
-                                messageString = string.Format(CultureInfo.CurrentCulture, Properties.Resources.mirroringMinimumSQLVersionWarning);
+                                messageString = string.Format(CultureInfo.CurrentCulture, Properties.Resources.mirroringMinimumSQLVersionWarning, 11, _database.Version, mirrorDB.Version);
                             }
                             else
                             {
@@ -1209,9 +1212,9 @@ namespace Talrelia.Modules
                                                 while (true)
                                                 {
                                                     byte[] readBuffer = databaseManagerProxy.ReadFileChunk(payload.FileId, offsetIntmpFile);
-                                                    offsetIntmpFile += readBuffer.Length;
                                                     if (readBuffer == null || readBuffer.Length == 0)
                                                         break;
+                                                    offsetIntmpFile += readBuffer.Length;
                                                     bw.Write(readBuffer);
                                                 }
                                             }
@@ -1240,7 +1243,7 @@ namespace Talrelia.Modules
                         catch (Exception e)
                         {
                             HideLoadingPanel();
-                            ShowMessagePanel(Properties.Resources.DatabaseBackup, string.Format(Properties.Resources.BackupFailed, e.Message));
+                            ShowMessagePanel(Properties.Resources.DatabaseBackup, string.Format(Properties.Resources.BackupFailed, Properties.Settings.Default.CurrentServer, e.Message));
                             if (e != null)
                             {
                                 Talrelia.Diagnostics.Log.Error("Exception occured in OnDatabaseBackupComplete - " + e.Message);
@@ -1252,7 +1255,7 @@ namespace Talrelia.Modules
                         HideLoadingPanel();
                         // A failed backup reports the service's own error text in the BackupFailed
                         // message.
-                        ShowMessagePanel(Properties.Resources.DatabaseBackup, string.Format(Properties.Resources.BackupFailed, payload.Error));
+                        ShowMessagePanel(Properties.Resources.DatabaseBackup, string.Format(Properties.Resources.BackupFailed, Properties.Settings.Default.CurrentServer, payload.Error));
                     }
                 });
             }
@@ -1717,10 +1720,10 @@ namespace Talrelia.Modules
                 case WizardState.WizardPageEnum.CreateNew:
                 case WizardState.WizardPageEnum.Restore:
                 case WizardState.WizardPageEnum.Mirror:
-                    _meetingEditVM.Mode = MeetingEditMode.None;
                     // The WizardState entry is a reference held by the stack, so this saved text
                     // survives until the page is shown again.
                     ws.TextBoxText = _meetingEditVM.TextBoxText;
+                    _meetingEditVM.Mode = MeetingEditMode.None;
                     break;
                 case WizardState.WizardPageEnum.MessagePanel:
                     _meetingMessageVM.IsShowingMessage = false;

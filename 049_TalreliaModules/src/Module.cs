@@ -82,6 +82,9 @@ namespace Talrelia.Modules
             _regionManager.RegisterViewWithRegion("MeetingManagerRegion", () => messageVM.View);
             _regionManager.RegisterViewWithRegion("MeetingManagerRegion", () => summaryVM.View);
             _regionManager.RegisterViewWithRegion("MeetingManagerRegion", () => loadingPanel);
+
+            // Starts the connection to the last meeting host (and the first wizard page).
+            managerVM.Initialise();
         }
 
         #endregion

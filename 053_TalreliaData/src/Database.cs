@@ -39,9 +39,10 @@ namespace Talrelia.Data
         [EnumMember] Initialising,
         [EnumMember] AccessibleFailed,
         [EnumMember] ConnectionToServerFailed,
-        [EnumMember] ExistsAndIsAccessible,
         [EnumMember] ExistsAndIsNotAccessible,
-        [EnumMember] MirroringBehind
+        // the meeting manager tests one GetCurrentDatabase result for Ok and for ExistsAndIsAccessible
+        ExistsAndIsAccessible = Ok,
+        MirroringBehind = Restoring
     }
 
     [Flags]

@@ -28,7 +28,7 @@ namespace Talrelia.Modules
       _proxy = new AgendaServiceProxy(this, "AgendaServiceClient", endpointAddress);
       _proxy.Subscribe(AgendaServiceSubscriptionTopics.PollRoundChanges, GetType().Name);
       _proxy.Subscribe(AgendaServiceSubscriptionTopics.Agenda, GetType().Name);
-      Log.Info("AudienceDisplayServiceProxyModule - CreateProxy finished");
+      Log.Info("AgendaServiceProxyModule - CreateProxy finished");
     }
 
     private void CloseProxy()

@@ -172,6 +172,11 @@ namespace Talrelia.Modules
         {
             return _proxy.IsAccumulatePledgesSupported();
         }
+
+        public void CreatePersonRegistrationActions()
+        {
+            _proxy.CreatePersonRegistrationActions();
+        }
         #endregion
 
         #region IFundraiserActionServiceEvents Members
@@ -341,16 +346,16 @@ namespace Talrelia.Modules
             Log.Info("FundraiserCatalogManagerServiceProxyModule - CreateProxy " + endpointAddress);
             _proxy = new FundraiserActionServiceProxy(this, "FundraiserActionServiceClient", endpointAddress);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.ServiceStatusChanged, GetType().Name);
-            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.SessionSummaryChanged, GetType().Name);
+            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.SummaryChanged, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.HighestBiddersChanged, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.PledgeTotalChanged, GetType().Name);
-            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.QuantitiesSoldChanged, GetType().Name);
+            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.QuantitySoldChanged, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.FundraiserSessionStarted, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.FundraiserSessionStopped, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.PaymentsUpdated, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.PaymentsReceived, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.FundraiserActionStatusChanged, GetType().Name);
-            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.CurrentFundraiserActionUpdated, GetType().Name);
+            _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.FundraiserActionUpdated, GetType().Name);
             _proxy.Subscribe(FundraiserActionServiceSubscriptionTopics.FundraiserActionServiceReset, GetType().Name);
             Log.Info("FundraiserCatalogManagerServiceProxyModule - CreateProxy finished");
         }

@@ -97,6 +97,21 @@ namespace Talrelia.Modules
             _proxy.NotifyFundraiserActionChanged(fundraiserAction);
         }
 
+        public Picture GetCategoryPicture(int categoryId)
+        {
+            return _proxy.GetCategoryPicture(categoryId);
+        }
+
+        public void UpdateCategoryPicture(Picture picture, int categoryId)
+        {
+            _proxy.UpdateCategoryPicture(picture, categoryId);
+        }
+
+        public void DeleteCategoryPicture(int categoryId)
+        {
+            _proxy.DeleteCategoryPicture(categoryId);
+        }
+
         #endregion
 
         #region CallBack

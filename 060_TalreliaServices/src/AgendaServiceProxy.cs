@@ -1,6 +1,5 @@
 using System;
 using Talrelia.ServiceModel;
-using Talrelia.Services.AgendaServiceContracts;
 
 namespace Talrelia.Services
 {

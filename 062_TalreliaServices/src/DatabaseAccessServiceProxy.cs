@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using Talrelia.Services;
-using Talrelia.Common.Logging;
 using Talrelia.ServiceModel;
-using Talrelia.Common.ProgressDialog;
 
 namespace Talrelia.Services
 {

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using Talrelia.Data;
 using Talrelia.ServiceModel;
-using Talrelia.Services.TalreliaHubStateProxies;
 
 namespace Talrelia.Services
 {
@@ -159,6 +158,9 @@ namespace Talrelia.Services
 
         [OperationContract(IsOneWay = true)]
         void CreatePersonRegistrationActions();
+
+        [OperationContract(IsOneWay = false)]
+        bool IsAccumulatePledgesSupported();
     }
 
     [ServiceContract(Namespace = "http://schemas.fundraising.example/2011/10")]
@@ -174,7 +176,7 @@ namespace Talrelia.Services
         void FundraiserActionServiceReset(FundraiserAction fundraiserAction, List<Payment> payments);
 
         [OperationContract(IsOneWay = true)]
-        void CurrentFundraiserActionUpdated(FundraiserAction fundraiserAction);
+        void CurrentFundraiserActionUpdated(FundraiserAction fundraiserAction, bool isAccumulatePledgesSupported);
 
         [OperationContract(IsOneWay = true)]
         void FundraiserSessionStarted(Session session, List<Payment> payments, List<FundraiserItem> items);

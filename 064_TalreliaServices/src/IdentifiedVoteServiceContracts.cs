@@ -25,6 +25,6 @@ namespace Talrelia.Services {
         VoteActionStatusChanged ,
         IdentifiedVotesUpdated ,
         IdentifiedVoteServiceReset ,
-        
+        ServiceInitialisationStatusChanged
     }
 }

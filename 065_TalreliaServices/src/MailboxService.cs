@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using APIInterfaces;
 using APIInterfaces.Display;
 using DisplayAPIProxy;
-using Talrelia.Services.WorkflowManagerServiceContracts;
 using SubscriptionServices;
 using Talrelia.Diagnostics;
 using Talrelia.Data;
@@ -19,7 +18,7 @@ namespace Talrelia.Services
     // Just like the svc file specifies a mex endpoint callback we need to specify a callback behaviour to receive incoming events.
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Single)]
    
-    public class MailboxService : SubscriptionServiceProxyAggregatorBase<DisplayStateProxy,DisplayStateProxyFactory>, IMailboxSubscriptionService
+    public class MailboxService : SubscriptionServiceProxyAggregatorBase<DisplayStateProxy,DisplayStateProxyFactory>, IMailboxSubscriptionService, IWorkflowManagerServiceEvents
     {
         private object _taskQueueSync = new object();
         private string _currentMessageSentToEveyone;
@@ -356,7 +355,7 @@ namespace Talrelia.Services
             lock (this)
             {
                 CloseProxies();
-                var clientEndpoints = hubEndpoints.Where(ep => ep.DetectionState == EndpointDetectionState.ConnectedOrProcessing);
+                var clientEndpoints = hubEndpoints.Where(ep => ep.DetectionState == EndpointDetectionState.Detected);
                 var eventNames = new List<string> { typeof(ModalStateEvent).FullName };
                 ConnectToEndpoints("AudioActionService",clientEndpoints, "display", eventNames, false);
 

@@ -8,20 +8,9 @@ using System.ServiceModel.Activation;
 using Talrelia.Data;
 using Talrelia.Diagnostics;
 using Talrelia.ServiceModel;
-using Talrelia.Services.AgendaServiceProxy;
-using Talrelia.Services.AgendaServiceContracts;
-using Talrelia.Services.DatabaseAccessServiceProxy;
-using Talrelia.Services.DatabaseAccessServiceContracts.DatabaseAccessServiceDataContracts;
-using Talrelia.Services.DatabaseManagementServiceProxy;
-using Talrelia.Services.DatabaseManagementServiceContracts;
-using Talrelia.Services.SessionManagerServiceProxy;
-using Talrelia.Services.SessionManagerServiceContracts;
-using Talrelia.Services.WorkflowManagerServiceProxy;
-using Talrelia.Services.WorkflowManagerServiceContracts;
 using System.Threading.Tasks;
 using APIInterfaces;
 using APIInterfaces.MultiChoiceVoting;
-using Talrelia.Services.MultipleChoiceVoteActionServiceContracts;
 using SubscriptionServices;
 using Talrelia.Services.Utilities;
 using DeviceStatus = APIInterfaces.DeviceStatus;
@@ -39,7 +28,8 @@ namespace Talrelia.Services
     [ServiceBehavior(
         InstanceContextMode = InstanceContextMode.Single, 
         ConcurrencyMode = ConcurrencyMode.Single)]        
-    public class MultipleChoiceVoteActionService : SubscriptionServiceProxyAggregatorBase<MultipleChoiceVoteStateProxy, MultipleChoiceVoteStateProxyFactory>, IMultipleChoiceVoteActionSubscriptionService
+    public class MultipleChoiceVoteActionService : SubscriptionServiceProxyAggregatorBase<MultipleChoiceVoteStateProxy, MultipleChoiceVoteStateProxyFactory>, IMultipleChoiceVoteActionSubscriptionService,
+        IWorkflowManagerServiceEvents, ISessionManagerServiceEvents, IDatabaseManagerServiceEvents, IAgendaServiceEvents
     {
         private IWorkflowManagerServiceProxy _workflowManagerServiceProxy;
         private ISubscriberAccess<IMultipleChoiceVoteActionServiceEvents> _subscriberAccess;
@@ -78,11 +68,11 @@ namespace Talrelia.Services
             : base(new MultipleChoiceVoteStateProxyFactory())
         {
             Initialize(
-                new WorkflowManagerServiceProxy(this, "WorkflowManagerServiceClient", "net.pipe://localhost"),
+                new WorkflowManagerServiceProxy(this, "WorkflowManagerServiceClient"),
                 new DatabaseAccessServiceProxy("DatabaseAccessServiceClient"),
-                new DatabaseManagerServiceProxy(this, "DatabaseManagerServiceClient", "net.pipe://localhost"),
-                new SessionManagerServiceProxy(this, "SessionManagerServiceClient", "net.pipe://localhost"),
-                new AgendaServiceProxy(this, "AgendaServiceClient", "net.pipe://localhost"),
+                new DatabaseManagerServiceProxy(this, "DatabaseManagerServiceClient"),
+                new SessionManagerServiceProxy(this, "SessionManagerServiceClient"),
+                new AgendaServiceProxy(this, "AgendaServiceClient"),
                 new SubscriberAccess<IMultipleChoiceVoteActionServiceEvents>());
         }
 

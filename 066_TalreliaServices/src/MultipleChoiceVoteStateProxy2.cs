@@ -6,7 +6,7 @@ using System.ServiceModel.Channels;
 using APIInterfaces;
 using APIInterfaces.MultiChoiceVoting;
 using MultiChoiceVotingAPIProxy;
-using ServiceStatus;
+using DeviceStatus = APIInterfaces.DeviceStatus;
 using SubscriptionServices;
 
 namespace Talrelia.Services

@@ -16,6 +16,12 @@ namespace Talrelia.Services
 		[EnumMember]
 		Cancelled = 0x08,
 		[EnumMember]
-		Failed = 0x16
+		Failed = 0x16,
+		[EnumMember]
+		New = 0x20,
+		[EnumMember]
+		Voting = 0x40,
+		[EnumMember]
+		Reuse = 0x80
 	}
 }

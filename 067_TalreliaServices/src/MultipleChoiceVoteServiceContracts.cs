@@ -4,9 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using Talrelia.ServiceModel;
-using Talrelia.Services.TalreliaHubStateProxies;
 using Talrelia.Data;
-using ServiceContracts;
 using APIInterfaces;
 
 
@@ -105,7 +103,7 @@ namespace Talrelia.Services
         [OperationContract]
         Question GetCurrentMultipleChoiceVoteQuestion();
         [OperationContract]
-        VoteActionStatusFlags GetCurrentMultipleChoiceVoteQuestionStatus();
+        MultipleChoiceVoteQuestionStatusFlags GetCurrentMultipleChoiceVoteQuestionStatus();
 
         //
         // Methods for controlling the UDP Vote Service
@@ -180,7 +178,7 @@ namespace Talrelia.Services
         void MultipleChoiceVoteQuestionSubmitted(Question question);
 
         [OperationContract(IsOneWay = true)]
-        void MultipleChoiceVoteQuestionStatusChanged(VoteActionStatusFlags newStatus);
+        void MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags newStatus);
     }
 
     /// <summary>
@@ -206,6 +204,13 @@ namespace Talrelia.Services
         MultipleChoiceVoteResponsesReceived,
         MultipleChoiceVoteQuestionSubmitted,
         MultipleChoiceVoteQuestionStatusChanged,
+        ServiceInitialisationStatus,
+
+        // the names of the version the service and its clients use
+        MultipleChoiceVoteCancelled = MultipleChoiceVoteStopped,
+        MultipleChoiceVoteActionNameUpdated = MultipleChoiceVoteActionUpdated,
+        ServiceStatus = ServiceStatusChanged,
+        MultipleChoiceVoteQuestionStatusUpdated = MultipleChoiceVoteQuestionStatusChanged,
     }
 
     /// <summary>
@@ -226,7 +231,12 @@ namespace Talrelia.Services
         /// the suppress caption text so that nothing is displayed on the device.
         /// </summary>
         [EnumMember]
-        SuppressChoiceText = 1 << 1
+        SuppressChoiceText = 1 << 1,
+
+        // the names the service uses
+        None = 0,
+        ChoiceNumbersOnlyShowOnDevice = SuppressCaptionText,
+        ChoiceHideBuddyTextOnDevice = SuppressChoiceText
     }
 
     public enum MultipleChoiceVoteFailedReason
@@ -235,6 +245,10 @@ namespace Talrelia.Services
         NotSupported,
         Unlicensed,
         DeviceError,
-        Invalid
+        Invalid,
+        TimedOut,
+        TransportError,
+        HubNotAvaliable,
+        InvalidArgs
     }
 }

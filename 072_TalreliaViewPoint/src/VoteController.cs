@@ -582,7 +582,7 @@ namespace Talrelia.ViewPoint
             // Remember current state and check on cancelling to stop overall service stalling
             if (_votePromptState != null && 
                 !_votePromptState.IsSimulated &&        
-                _activeServiceInterface.CurrentOverallServiceStatus == ServiceStatus.ServiceStatusEnum.PartiallyOperational &&
+                _activeServiceInterface.CurrentOverallServiceStatus == ServiceStatus.ServiceStatusEnum.NoLicensedHubs &&
                 _votePromptState.VoteState == VoteState.Opening)
             {
                 _votePromptState.VoteState = VoteState.Failing;
@@ -776,7 +776,7 @@ namespace Talrelia.ViewPoint
         {
             _dispatcher.BeginInvoke(new Action(() =>
             {
-                if (status.OverallStatus == ServiceStatus.ServiceStatusEnum.FullyOperational && 
+                if (status.OverallStatus == ServiceStatus.ServiceStatusEnum.OK && 
                     _votePromptState != null &&
                     _votePromptState.VoteState == VoteState.Failing)
                 {

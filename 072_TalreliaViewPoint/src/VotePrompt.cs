@@ -453,7 +453,7 @@ namespace Talrelia.ViewPoint
                 {
                     switch (_state.SlideType)
                     {
-                        case ViewPointAddInConstants.SlideType.MCQ:
+                        case ViewPointAddInConstants.SlideType.PollOrMultichoice:
                             {
                                 return Talrelia.ViewPoint.Properties.Resources.Ready;
                             }

@@ -1,7 +1,6 @@
 using System;
 using Talrelia.MVVM;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Talrelia.Xaml.Framework;
 using System.Windows.Forms;
 using System.IO;
 

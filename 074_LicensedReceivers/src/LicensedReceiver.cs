@@ -65,6 +65,11 @@ namespace LicensedReceivers
             }
         }
 
+        // The licence file's period: with the UID it names the file to delete.
+        public DateTime FromDateTime { get; set; }
+
+        public DateTime ToDateTime { get; set; }
+
         public uint NumKeypads
         {
             get

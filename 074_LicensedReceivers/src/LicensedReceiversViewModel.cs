@@ -7,14 +7,9 @@ using System.Windows;
 using Talrelia.MVVM;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Events;
-using CommunicationChannel;
-using Talrelia.Modules.ClickManagement;
 using System.ServiceModel;
-using Talrelia.Modules.Shared;
 using Microsoft.Practices.Unity;
 using System.ServiceModel.Channels;
-using Talrelia.Security;
-using Talrelia.Modules.Shared.Security;
 using System.Security.Cryptography.X509Certificates;
 using ClickManagementAPIProxy;
 using System.Security.Cryptography.Xml;
@@ -87,7 +82,7 @@ namespace LicensedReceivers
             {
                 String eventType = payload.GetType().FullName;
 
-                dispatcher.BeginInvoke((System.Action)(() =>
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, (System.Action)(() =>
                 {
                     switch (eventType)
                     {
@@ -126,7 +121,7 @@ namespace LicensedReceivers
 
             foreach (ReceiverFileLicenseData rd in data.Data)
             {
-                LicensedReceivers.Add(new LicensedReceiver(rd.Id, rd.LicensedHandsetLimit));
+                LicensedReceivers.Add(new LicensedReceiver(rd.Id, rd.LicensedHandsetLimit) { FromDateTime = rd.FromDateTime, ToDateTime = rd.ToDateTime });
             }
 
             OnPropertyChanged(string.Empty);
@@ -213,7 +208,7 @@ namespace LicensedReceivers
             {
                 LicensedReceiver checkedReceiver = GetSelectedLicensedReceiver();
 
-                _clickManagementProxy.DeleteReceverLicense(checkedReceiver.ReceiverUID, checkedReceiver.NumKeypads);
+                _clickManagementProxy.DeleteReceverLicense(checkedReceiver.ReceiverUID, checkedReceiver.FromDateTime, checkedReceiver.ToDateTime);
             }
             catch (Exception e)
             {

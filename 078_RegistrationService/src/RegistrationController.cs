@@ -16,6 +16,8 @@ namespace RegistrationService
 
         private string _hubUid;
 
+        public event SubscriptionEventPayload PublishSubscriptionEvent = delegate { };
+
         /// <summary>
         /// Default constructor
         /// </summary>
@@ -71,6 +73,12 @@ namespace RegistrationService
 
         public void StopPersonSelfRegistration()
         {
+        }
+
+
+        public GetLoginsResult GetAllLogins()
+        {
+            return new GetLoginsResult();
         }
     }
 }

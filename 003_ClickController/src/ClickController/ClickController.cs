@@ -181,6 +181,9 @@ namespace ClickController
 
         public bool IsVoteMultiDigit { get { return _isMultiDigitVote; } }
 
+        /// <summary>"host:port" of a base station on the network; empty for the USB receiver</summary>
+        public string BaseStationAddress { get; set; }
+
         #endregion
 
         #region Public Methods
@@ -292,7 +295,7 @@ namespace ClickController
                 {
                     Log.Info(string.Format("ClickController - ConfigureBaseStation. Dynamic = {0}. Channel = {1}", isAddressModeDynamic, channelNumber));
                     _baseStn.AddressMode = isAddressModeDynamic ? ClickBase.AddrMode.Dynamic : ClickBase.AddrMode.Static;
-                    _baseStationStatus.AddressingMode = isAddressModeDynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Fixed;
+                    _baseStationStatus.AddressingMode = isAddressModeDynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Static;
                     _baseStn.BaseChannel = channelNumber;
                     _baseStationStatus.Channel = channelNumber;
                     if (BaseStationStatusChanged != null)
@@ -532,7 +535,7 @@ namespace ClickController
 
                 if (BaseStationStatus.Status != BaseStationStatus.StatusEnum.Connected)
                 {
-                    string connectionString = _baseStn.GetAvailableBases().ToUpper();
+                    string connectionString = String.IsNullOrEmpty(BaseStationAddress) ? _baseStn.GetAvailableBases().ToUpper() : BaseStationAddress;
                     if (connectionString == "NO DEVICE FOUND")
                     {
                         OnBaseStationStatusChange(BaseStationStatus.StatusEnum.Disconnected);
@@ -545,7 +548,8 @@ namespace ClickController
                         // SET THE CULTURE TO EN
                         var culture = Thread.CurrentThread.CurrentCulture;
                         Thread.CurrentThread.CurrentCulture = new CultureInfo("en");
-                        _baseStn.Connect(connectionString);
+                        if (String.IsNullOrEmpty(BaseStationAddress)) _baseStn.Connect(connectionString);
+                        else _baseStn.Connect(connectionString.Split(':')[0], int.Parse(connectionString.Split(':')[1]));
                         Thread.CurrentThread.CurrentCulture = culture;
 
                         if (_baseStn.Connected)
@@ -976,7 +980,7 @@ namespace ClickController
                     }
                     else if (baseStationStatus == BaseStationStatus.StatusEnum.Connected)
                     {
-                        _baseStationStatus.AddressingMode = _baseStn.AddressMode == ClickBase.AddrMode.Dynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Fixed;
+                        _baseStationStatus.AddressingMode = _baseStn.AddressMode == ClickBase.AddrMode.Dynamic ? BaseStationStatus.ReceiverAddressingMode.Dynamic : BaseStationStatus.ReceiverAddressingMode.Static;
                         _baseStationStatus.Channel = _baseStn.BaseChannel;
                         _baseStationStatus.Id = _baseStn.BaseSerial;
                         _baseStationStatus.IsLicensed = IsReceiverLicensed();

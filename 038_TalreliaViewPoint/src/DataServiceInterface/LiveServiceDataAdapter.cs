@@ -271,7 +271,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 		void PrepareMultipleChoiceVote(MultipleChoiceQuestion question)
 		{
 			_viewpointMultipleChoiceQuestion = question;
-            _entityFwkChoiceQuestion = DataConverter.Convert(_viewpointMultipleChoiceQuestion);
+            _entityFwkChoiceQuestion = (Talrelia.Data.ChoiceQuestion)DataConverter.Convert(_viewpointMultipleChoiceQuestion);
 			_entityFwkChoiceQuestion.QuestionId = _multiChoiceVotingService.SubmitQuestion(_entityFwkChoiceQuestion);
 			_currentQuestionId = _entityFwkChoiceQuestion.QuestionId;
 		}
@@ -285,11 +285,11 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 MultiChoiceDeviceOptionFlags flags = 0;
                 if (!PreferenceOptions.Instance.AllowChoiceTextOnConnectors)
                 {
-                    flags |= MultiChoiceDeviceOptionFlags.EnableDownGradeType;
+                    flags |= MultiChoiceDeviceOptionFlags.SuppressChoiceText;
                 }
                 if (!PreferenceOptions.Instance.AllowQuestionTextOnConnectors)
                 {
-                    flags |= MultiChoiceDeviceOptionFlags.EnableDownGradeQuestion;
+                    flags |= MultiChoiceDeviceOptionFlags.SuppressCaptionText;
                 }
                 deviceSpecificOverrides.Add("Connectors", flags);
 
@@ -347,7 +347,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 		void PrepareNumericVote(ValueQuestion question)
 		{
 			_viewpointValueQuestion = question;
-            _entityFwkValueQuestion = DataConverter.Convert(_viewpointValueQuestion);
+            _entityFwkValueQuestion = (Talrelia.Data.ValueQuestion)DataConverter.Convert(_viewpointValueQuestion);
 			_entityFwkValueQuestion.QuestionId = _numericVotingService.SubmitQuestion(_entityFwkValueQuestion);
 			_currentQuestionId = _entityFwkValueQuestion.QuestionId;
 		}
@@ -361,7 +361,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 NumericVoteDeviceOptionFlags flags = 0;
                 if (!PreferenceOptions.Instance.AllowQuestionTextOnConnectors)
                 {
-                    flags |= NumericVoteDeviceOptionFlags.EnableDownGradeQuestion;
+                    flags |= NumericVoteDeviceOptionFlags.SuppressCaptionText;
                 }
                 deviceSpecificOverrides.Add("Connectors", flags);
 
@@ -382,7 +382,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
         void PrepareTextVote(TextVoteQuestion question)
         {
             _viewpointTextVoteQuestion = question;
-            _entityFwkTextQuestion = DataConverter.Convert(_viewpointTextVoteQuestion);
+            _entityFwkTextQuestion = (Talrelia.Data.TextQuestion)DataConverter.Convert(_viewpointTextVoteQuestion);
             _entityFwkTextQuestion.QuestionId = _textVoteService.SubmitQuestion(_entityFwkTextQuestion);
             _currentQuestionId = _entityFwkTextQuestion.QuestionId;
         }
@@ -396,7 +396,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 TextVoteDeviceOptionFlags flags = 0;
                 if (!PreferenceOptions.Instance.AllowQuestionTextOnConnectors)
                 {
-                    flags |= TextVoteDeviceOptionFlags.EnableDownGradeQuestion;
+                    flags |= TextVoteDeviceOptionFlags.SuppressCaptionText;
                 }
                 deviceSpecificOverrides.Add("Connectors", flags);
 
@@ -454,7 +454,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 			{
 				if (VoteFailed != null)
 				{
-					if (p.Reason == MultipleChoiceVoteFailedReason.NotLicensed) //licence issue
+					if (p.Reason == MultipleChoiceVoteFailedReason.Unlicensed) //licence issue
 					{
 						VoteFailed(Properties.Resources.NotLicensed);
 					}
@@ -539,7 +539,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 			{
 				if (VoteFailed != null)
 				{
-					if (p.Reason == NumericVoteFailedReason.NotLicensed) //licence issue
+					if (p.Reason == NumericVoteFailedReason.Unlicensed) //licence issue
 					{
 						VoteFailed(Properties.Resources.NotLicensed);
 					}

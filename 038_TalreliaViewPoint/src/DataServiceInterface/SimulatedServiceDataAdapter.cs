@@ -187,7 +187,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 
             switch (_question.QuestionType)
             {
-                case Question.Types.MultipleChoice:
+                case Question.Types.Choice:
                     MultipleChoiceQuestion multiplechoice = (MultipleChoiceQuestion)_question;
                     int numResp = rand.Next(1, multiplechoice.MaxNumResponses + 1);
                     string[] resps = new string[numResp];

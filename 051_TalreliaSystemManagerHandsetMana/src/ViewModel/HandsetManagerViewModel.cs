@@ -295,6 +295,11 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
             }
         }
 
+        public bool AlarmsStatusMessageVisible
+        {
+            get { return !string.IsNullOrEmpty(AlarmsStatusMessage); }
+        }
+
         public bool ShowDuplicateIndexesMessage
         {
             get { return _showDuplicateIndexesMessage; }

@@ -243,7 +243,7 @@ namespace ScreenManager.ViewModel
         {
             string eventType = payload.GetType().FullName;
 
-            _dispatcher.BeginInvoke(new Action(() =>
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 switch (eventType)
                 {
@@ -262,7 +262,7 @@ namespace ScreenManager.ViewModel
                         HandleActiveCustomScreensEvent(payload as ActiveCustomScreensEvent);
                         break;
                 }
-            }), new object[0]);
+            }));
         }
 
         private void HandleActiveCustomScreensEvent(ActiveCustomScreensEvent activeCustomScreensEvent)

@@ -5,6 +5,7 @@ using Talrelia.Data;
 using Talrelia.ViewPoint.Data;
 using APIInterfaces;
 using APIInterfaces.Display;
+using SmartcardIdentity = Talrelia.Data.SmartcardIdentity;
 
 namespace Talrelia.ViewPoint.DataServiceInterface.DataConverters
 {
@@ -173,7 +174,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface.DataConverters
             Talrelia.Data.Question ret = null;
             switch (q.QuestionType)
             {
-                case ViewPoint.Data.Question.Types.MultipleChoice:
+                case ViewPoint.Data.Question.Types.Choice:
                     ret = CreateChoiceQuestion(q); break;
                 case ViewPoint.Data.Question.Types.Value:
                     ret = CreateValueQuestion(q); break;
@@ -195,7 +196,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface.DataConverters
             ret.QuestionId = 0;
             ret.QuestionGuid = q.GUID;
             ret.Name = multiplechoice.Text;
-            ret.QuestionTypeId = 2;
+            ret.QuestionTypeId = 0;
             ret.IsDisplayable = true;
             ret.IsSearchable = true;
             ret.MaxChoices = 1;
@@ -363,7 +364,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface.DataConverters
             }
             ret.TimeStamp = r.TimeCreated;
             ret.UID = r.DeviceId;
-            ret.Valid = r.IsValid;
+            ret.Valid = r.IsValidResponse;
             ret.Value = r.Value;
             ret.ResponseDelay = r.ResponseDelay.HasValue ? r.ResponseDelay.Value : 0;
             return ret;

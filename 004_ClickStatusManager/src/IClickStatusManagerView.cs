@@ -1,0 +1,7 @@
+namespace ClickStatusManager
+{
+  public interface IClickStatusManagerView
+  {
+    IClickStatusManagerViewModel ViewModel { get; set; }
+  }
+}

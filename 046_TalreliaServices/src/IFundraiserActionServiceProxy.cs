@@ -1,0 +1,8 @@
+using Talrelia.ServiceModel;
+
+namespace Talrelia.Services
+{
+    public interface IFundraiserActionServiceProxy : IFundraiserActionSubscriptionService, ISubscriptionServiceProxy
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using Microsoft.Practices.Composite.Modularity;
+using Microsoft.Practices.Unity;
+
+namespace Talrelia.Modules
+{
+    public class Module : IModule
+    {
+        private readonly IUnityContainer _container;
+
+        public Module(IUnityContainer container)
+        {
+            _container = container;
+        }
+
+        public void Initialize()
+        {
+            _container.RegisterType<Talrelia.Services.IAgendaService, AgendaServiceProxyModule>(new ContainerControlledLifetimeManager());
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.ServiceModel;
+
+namespace Talrelia.Services
+{
+    public interface IDatabaseAccessServiceProxy : IDatabaseAccessService
+    {
+        CommunicationState State { get; }
+
+        void Close();
+    }
+}

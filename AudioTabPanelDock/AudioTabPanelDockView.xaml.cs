@@ -1,0 +1,10 @@
+namespace AudioTabPanelDock
+{
+    public partial class AudioTabPanelDockView
+    {
+        public AudioTabPanelDockView()
+        {
+            InitializeComponent();
+        }
+    }
+}

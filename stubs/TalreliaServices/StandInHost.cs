@@ -1,0 +1,43 @@
+// Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance and PersonRegistration.
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Talrelia.TalreliaHub;
+
+namespace TalreliaServicesStandIn
+{
+    public class StandInHost : IDisposable
+    {
+        private readonly List<ServiceHost> _hosts = new List<ServiceHost>();
+        private readonly PortSharing _portSharing;
+
+        public StandInHost(string baseAddress)
+        {
+            // Mono's net.tcp listeners cannot share a port
+            _portSharing = new PortSharing(new Uri(baseAddress));
+            Host(new DatabaseAccessStandIn(), typeof(IDatabaseAccessStandIn), baseAddress + "/DatabaseAccessService");
+            Host(new SessionManagerStandIn(), typeof(ISessionManagerSubscriptionStandIn), baseAddress + "/SessionManagerService");
+            Host(new PersonRegistrationStandIn(), typeof(IPersonRegistrationSubscriptionStandIn), baseAddress + "/PersonRegistrationService");
+            Host(new AttendanceStandIn(), typeof(IAttendanceSubscriptionStandIn), baseAddress + "/AttendanceService");
+            Host(new AgendaStandIn(), typeof(IAgendaSubscriptionStandIn), baseAddress + "/AgendaService");
+            Host(new DatabaseManagerStandIn(), typeof(IDatabaseManagerSubscriptionStandIn), baseAddress + "/DatabaseManagerService");
+        }
+
+        private void Host(object service, Type contract, string address)
+        {
+            var host = new ServiceHost(service);
+            host.AddServiceEndpoint(contract, new NetTcpBinding(SecurityMode.None), new Uri(address), _portSharing.Add(new Uri(address)));
+            host.Open();
+            _hosts.Add(host);
+        }
+
+        public void Dispose()
+        {
+            foreach (ServiceHost host in _hosts)
+            {
+                host.Abort();
+            }
+            _portSharing.Dispose();
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using APIInterfaces;
+using APIInterfaces.MultiChoiceVoting;
+using APIInterfaces.NumericVoting;
+using BaseStation;
+using ClickController;
+using VelleRa;
+using Xunit;
+
+namespace Hub.Tests
+{
+    /// <summary>A hub on the stand-in base station, with the driver and the receiver licensed by test code.</summary>
+    public class LicensedBaseStationFixture : IDisposable
+    {
+        public readonly string Address = Loopback.FreeAddress();
+        public readonly KeypadBaseStation Station = new KeypadBaseStation(0, 0x123456, 3, 10, "Hall");
+        public readonly Talrelia.TalreliaHub.Hub Hub;
+
+        public LicensedBaseStationFixture()
+        {
+            XDisplay.Ensure();
+            Hub = new Talrelia.TalreliaHub.Hub(Address, "127.0.0.1:" + Station.Port);
+            var clickController = (ClickController.ClickController)Field(Hub, "_clickController");
+            typeof(ClickBase).GetField("Validated", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field(clickController, "_baseStn"), true);
+            var errs = new List<string>(); ((ClickBase)Field(clickController, "_baseStn")).OnError += (b, d) => { lock (errs) errs.Add(DateTime.Now.ToString("ss.fff") + " " + d); };
+            var t0 = DateTime.Now;
+            var dongle = (ReceiverDongleLicense)Field(clickController, "_receiverDongleLicense");
+            dongle.IsLicensed = true;
+            dongle.MaxNumHandsets = 500;
+            for (int i = 0; clickController.BaseStationStatus.Status != BaseStationStatus.StatusEnum.Connected; i++)
+            {
+                if (i == 750) throw new TimeoutException("base station " + clickController.BaseStationStatus.Status + " start " + t0.ToString("ss.fff") + string.Join(";", errs));
+                Thread.Sleep(20);
+            }
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        public void Dispose()
+        {
+            Hub.Dispose();
+            Station.Dispose();
+        }
+    }
+
+    public class VoteTests : IClassFixture<LicensedBaseStationFixture>
+    {
+        private readonly LicensedBaseStationFixture _hub;
+
+        public VoteTests(LicensedBaseStationFixture hub)
+        {
+            _hub = hub;
+        }
+
+        [Fact]
+        public void NumericVoteGivesEachKeypadsValue()
+        {
+            using (var client = new Client<INumericVotingSubscriptionService>(_hub.Address + "numericvoting", typeof(SingleResultsEvent)))
+            {
+                APIMethodInvocationResult opened = client.Service.RequestOpenModalRangeVote(1, 5, OptionalIdentityType.None, "Q");
+                Assert.Equal(APIMethodInvocationResultType.Success, opened.Result);
+                _hub.Station.SendVote(0xA1, 12, 5, "3");
+                _hub.Station.SendVote(0xB2, 101, 5, "7");
+
+                List<NumericSingleResult> results = client.WaitFor<SingleResultsEvent>(e => e.SelectMany(r => r.Results).Count() == 2).SelectMany(r => r.Results).ToList();
+                Assert.Equal(3, results.Single(r => r.UID == "0000A1").Value);
+                Assert.Equal(-1, results.Single(r => r.UID == "0000B2").Value);   // out of range
+                Assert.Equal(12, ((IndexIdentity)results.Single(r => r.UID == "0000A1").Identities.Single()).Index);
+                Assert.True(client.Service.CloseModalRangeVote(opened.Handle));
+            }
+        }
+
+        [Fact]
+        public void MultiChoiceVoteGivesEachKeypadsChoices()
+        {
+            using (var client = new Client<IMultiChoiceVotingSubscriptionService>(_hub.Address + "multichoicevoting", typeof(MultiChoiceResultsEvent)))
+            {
+                APIMethodInvocationResult opened = client.Service.RequestOpenModalMultiChoiceVote(new List<string> { "a", "b", "c" }, 1, 2, MultiChoiceVotingFlags.NoFlags, OptionalIdentityType.None, "Q");
+                Assert.Equal(APIMethodInvocationResultType.Success, opened.Result);
+                _hub.Station.SendVote(0xA1, 12, 5, "31");
+                _hub.Station.SendVote(0xB2, 101, 5, "4");
+
+                List<MultiChoiceResults> results = client.WaitFor<MultiChoiceResultsEvent>(e => e.SelectMany(r => r.Results).Count() == 2).SelectMany(r => r.Results).ToList();
+                Assert.Equal(new byte[] { 3, 1 }, results.Single(r => r.UID == "0000A1").Responses);
+                Assert.Empty(results.Single(r => r.UID == "0000B2").Responses);   // no such choice
+                Assert.True(client.Service.CloseModalMultiChoiceVote(opened.Handle).IsClosedSuccessfully);
+            }
+        }
+    }
+}
