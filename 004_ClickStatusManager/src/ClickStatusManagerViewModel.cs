@@ -8,9 +8,6 @@ namespace ClickStatusManager
 
   public interface IClickStatusManagerViewModel
   {
-    int ReceiverChannel { get; }
-
-    ReceiverData.ReceiverAddressingMode ReceiverAddressingMode { get; }
   }
 
   public class ClickStatusManagerViewModel : ViewModelBase, IClickStatusManagerViewModel

@@ -26,7 +26,7 @@ namespace Talrelia.TalreliaHub
         private readonly List<ServiceHost> _hosts = new List<ServiceHost>();
         private readonly IUnityContainer _container = new UnityContainer();
         private readonly ClickController.ClickController _clickController;
-        private readonly Dispatcher _clickDispatcher;
+        private readonly DispatcherFrame _clickLoop = new DispatcherFrame();
         private readonly Router _router;
         private readonly PortSharing _portSharing;
 
@@ -42,19 +42,16 @@ namespace Talrelia.TalreliaHub
 
             // ClickController's timers run on the Dispatcher of the thread that creates it
             ClickController.ClickController clickController = null;
-            Dispatcher dispatcher = null;
             var started = new ManualResetEvent(false);
             new Thread(() =>
             {
                 clickController = new ClickController.ClickController { BaseStationAddress = baseStationAddress };
                 clickController.Initialise();
-                dispatcher = Dispatcher.CurrentDispatcher;
                 started.Set();
-                Dispatcher.Run();
+                Dispatcher.PushFrame(_clickLoop); // Mono's Dispatcher.Run loops share one frame: InvokeShutdown would end every hub's loop
             }) { IsBackground = true, Name = "ClickController" }.Start();
             started.WaitOne();
             _clickController = clickController;
-            _clickDispatcher = dispatcher;
 
             var modeController = new ModeController();
             var deviceMonitor = new DeviceMonitor(_clickController, uid);
@@ -99,7 +96,7 @@ namespace Talrelia.TalreliaHub
             _router.Dispose();
             _container.Dispose();
             _clickController.Dispose();
-            _clickDispatcher.InvokeShutdown();
+            _clickLoop.Continue = false;
         }
     }
 }

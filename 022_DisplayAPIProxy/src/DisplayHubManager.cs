@@ -271,15 +271,15 @@ namespace DisplayAPIProxy
         private AggregateFeatureUsageState GetAggregateFeatureUsageState()
         {
             // unavailable
-            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Available || p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
+            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
                 return AggregateFeatureUsageState.Unavailable;
 
             // available
-            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.InUseByThis || p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
+            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Available || p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
                 return AggregateFeatureUsageState.Available;
 
             // in use with this
-            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.InUseByOther || p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
+            if (_proxies.All(p => p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.InUseByThis || p.Value.GetDeviceFeatureAvailabilityState() == FeatureUsageState.Unavailable))
                 return AggregateFeatureUsageState.InUseByThis;
 
             // in use with other

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Talrelia.Data;
-using Talrelia.ServiceModel.AggregateEvents;
 using Talrelia.Services;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;

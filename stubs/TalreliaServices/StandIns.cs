@@ -244,8 +244,6 @@ namespace TalreliaServicesStandIn
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class AttendanceStandIn : SubscriptionStandIn<IAttendanceServiceEvents>, IAttendanceSubscriptionStandIn
     {
-        private readonly List<Attendance> _attendance = new List<Attendance>();
-
         public void Subscribe(AttendanceServiceSubscriptionTopics topic, string subscriberName)
         {
             Subscribers.Subscribe(topic, subscriberName);
@@ -254,7 +252,7 @@ namespace TalreliaServicesStandIn
         public List<Attendance> GetAttendance(int sessionId)
         {
             // the stand-in records no check-ins
-            return _attendance;
+            return new List<Attendance>();
         }
     }
 

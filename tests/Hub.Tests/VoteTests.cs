@@ -26,14 +26,12 @@ namespace Hub.Tests
             Hub = new Talrelia.TalreliaHub.Hub(Address, "127.0.0.1:" + Station.Port);
             var clickController = (ClickController.ClickController)Field(Hub, "_clickController");
             typeof(ClickBase).GetField("Validated", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field(clickController, "_baseStn"), true);
-            var errs = new List<string>(); ((ClickBase)Field(clickController, "_baseStn")).OnError += (b, d) => { lock (errs) errs.Add(DateTime.Now.ToString("ss.fff") + " " + d); };
-            var t0 = DateTime.Now;
             var dongle = (ReceiverDongleLicense)Field(clickController, "_receiverDongleLicense");
             dongle.IsLicensed = true;
             dongle.MaxNumHandsets = 500;
             for (int i = 0; clickController.BaseStationStatus.Status != BaseStationStatus.StatusEnum.Connected; i++)
             {
-                if (i == 750) throw new TimeoutException("base station " + clickController.BaseStationStatus.Status + " start " + t0.ToString("ss.fff") + string.Join(";", errs));
+                if (i == 750) throw new TimeoutException("base station " + clickController.BaseStationStatus.Status);
                 Thread.Sleep(20);
             }
         }

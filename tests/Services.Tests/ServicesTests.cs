@@ -5,8 +5,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.Threading;
+using APIInterfaces;
+using ClickController;
 using SubscriptionServices;
 using Talrelia.Data;
 using Talrelia.Services;
@@ -25,19 +28,18 @@ namespace Services.Tests
         private readonly StandInHost _standIns;
         public readonly ServicesHost Services;
 
+        private static readonly string[] HostedServices = { "/WorkflowManagerService", "/MultipleChoiceVoteActionService", "/MailboxService", "/IdentifiedVoteService" };
+
         public ServicesFixture()
         {
             Assembly.Load("DongleLicensing");
             string services = FreeAddress(), standIns = FreeAddress();
             // the configuration's client endpoints point at the free ports
-            var map = new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
-            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            foreach (ChannelEndpointElement endpoint in ((ClientSection)config.GetSection("system.serviceModel/client")).Endpoints)
+            foreach (ChannelEndpointElement endpoint in ((ClientSection)ConfigurationManager.GetSection("system.serviceModel/client")).Endpoints)
             {
-                endpoint.Address = new Uri(endpoint.Address.ToString().Replace("net.tcp://127.0.0.1:8735", services).Replace("net.tcp://127.0.0.1:8740", standIns));
+                string path = endpoint.Address.AbsolutePath;
+                endpoint.Address = new Uri((HostedServices.Contains(path) ? services : standIns) + path);
             }
-            config.Save();
-            ConfigurationManager.RefreshSection("system.serviceModel/client");
 
             Hub = new Hub(HubAddress, "");
             _standIns = new StandInHost(standIns);
@@ -107,17 +109,47 @@ namespace Services.Tests
         }
 
         [Fact]
-        public void MailboxMessageToEveryoneReachesTheHubDisplayService()
+        public void MultipleChoiceVoteRunsOnTheHubAndItsResponsesAreSaved()
         {
-            using (var mailbox = new MailboxServiceSendOnlyProxy("MailboxServiceClient"))
+            // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
+            var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_fixture.Hub);
+            object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
+            object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
+            var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
+            status.Licenced = true;
+            status.LicensedDeviceLimit = 10;
+
+            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
+            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
+            using (var database = new DatabaseAccessServiceProxy("DatabaseAccessServiceClient"))
             {
-                // the mailbox joins the hub's display service once the workflow manager has named the hub
+                sessions.StartSession(2);
+                var question = new ChoiceQuestion { Name = "Lunch now?", MaxChoices = 1 };
+                question.Choices.Add(new ChoiceSet { Text = "Yes" });
+                question.Choices.Add(new ChoiceSet { Text = "No" });
+                vote.StartMultipleChoiceVote("Lunch", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
+
+                // keypad 5 presses 2, as the receiver reports it
+                object clickController = Field(typeof(Hub), "_clickController").GetValue(_fixture.Hub);
+                var keypads = (Delegate)Field(clickController.GetType(), "KeypadDataReceived").GetValue(clickController);
+                var press = new List<TalreliaClickKeypad> { new TalreliaClickKeypad { SerialNumber = "A1B2C3", KeypadId = 5, Response = "2" } };
                 Until(() =>
                 {
-                    mailbox.SendMessageToEveryone("Coffee at eleven", false);
-                    return mailbox.GetMessageSentToEveryone() == "Coffee at eleven";
+                    keypads.DynamicInvoke(clickController, new EventArgs<List<TalreliaClickKeypad>>(press));
+                    return database.GetPersonVoteResponses(2).Any();
                 });
+                vote.StopMultipleChoiceVote();
+
+                VoteResponse response = database.GetPersonVoteResponses(2).First();
+                Assert.Equal("2", response.Value);
+                Assert.Equal("A1B2C3", response.DeviceId);
+                Assert.NotEqual(0, response.PollId);
             }
+        }
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         internal static void Until(Func<bool> done)
