@@ -22,6 +22,7 @@ namespace Talrelia.Services
         private readonly object _lock = new object();
         private readonly List<KeyValuePair<Enum, string>> _topics = new List<KeyValuePair<Enum, string>>();
         private DuplexChannelFactory<TService> _factory;
+        private TCallback _callback;
         private TService _channel;
         private volatile bool _closed;
 
@@ -46,11 +47,13 @@ namespace Talrelia.Services
 
         protected void Initialize(TCallback callbackInstance, string endpointConfigurationName)
         {
+            _callback = callbackInstance;
             _factory = new DuplexChannelFactory<TService>(new InstanceContext(callbackInstance), endpointConfigurationName);
         }
 
         protected void Initialize(TCallback callbackInstance, string endpointConfigurationName, string remoteAddress)
         {
+            _callback = callbackInstance;
             _factory = new DuplexChannelFactory<TService>(new InstanceContext(callbackInstance), endpointConfigurationName, new EndpointAddress(remoteAddress));
         }
 
@@ -123,7 +126,8 @@ namespace Talrelia.Services
 
                 while (true)
                 {
-                    TService channel = _factory.CreateChannel();
+                    // an instance context ends with its channel: each new channel gets its own
+                    TService channel = _factory.CreateChannel(new InstanceContext(_callback));
                     try
                     {
                         ((ICommunicationObject)channel).Open();

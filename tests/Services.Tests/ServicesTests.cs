@@ -102,8 +102,10 @@ namespace Services.Tests
                 sessions.StartSession(1);
                 Until(() =>
                 {
-                    List<IdentifiedVote> votes = identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes;
-                    return votes != null && votes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 1) && votes.Any(v => v.LastName == "Birch" && v.HandsetIndexId == 2);
+                    // a new session gives a new, not yet started vote action
+                    IdentifiedVotesOfQuestion current = identifiedVotes.GetAllCurrentIdentifiedVotes();
+                    return current.VoteAction != null && current.VoteAction.ActionId == 0 && current.VoteActionStatus == VoteActionStatusFlags.ReadyToStart
+                        && current.IdentifiedVotes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 1) && current.IdentifiedVotes.Any(v => v.LastName == "Birch" && v.HandsetIndexId == 2);
                 });
             }
         }

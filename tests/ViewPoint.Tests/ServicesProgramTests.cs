@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Threading;
+using APIInterfaces;
+using ClickController;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Unity;
+using Talrelia.Services;
+using Talrelia.TalreliaHub;
+using Talrelia.ViewPoint;
+using Talrelia.ViewPoint.Data;
+using Talrelia.ViewPoint.DataServiceInterface;
+using TalreliaServicesHost;
+using TalreliaServicesStandIn;
+using Xunit;
+using Response = Talrelia.ViewPoint.Data.Response;
+
+namespace ViewPoint.Tests
+{
+    /// <summary>The hub, the stand-ins and the services program on free loopback ports.</summary>
+    public class ServicesProgram : IDisposable
+    {
+        public readonly Hub Hub;
+        private readonly StandInHost _standIns;
+        private readonly ServicesHost _services;
+
+        private static readonly string[] HostedServices = { "/WorkflowManagerService", "/MultipleChoiceVoteActionService", "/MailboxService", "/IdentifiedVoteService" };
+
+        public ServicesProgram()
+        {
+            Assembly.Load("DongleLicensing");
+            string hub = FreeAddress() + "/TalreliaHub/", services = FreeAddress(), standIns = FreeAddress();
+            foreach (ChannelEndpointElement endpoint in ((ClientSection)ConfigurationManager.GetSection("system.serviceModel/client")).Endpoints)
+            {
+                string path = endpoint.Address.AbsolutePath;
+                endpoint.Address = new Uri((HostedServices.Contains(path) ? services : standIns) + path);
+            }
+
+            Hub = new Hub(hub, "");
+            _standIns = new StandInHost(standIns);
+            _services = new ServicesHost(services);
+            _services.ConnectToHubs(new List<string> { hub }).Wait();
+        }
+
+        private static string FreeAddress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "net.tcp://127.0.0.1:" + port;
+        }
+
+        public void Dispose()
+        {
+            _services.Dispose();
+            _standIns.Dispose();
+            Hub.Dispose();
+        }
+    }
+
+    public class ServicesProgramTests : IClassFixture<ServicesProgram>
+    {
+        private readonly ServicesProgram _program;
+
+        public ServicesProgramTests(ServicesProgram program)
+        {
+            _program = program;
+        }
+
+        [Fact]
+        public void LiveAdapterOpensAndStopsAMultipleChoiceVoteAndHandsOnTheResponses()
+        {
+            // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
+            var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_program.Hub);
+            object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
+            object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
+            var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
+            status.Licenced = true;
+            status.LicensedDeviceLimit = 10;
+
+            var events = new EventAggregator();
+            using (var proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(events), "MultipleChoiceVoteActionServiceClient"))
+            {
+                // the subscriptions of the proxy module (058)
+                foreach (var topic in new[] { MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStarted, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped,
+                    MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteResponsesReceived })
+                {
+                    proxy.Subscribe(topic, "MultipleChoiceVoteActionServiceProxyModule");
+                }
+                var container = new UnityContainer();
+                container.RegisterInstance(new ServiceStatusMonitor(events, proxy, null, null));
+                var adapter = new LiveServiceDataAdapter(container, events, null, proxy, null, null, null, null);
+                var question = new MultipleChoiceQuestion { Text = "Lunch now?", MaxNumResponses = 1 };
+                question.Choices.Add(new DiscreteChoice(1, "1", "Yes"));
+                question.Choices.Add(new DiscreteChoice(1, "2", "No"));
+                var opened = new ManualResetEventSlim();
+                var received = new ManualResetEventSlim();
+                List<Response> closed = null;
+                var stopped = new ManualResetEventSlim();
+                adapter.VoteOpened += opened.Set;
+                adapter.VoteResponseReceived += r => received.Set();
+                adapter.VoteClosed += r => { closed = r; stopped.Set(); };
+
+                adapter.PrepareVote(question);
+                adapter.RequestOpenVote(question, OptionalIdentityType.None);
+                Assert.True(opened.Wait(10000));
+
+                // keypad 5 presses 2, as the receiver reports it
+                object clickController = Field(typeof(Hub), "_clickController").GetValue(_program.Hub);
+                var keypads = (Delegate)Field(clickController.GetType(), "KeypadDataReceived").GetValue(clickController);
+                var press = new List<TalreliaClickKeypad> { new TalreliaClickKeypad { SerialNumber = "A1B2C3", KeypadId = 5, Response = "2" } };
+                for (int i = 0; !received.Wait(50); i++)
+                {
+                    Assert.True(i < 200);
+                    keypads.DynamicInvoke(clickController, new EventArgs<List<TalreliaClickKeypad>>(press));
+                }
+                adapter.RequestStopVote(question);
+                Assert.True(stopped.Wait(10000));
+
+                Response response = Assert.Single(closed);
+                Assert.Equal("A1B2C3", response.UID);
+                Assert.Equal("2", response.Value);
+                Assert.True(response.Valid);
+            }
+        }
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+    }
+}
