@@ -23,6 +23,8 @@ namespace Talrelia.Services
         private readonly List<KeyValuePair<Enum, string>> _topics = new List<KeyValuePair<Enum, string>>();
         private DuplexChannelFactory<TService> _factory;
         private TCallback _callback;
+        private string _endpointConfigurationName;
+        private EndpointAddress _remoteAddress;
         private TService _channel;
         private volatile bool _closed;
 
@@ -48,13 +50,22 @@ namespace Talrelia.Services
         protected void Initialize(TCallback callbackInstance, string endpointConfigurationName)
         {
             _callback = callbackInstance;
-            _factory = new DuplexChannelFactory<TService>(new InstanceContext(callbackInstance), endpointConfigurationName);
+            _endpointConfigurationName = endpointConfigurationName;
+            _factory = CreateFactory();
         }
 
         protected void Initialize(TCallback callbackInstance, string endpointConfigurationName, string remoteAddress)
         {
-            _callback = callbackInstance;
-            _factory = new DuplexChannelFactory<TService>(new InstanceContext(callbackInstance), endpointConfigurationName, new EndpointAddress(remoteAddress));
+            _remoteAddress = new EndpointAddress(remoteAddress);
+            Initialize(callbackInstance, endpointConfigurationName);
+        }
+
+        private DuplexChannelFactory<TService> CreateFactory()
+        {
+            InstanceContext callbackContext = new InstanceContext(_callback);
+            return _remoteAddress == null
+                ? new DuplexChannelFactory<TService>(callbackContext, _endpointConfigurationName)
+                : new DuplexChannelFactory<TService>(callbackContext, _endpointConfigurationName, _remoteAddress);
         }
 
         protected void Invoke(string operationName, params object[] args)
@@ -120,14 +131,16 @@ namespace Talrelia.Services
                 }
                 if (_channel != null)
                 {
+                    // the factory and callback context of a broken channel go with it: start afresh
                     ((ICommunicationObject)_channel).Abort();
                     _channel = null;
+                    _factory.Abort();
+                    _factory = CreateFactory();
                 }
 
                 while (true)
                 {
-                    // an instance context ends with its channel: each new channel gets its own
-                    TService channel = _factory.CreateChannel(new InstanceContext(_callback));
+                    TService channel = _factory.CreateChannel();
                     try
                     {
                         ((ICommunicationObject)channel).Open();
@@ -144,6 +157,8 @@ namespace Talrelia.Services
                     catch (Exception exception) when (exception is CommunicationException || exception is TimeoutException)
                     {
                         ((ICommunicationObject)channel).Abort();
+                        _factory.Abort();
+                        _factory = CreateFactory();
                         if (!RetryOpen || _closed)
                         {
                             throw;

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using Talrelia.TalreliaHub;
 using System.Threading;
 using System.Threading.Tasks;
 using Talrelia.Services;
+using Talrelia.TalreliaHub;
 
 namespace TalreliaServicesHost
 {

@@ -21,7 +21,6 @@ namespace ViewPointHostExample
             var application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
 
             IUnityContainer container = new UnityContainer();
-            container.RegisterInstance(container);
             container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
             // resolved by VoteController and by LiveServiceDataAdapter: one monitor
             container.RegisterType<ServiceStatusMonitor>(new ContainerControlledLifetimeManager());

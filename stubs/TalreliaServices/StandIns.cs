@@ -19,6 +19,7 @@ namespace TalreliaServicesStandIn
         [OperationContract] List<ChoiceSet> GetChoiceSetsForQuestion(int questionId);
         [OperationContract] VoteAction SaveVoteAction(VoteAction voteAction);
         [OperationContract] Poll SavePoll(Poll poll);
+        [OperationContract] int SavePollRound(PollRound pollRound);
         [OperationContract] List<VoteResponse> SaveVoteResponses(List<VoteResponse> responses);
         [OperationContract] List<VoteResponse> GetPersonVoteResponses(int sessionId);
     }
@@ -93,6 +94,7 @@ namespace TalreliaServicesStandIn
         private readonly List<Question> _questions = new List<Question>();
         private readonly List<VoteAction> _voteActions = new List<VoteAction>();
         private readonly List<Poll> _polls = new List<Poll>();
+        private readonly List<PollRound> _pollRounds = new List<PollRound>();
         private readonly List<VoteResponse> _responses = new List<VoteResponse>();
 
         public Question GetQuestion(int questionId)
@@ -142,6 +144,17 @@ namespace TalreliaServicesStandIn
             _polls.RemoveAll(p => p.PollId == poll.PollId);
             _polls.Add(poll);
             return poll;
+        }
+
+        public int SavePollRound(PollRound pollRound)
+        {
+            if (pollRound.PollRoundId == 0)
+            {
+                pollRound.PollRoundId = _pollRounds.Count + 1;
+            }
+            _pollRounds.RemoveAll(r => r.PollRoundId == pollRound.PollRoundId);
+            _pollRounds.Add(pollRound);
+            return pollRound.PollRoundId;
         }
 
         public List<VoteResponse> SaveVoteResponses(List<VoteResponse> responses)

@@ -87,8 +87,10 @@ namespace ViewPoint.Tests
             status.LicensedDeviceLimit = 10;
 
             var events = new EventAggregator();
+            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
             using (var proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(events), "MultipleChoiceVoteActionServiceClient"))
             {
+                sessions.StartSession(1);
                 // the subscriptions of the proxy module (058)
                 foreach (var topic in new[] { MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStarted, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped,
                     MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteResponsesReceived })

@@ -1,37 +1,33 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
-using System.Threading;
 using APIInterfaces;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
 using Talrelia.Data;
 using Talrelia.Modules;
 using Talrelia.Services;
 using Talrelia.ViewPoint;
-using Talrelia.ViewPoint.Data;
-using Talrelia.ViewPoint.DataServiceInterface;
 using Xunit;
-using Response = Talrelia.ViewPoint.Data.Response;
 
 namespace ViewPoint.Tests
 {
     /// <summary>
-    /// The live adapter and the status monitor over the MultipleChoiceVoteAction contract on loopback: a minimal service
-    /// of the contract in the test, the product's proxy (068) as the client.
+    /// The status monitor over the MultipleChoiceVoteAction contract on loopback: a minimal service of the contract in the
+    /// test (the services program changes a hub's status only on the hub's base station events), the proxy (068) as client.
     /// </summary>
-    public class LiveServiceTests : IDisposable
+    public class ServiceStatusMonitorTests : IDisposable
     {
         private readonly MultipleChoiceVoteService _service = new MultipleChoiceVoteService();
         private readonly ServiceHost _host;
         private readonly MultipleChoiceVoteActionServiceProxy _proxy;
         private readonly EventAggregator _events = new EventAggregator();
 
-        public LiveServiceTests()
+        public ServiceStatusMonitorTests()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -41,52 +37,15 @@ namespace ViewPoint.Tests
             _host.AddServiceEndpoint(typeof(IMultipleChoiceVoteActionSubscriptionService), new NetTcpBinding(SecurityMode.None), address + "/MultipleChoiceVoteActionService");
             _host.Open();
 
-            // the subscriptions of the proxy module (058)
+            // as the proxy module (058) subscribes
             _proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(_events), "MultipleChoiceVoteActionServiceClient", address);
-            foreach (var topic in new[] { MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStarted, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped,
-                MultipleChoiceVoteActionServiceSubscriptionTopics.ServiceStatus, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteResponsesReceived })
-            {
-                _proxy.Subscribe(topic, "MultipleChoiceVoteActionServiceProxyModule");
-            }
+            _proxy.Subscribe(MultipleChoiceVoteActionServiceSubscriptionTopics.ServiceStatus, "MultipleChoiceVoteActionServiceProxyModule");
         }
 
         public void Dispose()
         {
             _proxy.Dispose();
             _host.Abort();
-        }
-
-        [Fact]
-        public void LiveAdapterOpensAndStopsAMultipleChoiceVoteAndHandsOnTheResponses()
-        {
-            var container = new UnityContainer();
-            container.RegisterInstance(new ServiceStatusMonitor(_events, _proxy, null, null));
-            var adapter = new LiveServiceDataAdapter(container, _events, null, _proxy, null, null, null, null);
-            var question = new MultipleChoiceQuestion { Text = "Which colour?", MaxNumResponses = 1 };
-            question.Choices.Add(new DiscreteChoice(1, "1", "Red"));
-            question.Choices.Add(new DiscreteChoice(1, "2", "Green"));
-            var opened = new ManualResetEventSlim();
-            var received = new ManualResetEventSlim();
-            List<Response> closed = null;
-            var stopped = new ManualResetEventSlim();
-            adapter.VoteOpened += opened.Set;
-            adapter.VoteResponseReceived += r => received.Set();
-            adapter.VoteClosed += r => { closed = r; stopped.Set(); };
-
-            adapter.PrepareVote(question);
-            adapter.RequestOpenVote(question, OptionalIdentityType.Anonymous);
-            Assert.True(opened.Wait(5000));
-            _service.Respond("keypad 7", "2");
-            Assert.True(received.Wait(5000));
-            adapter.RequestStopVote(question);
-            Assert.True(stopped.Wait(5000));
-
-            Assert.Equal("Which colour?", _service.StartedName);
-            Assert.Equal(2, ((ChoiceQuestion)_service.Question).Choices.Count);
-            Response response = Assert.Single(closed);
-            Assert.Equal("keypad 7", response.UID);
-            Assert.Equal("2", response.Value);
-            Assert.True(response.Valid);
         }
 
         [Fact]
@@ -98,13 +57,13 @@ namespace ViewPoint.Tests
             numericHub.AccessPoints.Add(new NumericVotingHubFeatureStatus.AccessPointStatus { Identifier = "AP 1", TotalAttachedDevices = 3 });
             numericStatus.HubFeatureStatuses.Add(numericHub);
             var monitor = new ServiceStatusMonitor(_events, _proxy, StatusOnly<INumericVoteActionService>.Answering(numericStatus), null);
-            var reported = new BlockingQueue<ServiceStatus>();
+            var reported = new BlockingCollection<ServiceStatus>();
             monitor.ServiceStatusChangedEvent += reported.Add;
 
             _events.GetEvent<MeetingConnectedEvent>().Publish(new MeetingConnectedData());
-            Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, reported.Take().OverallStatus);
+            Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, Next(reported).OverallStatus);
             _service.ChangeStatus(McStatus(HubFeatureAvailabilityState.Closed));
-            Assert.Equal(ServiceStatus.ServiceStatusEnum.NoHubs, reported.Take().OverallStatus);
+            Assert.Equal(ServiceStatus.ServiceStatusEnum.NoHubs, Next(reported).OverallStatus);
         }
 
         private static MultipleChoiceVoteActionServiceStatus McStatus(HubFeatureAvailabilityState state)
@@ -116,21 +75,11 @@ namespace ViewPoint.Tests
             return status;
         }
 
-        private class BlockingQueue<T>
+        private static ServiceStatus Next(BlockingCollection<ServiceStatus> reported)
         {
-            private readonly System.Collections.Concurrent.BlockingCollection<T> _items = new System.Collections.Concurrent.BlockingCollection<T>();
-
-            public void Add(T item)
-            {
-                _items.Add(item);
-            }
-
-            public T Take()
-            {
-                T item;
-                Assert.True(_items.TryTake(out item, 5000));
-                return item;
-            }
+            ServiceStatus status;
+            Assert.True(reported.TryTake(out status, 5000));
+            return status;
         }
     }
 
@@ -160,43 +109,17 @@ namespace ViewPoint.Tests
         public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName) { }
     }
 
-    /// <summary>A minimal MultipleChoiceVoteAction service: one client, one vote at a time.</summary>
+    /// <summary>A minimal MultipleChoiceVoteAction service: its status, to one client.</summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class MultipleChoiceVoteService : IMultipleChoiceVoteActionSubscriptionService
     {
         private IMultipleChoiceVoteActionServiceEvents _client;
-        private VoteAction _action;
 
-        public Talrelia.Data.Question Question { get; private set; }
-        public string StartedName { get; private set; }
         public MultipleChoiceVoteActionServiceStatus Status { get; set; }
 
         public void Subscribe(MultipleChoiceVoteActionServiceSubscriptionTopics topic, string subscriberName)
         {
             _client = OperationContext.Current.GetCallbackChannel<IMultipleChoiceVoteActionServiceEvents>();
-        }
-
-        public int SubmitQuestion(Talrelia.Data.Question q)
-        {
-            Question = q;
-            return q.QuestionId = 41;
-        }
-
-        public void StartMultipleChoiceVote(string voteActionName, int questionId, int? pollRoundId, OptionalIdentityType requiredIdentityOption, Dictionary<string, MultiChoiceDeviceOptionFlags> perDeviceOverrideFlags)
-        {
-            StartedName = voteActionName;
-            _action = new VoteAction { ActionId = 7, Question = Question };
-            _client.MultipleChoiceVoteStarted(_action, null);
-        }
-
-        public void Respond(string deviceId, string value)
-        {
-            _client.MultipleChoiceVoteResponsesReceived(_action.ActionId, new List<VoteResponse> { new VoteResponse { DeviceId = deviceId, Value = value, IsValidResponse = true } });
-        }
-
-        public void StopMultipleChoiceVote()
-        {
-            _client.MultipleChoiceVoteStopped(_action.ActionId);
         }
 
         public void ChangeStatus(MultipleChoiceVoteActionServiceStatus status)
@@ -207,6 +130,9 @@ namespace ViewPoint.Tests
         public MultipleChoiceVoteActionServiceStatus GetServiceStatus() { return Status; }
         public bool AmISubscribed() { return _client != null; }
         public void UnsubscribeFromAllTopics() { _client = null; }
+        public int SubmitQuestion(Talrelia.Data.Question q) { throw new NotSupportedException(); }
+        public void StartMultipleChoiceVote(string voteActionName, int questionId, int? pollRoundId, OptionalIdentityType requiredIdentityOption, Dictionary<string, MultiChoiceDeviceOptionFlags> perDeviceOverrideFlags) { throw new NotSupportedException(); }
+        public void StopMultipleChoiceVote() { throw new NotSupportedException(); }
         public VoteAction GetCurrentMultipleChoiceVoteAction() { throw new NotSupportedException(); }
         public Talrelia.Data.Question GetCurrentMultipleChoiceVoteQuestion() { throw new NotSupportedException(); }
         public MultipleChoiceVoteQuestionStatusFlags GetCurrentMultipleChoiceVoteQuestionStatus() { throw new NotSupportedException(); }
