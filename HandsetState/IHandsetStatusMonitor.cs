@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using APIInterfaces;
 
 namespace HandsetState
@@ -7,6 +8,9 @@ namespace HandsetState
     {
         /// <summary>Throws HandsetNotFoundException when no handset has the identity.</summary>
         uint LookupHandsetAddressFromIdentity(IIdentity identity);
+
+        /// <summary>An identity for each handset heard.</summary>
+        List<IIdentity> GetHandsetIdentities();
     }
 
     public class HandsetNotFoundException : Exception

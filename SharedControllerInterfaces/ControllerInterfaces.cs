@@ -101,5 +101,7 @@ namespace SharedControllerInterfaces
         APIMethodInvocationResult DisplayMessage(IIdentity identityToRouteTo, string message, bool userCloseable, byte timeout);
 
         APIMethodInvocationResult DisplayIdentity(IIdentity identityToRouteTo, FixedIdentityType identityToDisplay, bool userCloseable, byte timeout);
+
+        APIMethodInvocationResult DisplayMessages(List<APIInterfaces.Display.MessageInformation> messages);
     }
 }

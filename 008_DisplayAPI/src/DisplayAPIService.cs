@@ -138,6 +138,14 @@ namespace DisplayAPI
             return _displayController.DisplayIdentity(identityToRouteTo, identityToDisplay, userCloseable, timeout);
         }
 
+        /// <summary>
+        /// Displays each message on the handset it is routed to, or on every handset for DeviceIdentity("")
+        /// </summary>
+        public APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages)
+        {
+            return _displayController.DisplayMessages(messages);
+        }
+
         #endregion Display
 
         #endregion Interface Implementations

@@ -3,6 +3,7 @@ using Connector.RadioMessaging;
 using ConnectorMessaging;
 using HandsetState;
 using APIInterfaces;
+using APIInterfaces.Display;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -159,6 +160,27 @@ namespace DisplayController
             {
                 return new APIMethodInvocationResult(APIMethodInvocationResultType.Error);
             }
+        }
+
+        public APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages)
+        {
+            var result = new APIMethodInvocationResult(APIMethodInvocationResultType.DeviceNotFound);
+            foreach (MessageInformation information in messages)
+            {
+                // The empty DeviceIdentity stands for every handset. The message stays until the user closes it.
+                var device = information.IdentityToRouteTo as DeviceIdentity;
+                List<IIdentity> identities = (device != null && device.DeviceId == string.Empty) ?
+                    _handsetStatusMonitor.GetHandsetIdentities() : new List<IIdentity> { information.IdentityToRouteTo };
+                foreach (IIdentity identity in identities)
+                {
+                    APIMethodInvocationResult sent = DisplayMessage(identity, information.Message, true, 0);
+                    if (result.Result != APIMethodInvocationResultType.Success)
+                    {
+                        result = sent;
+                    }
+                }
+            }
+            return result;
         }
 
         public FeatureStatus GetFeatureStatus()

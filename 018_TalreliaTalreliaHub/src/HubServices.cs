@@ -80,6 +80,14 @@ namespace Talrelia.TalreliaHub
             throw new HandsetNotFoundException();
         }
 
+        public List<IIdentity> GetHandsetIdentities()
+        {
+            lock (_handsets)
+            {
+                return _handsets.Select(a => (IIdentity)new DeviceIdentity(a.ToString("X"))).ToList();
+            }
+        }
+
         private void OnConnectionListChanged(string connectionManagerName, List<BasestationConnectionInfo> connections)
         {
             List<uint> now = connections.Select(c => c.BasestationUID).ToList();

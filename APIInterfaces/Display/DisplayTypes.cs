@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using SubscriptionServices;
@@ -5,6 +6,10 @@ using SubscriptionServices;
 namespace APIInterfaces.Display
 {
     [DataContract]
+    [KnownType(typeof(IndexIdentity))]
+    [KnownType(typeof(SmartcardIdentity))]
+    [KnownType(typeof(DeviceIdentity))]
+    [KnownType(typeof(UsernamePasswordIdentity))]
     public class MessageInformation
     {
         [DataMember] public IIdentity IdentityToRouteTo { get; set; }
@@ -30,6 +35,10 @@ namespace APIInterfaces.Display
 
         [OperationContract]
         APIMethodInvocationResult DisplayIdentity(IIdentity identityToRouteTo, FixedIdentityType identityToDisplay, bool userCloseable, byte timeout);
+
+        /// <summary>A message to DeviceIdentity("") goes to every handset.</summary>
+        [OperationContract]
+        APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages);
     }
 
     /// <summary>Served at &lt;hub&gt;display.</summary>

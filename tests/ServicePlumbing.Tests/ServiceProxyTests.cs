@@ -82,6 +82,8 @@ namespace ServicePlumbing.Tests
                 var listener = new MailboxListener();
                 using (var proxy = new MailboxServiceProxy(listener, "MailboxServiceClient", address))
                 {
+                    // a request before the one-way one: Mono loses a request racing the first one to a singleton
+                    Assert.Null(proxy.GetMessageSentToEveryone());
                     proxy.Subscribe(MailBoxServiceSubscriptionTopics.ServiceAvailabilityAndConfiguration, "test");
                     proxy.SendMessageToEveryone("hello", false);
 

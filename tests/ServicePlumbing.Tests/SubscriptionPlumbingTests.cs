@@ -76,7 +76,7 @@ namespace ServicePlumbing.Tests
     public class SubscriptionPlumbingTests : IDisposable
     {
         private readonly string _address = Loopback.FreeAddress();
-        private readonly ServiceHost _host;
+        private ServiceHost _host;
 
         public SubscriptionPlumbingTests()
         {
@@ -147,6 +147,35 @@ namespace ServicePlumbing.Tests
 
                 Assert.Equal("status", first.Next());
                 Assert.Equal("status", second.Next());
+            }
+        }
+
+        [Fact]
+        public void TopicsAreSubscribedAgainOnTheNextChannelAfterTheChannelBreaks()
+        {
+            var listener = new Listener();
+            using (var subscriber = new TestServiceProxy(listener, _address))
+            {
+                subscriber.Subscribe(TestTopics.First, "subscriber");
+                Assert.True(subscriber.AmISubscribed());
+
+                _host.Abort();
+                _host = Loopback.Host<ITestSubscriptionService>(new TestService(), _address + "/TestService");
+                new TestServiceProxy(new Listener(), _address).Echo("");
+                try
+                {
+                    subscriber.Echo("on the broken channel");
+                }
+                catch (TimeoutException)
+                {
+                }
+                catch (CommunicationException)
+                {
+                }
+                Assert.Equal("renewed", subscriber.Echo("renewed"));
+                new TestServiceProxy(new Listener(), _address).Publish(TestTopics.First, "again");
+
+                Assert.Equal("again", listener.Next());
             }
         }
 

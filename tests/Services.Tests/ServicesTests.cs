@@ -64,7 +64,7 @@ namespace Services.Tests
         }
     }
 
-    public class ServicesTests : IClassFixture<ServicesFixture>
+    public partial class ServicesTests : IClassFixture<ServicesFixture>
     {
         private readonly ServicesFixture _fixture;
 
