@@ -225,11 +225,7 @@ namespace Talrelia.Services
         public void Close()
         {
             _closed = true;
-            TService channel;
-            lock (_lock)
-            {
-                channel = _channel;
-            }
+            TService channel = _channel;
             // the close handshake of a duplex session can stall until its timeout (seen under Mono): the caller does not wait for it
             Task.Run(() =>
             {

@@ -1,6 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using Xunit;
+
+// the WCF of Mono loses requests that race each other on a fresh host: one test at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ServicePlumbing.Tests
 {
@@ -18,7 +22,7 @@ namespace ServicePlumbing.Tests
         public static ServiceHost Host<TContract>(object service, string address)
         {
             var host = new ServiceHost(service);
-            host.AddServiceEndpoint(typeof(TContract), new NetTcpBinding(SecurityMode.None), address);
+            host.AddServiceEndpoint(typeof(TContract), new NetTcpBinding(SecurityMode.None) { SendTimeout = System.TimeSpan.FromSeconds(3) }, address);
             host.Open();
             return host;
         }

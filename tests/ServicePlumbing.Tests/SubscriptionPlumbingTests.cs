@@ -52,7 +52,7 @@ namespace ServicePlumbing.Tests
 
     public class TestServiceProxy : SubscriptionServiceProxyBase<ITestSubscriptionService, ITestServiceEvents>
     {
-        public TestServiceProxy(ITestServiceEvents callback, string address) : base(callback, "TestServiceClient", address + "/TestService") { }
+        public TestServiceProxy(ITestServiceEvents callback, string address) : base(callback, "TestServiceClient", address + "/TestService") { RetryOpen = false; }
         public void Subscribe(TestTopics topic, string subscriberName) { base.Subscribe(topic, subscriberName); }
         public string Echo(string text) { return Invoke<string>("Echo", text); }
         public void Publish(TestTopics topic, string message) { Invoke("Publish", topic, message); }

@@ -30,32 +30,31 @@ namespace Services.Tests
                 var satellites = (SatelliteConnections)_fixture.Hub.Satellites;
                 Type connectionType = typeof(SatelliteConnections).Assembly.GetType("SatelliteConnectionManager.SatelliteConnection");
                 object connection = Activator.CreateInstance(connectionType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { uri, satellites }, null);
-                ((IDictionary)Field(typeof(SatelliteConnections), "_connections").GetValue(satellites)).Add(uri, connection);
-
-                // the handset is heard through the satellite's basestation
-                satellite.SendToHub(0x20, new byte[] { 0, 0x12, 0x34, 0x56, 0, 0, 9, 1, 1 });
-                var proxies = (IDictionary)_fixture.Services.Mailbox.GetType().BaseType.GetField("_proxies", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).GetValue(_fixture.Services.Mailbox);
-                Console.Error.WriteLine("DBG proxies " + proxies.Count);
-                var hosts = (List<System.ServiceModel.ServiceHost>)typeof(Talrelia.TalreliaHub.Hub).GetField("_hosts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_fixture.Hub);
-                var display = hosts.Select(h => h.SingletonInstance).OfType<APIInterfaces.Display.IDisplay>().Single();
-                System.Threading.Thread.Sleep(1000);
-                Console.Error.WriteLine("DBG direct " + display.DisplayMessages(new List<APIInterfaces.Display.MessageInformation> { new APIInterfaces.Display.MessageInformation { IdentityToRouteTo = new APIInterfaces.DeviceIdentity(""), Message = "x" } }).Result);
-                foreach (DictionaryEntry e in proxies) { try { Console.Error.WriteLine("DBG via proxy " + ((DisplayStateProxy)e.Value).DisplayMessages(new List<APIInterfaces.Display.MessageInformation> { new APIInterfaces.Display.MessageInformation { IdentityToRouteTo = new APIInterfaces.DeviceIdentity(""), Message = "x" } }).Result); } catch (Exception ex) { Console.Error.WriteLine("DBG " + ex); } }
-                _fixture.Services.Mailbox.SendMessageToEveryone("direct", false);
-                Console.Error.WriteLine("DBG mailbox direct: " + _fixture.Services.Mailbox.GetMessageSentToEveryone());
-                var sw = System.Diagnostics.Stopwatch.StartNew();
-                try { mailbox.SendMessageToEveryone("Lunch is served", false); Console.Error.WriteLine("DBG via wcf: " + mailbox.GetMessageSentToEveryone() + " " + sw.ElapsedMilliseconds); } catch (Exception ex) { Console.Error.WriteLine("DBG wcf " + sw.ElapsedMilliseconds + ex); }
-                Until(() =>
+                var connections = (IDictionary)Field(typeof(SatelliteConnections), "_connections").GetValue(satellites);
+                connections.Add(uri, connection);
+                try
                 {
-                    mailbox.SendMessageToEveryone("Lunch is served", false);
-                    return mailbox.GetMessageSentToEveryone() == "Lunch is served";
-                });
 
-                Until(() => { lock (satellite.Received) return satellite.Received.Any(m => m[6] == (byte)BasestationFeature.Display); });
-                byte[] message;
-                lock (satellite.Received) message = satellite.Received.First(m => m[6] == (byte)BasestationFeature.Display);
-                Assert.Equal(0x123456u, MessageHelpers.ExtractMessageAddress(message));
-                Assert.Equal("Lunch is served", SerializeHelpers.ReadString(message, 13));
+                    // the handset is heard through the satellite's basestation
+                    satellite.SendToHub(0x20, new byte[] { 0, 0x12, 0x34, 0x56, 0, 0, 9, 1, 1 });
+                    Until(() =>
+                    {
+                        mailbox.SendMessageToEveryone("Lunch is served", false);
+                        return mailbox.GetMessageSentToEveryone() == "Lunch is served";
+                    });
+
+                    Until(() =>
+                    {
+                        lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
+                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && SerializeHelpers.ReadString(m, 13) == "Lunch is served");
+                    });
+                }
+                finally
+                {
+                    // the other tests share the hub: leave it without the satellite
+                    connections.Remove(uri);
+                    ((IDisposable)connection).Dispose();
+                }
             }
         }
     }

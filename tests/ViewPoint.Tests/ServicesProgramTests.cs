@@ -78,6 +78,15 @@ namespace ViewPoint.Tests
         [Fact]
         public void LiveAdapterOpensAndStopsAMultipleChoiceVoteAndHandsOnTheResponses()
         {
+            // the hub has reported its receiver's licence (its first receiver probe, a few seconds after start), which would overwrite a state set before
+            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
+            {
+                for (int i = 0; !vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null); i++)
+                {
+                    Assert.True(i < 200);
+                    Thread.Sleep(50);
+                }
+            }
             // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
             var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_program.Hub);
             object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
