@@ -49,7 +49,7 @@ namespace Talrelia.Modules
 
         public void MessageSentToEveryoneChanged(string message)
         {
-            _dispatcher.BeginInvoke(
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal,
             new Action(() =>
                     {
                         _eventAggregator.GetEvent<MessageSentToEveryoneChangedEvent>().Publish(message);
@@ -67,7 +67,7 @@ namespace Talrelia.Modules
         }
         public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName)
         {
-            _dispatcher.BeginInvoke(
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal,
             new Action(() =>
                     {
                         _eventAggregator.GetEvent<ServicesOpenedEvent>().Publish(null);

@@ -132,24 +132,24 @@ namespace Talrelia.Modules
 
         public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<ServicesOpenedEvent>().Publish(null)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<ServicesOpenedEvent>().Publish(null)));
         }
 
         public void ServiceStatusChanged(MultipleChoiceVoteActionServiceStatus status)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteActionServiceEnabledChangedEvent>().Publish(status)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteActionServiceEnabledChangedEvent>().Publish(status)));
         }
 
         public void MultipleChoiceVoteActionNameUpdated(string voteActionName)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteActionNameUpdatedEvent>().Publish(voteActionName)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteActionNameUpdatedEvent>().Publish(voteActionName)));
         }
         
 
         public void MultipleChoiceVoteStarted(VoteAction action, Poll poll)
         {
             Log.Verbose("Dispatcher Start MultipleChoiceVoteActionServiceProxyModule.MultipleChoiceVoteStarted");
-			_dispatcher.BeginInvoke(new Action(() => {
+			_dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
 				Log.Verbose("Dispatcher IN MultipleChoiceVoteActionServiceProxyModule.MultipleChoiceVoteStarted");
 				
 				_eventAggregator.GetEvent<MultipleChoiceVoteStartedEvent>().Publish(action);
@@ -161,33 +161,33 @@ namespace Talrelia.Modules
 
         public void MultipleChoiceVoteStopped(int actionId)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteStoppedEvent>().Publish(actionId)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteStoppedEvent>().Publish(actionId)));
         }
 
         public void MultipleChoiceVoteCancelled(int actionId)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteCancelledEvent>().Publish(actionId)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteCancelledEvent>().Publish(actionId)));
         }
 
         public void MultipleChoiceVoteFailed(int actionId, MultipleChoiceVoteFailedReason reason)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteFailedEvent>().Publish(new MultipleChoiceVoteFailedEventPayload {ActionId = actionId, Reason = reason })));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteFailedEvent>().Publish(new MultipleChoiceVoteFailedEventPayload {ActionId = actionId, Reason = reason })));
         }
 
         public void MultipleChoiceVoteResponsesReceived(int actionId, List<VoteResponse> voteResponses)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteResponseReceivedEvent>().Publish(new MultipleChoiceVoteResponseReceivedPayload { ActionID = actionId, Responses = voteResponses })));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteResponseReceivedEvent>().Publish(new MultipleChoiceVoteResponseReceivedPayload { ActionID = actionId, Responses = voteResponses })));
         }
 
         public void MultipleChoiceVoteQuestionSubmitted(Question question)
         {
-            _dispatcher.BeginInvoke(new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteQuestionSubmittedEvent>().Publish(question)));
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => _eventAggregator.GetEvent<MultipleChoiceVoteQuestionSubmittedEvent>().Publish(question)));
         }
 
         public void MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags newStatus)
         {
         	Log.Verbose("Dispatcher Start MultipleChoiceVoteActionServiceProxyModule.MultipleChoiceVoteQuestionStatusChanged");
-			_dispatcher.BeginInvoke(new Action(() =>{
+			_dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>{
 				Log.Verbose("Dispatcher IN MultipleChoiceVoteActionServiceProxyModule.MultipleChoiceVoteQuestionStatusChanged");
 				
 				_eventAggregator.GetEvent<MultipleChoiceVoteQuestionStatusChangedEvent>().Publish(newStatus);

@@ -71,8 +71,27 @@ namespace TalreliaServicesStandIn
         [OperationContract(IsOneWay = true)] void Subscribe(AgendaServiceSubscriptionTopics topic, string subscriberName);
     }
 
+    [ServiceContract(Name = "IDatabaseManagerService")]
+    public interface IDatabaseManagerStandIn
+    {
+        [OperationContract] List<Database> GetDatabases();
+        [OperationContract] Database RestoreDatabase(string databaseName, bool openNow, string fileId);
+        [OperationContract] Database OpenDatabase(string connection);
+        [OperationContract] Database GetCurrentDatabase();
+        [OperationContract] Database GetDatabaseInfo(string databaseName);
+        [OperationContract] bool GetExclusiveAccess(Guid? g);
+        [OperationContract] void YieldExclusiveAccess(Guid? g);
+    }
+
+    [ServiceContract(Name = "IServiceStatus")]
+    public interface IServiceStatusStandIn
+    {
+        [OperationContract] ServiceInitialisationStatus GetServiceInitialisationStatus();
+        [OperationContract] Version GetServiceVersion();
+    }
+
     [ServiceContract(Name = "IDatabaseManagerSubscriptionService", CallbackContract = typeof(IDatabaseManagerServiceEvents))]
-    public interface IDatabaseManagerSubscriptionStandIn : ISubscriptionService
+    public interface IDatabaseManagerSubscriptionStandIn : IDatabaseManagerStandIn, ISubscriptionService, IServiceStatusStandIn
     {
         [OperationContract(IsOneWay = true)] void Subscribe(DatabaseManagerServiceSubscriptionTopics topic, string subscriberName);
     }
@@ -281,9 +300,65 @@ namespace TalreliaServicesStandIn
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class DatabaseManagerStandIn : SubscriptionStandIn<IDatabaseManagerServiceEvents>, IDatabaseManagerSubscriptionStandIn
     {
+        private readonly List<Database> _databases = new List<Database>();
+        private Database _currentDatabase;
+        private string _exclusiveSession;
+
         public void Subscribe(DatabaseManagerServiceSubscriptionTopics topic, string subscriberName)
         {
             Subscribers.Subscribe(topic, subscriberName);
+        }
+
+        public ServiceInitialisationStatus GetServiceInitialisationStatus() { return ServiceInitialisationStatus.Ready; }
+
+        public Version GetServiceVersion() { return new Version(ServicesInterfaceVersion.MajorVersion, 0); }
+
+        public List<Database> GetDatabases() { return _databases; }
+
+        public Database GetCurrentDatabase() { return _currentDatabase; }
+
+        public Database GetDatabaseInfo(string databaseName)
+        {
+            return _databases.FirstOrDefault(d => d.DatabaseName == databaseName) ?? new Database { DatabaseName = databaseName, Accessibility = DatabaseAccessibility.DoesNotExist };
+        }
+
+        public Database RestoreDatabase(string databaseName, bool openNow, string fileId)
+        {
+            // the stand-in keeps no backup files: every meeting it makes is blank
+            _databases.RemoveAll(d => d.DatabaseName == databaseName);
+            _databases.Add(new Database { DatabaseName = databaseName, Accessibility = DatabaseAccessibility.Ok });
+            return openNow ? OpenDatabase(databaseName) : GetDatabaseInfo(databaseName);
+        }
+
+        public Database OpenDatabase(string connection)
+        {
+            Database database = GetDatabaseInfo(connection);
+            if (database.Accessibility == DatabaseAccessibility.Ok)
+            {
+                _currentDatabase = database;
+                Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.DatabaseOpened(database));
+                Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.ServicesHaveOpenedMeetingSuccessfully(database));
+            }
+            return database;
+        }
+
+        public bool GetExclusiveAccess(Guid? g)
+        {
+            string session = OperationContext.Current.SessionId;
+            if (_exclusiveSession != null && _exclusiveSession != session)
+            {
+                return false;
+            }
+            _exclusiveSession = session;
+            return true;
+        }
+
+        public void YieldExclusiveAccess(Guid? g)
+        {
+            if (_exclusiveSession == OperationContext.Current.SessionId)
+            {
+                _exclusiveSession = null;
+            }
         }
     }
 }

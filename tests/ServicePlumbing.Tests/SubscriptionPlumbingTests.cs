@@ -123,6 +123,8 @@ namespace ServicePlumbing.Tests
                 stayingProxy.Subscribe(TestTopics.First, "staying");
                 leavingProxy.Subscribe(TestTopics.First, "leaving");
                 Assert.True(stayingProxy.AmISubscribed() && leavingProxy.AmISubscribed());
+                // opened before the close: Mono stalls a connection opened while another one closes
+                publisher.Echo("");
 
                 leavingProxy.Close();
                 publisher.Publish(TestTopics.First, "after close");

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.ServiceModel.Configuration;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using APIInterfaces;
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Modularity;
+using Microsoft.Practices.Unity;
+using Talrelia.Data;
+using Talrelia.Modules;
+using Talrelia.Modules.DatabaseManagerServiceProxyModule;
+using Talrelia.Services;
+using Xunit;
+
+namespace Services.Tests
+{
+    public partial class ServicesTests
+    {
+        [Fact]
+        public void VoteModuleStartsAMultipleChoiceVoteAndRelaysItsStart()
+        {
+            var container = new UnityContainer();
+            var vote = (MultipleChoiceVoteActionServiceProxyModule)Registered<IMultipleChoiceVoteActionService>(container, typeof(MultipleChoiceVoteActionServiceProxyModule), "MultipleChoiceVoteActionServiceClient");
+            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
+            {
+                var events = container.Resolve<IEventAggregator>();
+                // the hub has reported its receiver's licence (its first receiver probe), which would overwrite a state set before
+                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null));
+                // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
+                var hosts = (List<ServiceHost>)Field(typeof(Talrelia.TalreliaHub.Hub), "_hosts").GetValue(_fixture.Hub);
+                object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
+                object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
+                var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
+                status.Licenced = true;
+                status.LicensedDeviceLimit = 10;
+                VoteAction started = null;
+                events.GetEvent<MultipleChoiceVoteStartedEvent>().Subscribe(a => started = a);
+                sessions.StartSession(3);
+                var question = new ChoiceQuestion { Name = "Coffee?", MaxChoices = 1 };
+                question.Choices.Add(new ChoiceSet { Text = "Yes" });
+                Pump(() =>
+                {
+                    vote.StartMultipleChoiceVote("Coffee", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
+                    Until(() => started != null);
+                    vote.StopMultipleChoiceVote();
+                    vote.Dispose();
+                });
+
+                Assert.Equal("Coffee", started.Name);
+            }
+        }
+
+        [Fact]
+        public void MeetingManagerListsTheHostsMeetingsAndLooksUpTheOneToOpen()
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance<IMeetingMessageViewModel>(new MessagePanel());
+            var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule), "DatabaseManagerServiceClient");
+            databases.RestoreDatabase("Talrelia_Board", false);
+            Assert.Contains(databases.GetDatabases(), d => d.DatabaseName == "Talrelia_Board");
+
+            var helper = new DatabaseHelper(null, container, Dispatcher.CurrentDispatcher);
+            helper.ServerName = Host("DatabaseManagerServiceClient");
+            helper.DatabaseName = "Board";
+            Assert.Equal(DatabaseAccessibility.Ok, helper.GetDatabaseAccessibility());
+
+            // DatabaseHelper.Open reports through the WPF MeetingManagerViewModel: the open is asked as the module forwards it
+            Database opened = null;
+            container.Resolve<IEventAggregator>().GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened = d);
+            Pump(() =>
+            {
+                databases.OpenDatabase("Talrelia_Board");
+                Until(() => opened != null);
+                databases.Dispose();
+            });
+
+            Assert.Equal("Talrelia_Board", opened.DatabaseName);
+        }
+
+        /// <summary>The module's registered service, pointed at the host of the endpoint as the meeting manager does.</summary>
+        private static T Registered<T>(IUnityContainer container, Type moduleType, string endpointName)
+        {
+            var events = new EventAggregator();
+            container.RegisterInstance<IEventAggregator>(events);
+            ((IModule)Activator.CreateInstance(moduleType.Assembly.GetType(moduleType.Namespace + ".Module"), container)).Initialize();
+            T service = container.Resolve<T>();
+            events.GetEvent<EndpointAddressChangedEvent>().Publish(Host(endpointName));
+            return service;
+        }
+
+        private static string Host(string endpointName)
+        {
+            var client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
+            return client.Endpoints.Cast<ChannelEndpointElement>().Single(e => e.Name == endpointName).Address.Authority;
+        }
+
+        /// <summary>Runs the test thread's dispatcher, which the modules relay their callbacks on, while the work runs on another thread.</summary>
+        private static void Pump(Action work)
+        {
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            var frame = new DispatcherFrame();
+            Task task = Task.Run(work);
+            task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
+            Dispatcher.PushFrame(frame);
+            task.GetAwaiter().GetResult();
+        }
+
+        private class MessagePanel : IMeetingMessageViewModel
+        {
+            public IMeetingMessageView View { get { return null; } }
+            public bool IsShowingMessage { get; set; }
+            public string MessageText { get; set; }
+            public string Title { get; set; }
+            public MeetingMessageViewModel.MeetingMessageMode Mode { get; set; }
+            public bool Response { get; set; }
+        }
+    }
+}
