@@ -336,7 +336,7 @@ namespace TalreliaServicesStandIn
             if (database.Accessibility == DatabaseAccessibility.Ok)
             {
                 _currentDatabase = database;
-                Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.DatabaseOpened(database));
+                // the services' own open actions (DatabaseOpened) are not stood in for: the clients hear at once that the meeting is open
                 Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.ServicesHaveOpenedMeetingSuccessfully(database));
             }
             return database;

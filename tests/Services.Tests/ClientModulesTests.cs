@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.Collections.Generic;
@@ -29,15 +28,7 @@ namespace Services.Tests
             using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
             {
                 var events = container.Resolve<IEventAggregator>();
-                // the hub has reported its receiver's licence (its first receiver probe), which would overwrite a state set before
-                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null));
-                // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
-                var hosts = (List<ServiceHost>)Field(typeof(Talrelia.TalreliaHub.Hub), "_hosts").GetValue(_fixture.Hub);
-                object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
-                object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
-                var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
-                status.Licenced = true;
-                status.LicensedDeviceLimit = 10;
+                LicenseHubReceiver(vote.GetServiceStatus);
                 VoteAction started = null;
                 events.GetEvent<MultipleChoiceVoteStartedEvent>().Subscribe(a => started = a);
                 sessions.StartSession(3);

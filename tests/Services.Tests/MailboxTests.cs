@@ -8,6 +8,8 @@ using System.Reflection;
 using ConnectorMessaging;
 using Satellite;
 using SatelliteConnectionManager;
+using Microsoft.Practices.Unity;
+using Talrelia.Modules;
 using Talrelia.Services;
 using Xunit;
 
@@ -23,7 +25,7 @@ namespace Services.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             using (var satellite = new ConnectorSatellite(port, "Hall", new List<uint> { 0x20 }))
-            using (var mailbox = new MailboxServiceSendOnlyProxy("MailboxServiceClient"))
+            using (var mailbox = (MailboxServiceProxyModule)Registered<IMailboxService>(new UnityContainer(), typeof(MailboxServiceProxyModule), "MailboxServiceClient"))
             {
                 // Behind the satellite licence check: test code adds the connection ConnectToSatellites refuses without a dongle
                 var uri = new Uri(ConnectorSatellite.Address(port));

@@ -117,15 +117,7 @@ namespace Services.Tests
             using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
             using (var database = new DatabaseAccessServiceProxy("DatabaseAccessServiceClient"))
             {
-                // the hub has reported its receiver's licence (its first receiver probe, a few seconds after start), which would overwrite a state set before
-                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null));
-                // Behind the receiver licence check: test code sets the licensed state a licensed receiver reports
-                var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_fixture.Hub);
-                object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
-                object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
-                var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
-                status.Licenced = true;
-                status.LicensedDeviceLimit = 10;
+                LicenseHubReceiver(vote.GetServiceStatus);
                 sessions.StartSession(2);
                 var question = new ChoiceQuestion { Name = "Lunch now?", MaxChoices = 1 };
                 question.Choices.Add(new ChoiceSet { Text = "Yes" });
@@ -148,6 +140,21 @@ namespace Services.Tests
                 Assert.Equal("A1B2C3", response.DeviceId);
                 Assert.NotEqual(0, response.PollId);
             }
+        }
+
+        /// <summary>
+        /// Behind the receiver licence check: test code sets the licensed state a licensed receiver reports, once the hub has
+        /// reported its receiver's licence (its first receiver probe, a few seconds after start), which would overwrite it.
+        /// </summary>
+        private void LicenseHubReceiver(Func<MultipleChoiceVoteActionServiceStatus> serviceStatus)
+        {
+            Until(() => serviceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null));
+            var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_fixture.Hub);
+            object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
+            object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
+            var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
+            status.Licenced = true;
+            status.LicensedDeviceLimit = 10;
         }
 
         private static FieldInfo Field(Type type, string name)
