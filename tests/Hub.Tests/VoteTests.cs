@@ -9,6 +9,7 @@ using APIInterfaces.NumericVoting;
 using BaseStation;
 using ClickController;
 using VelleRa;
+using Driver.Tests;
 using Xunit;
 
 namespace Hub.Tests

@@ -19,58 +19,17 @@ using Talrelia.ViewPoint.Data;
 using Talrelia.ViewPoint.DataServiceInterface;
 using TalreliaServicesHost;
 using TalreliaServicesStandIn;
+using Services.Tests;
 using Xunit;
 using Response = Talrelia.ViewPoint.Data.Response;
 
 namespace ViewPoint.Tests
 {
-    /// <summary>The hub, the stand-ins and the services program on free loopback ports.</summary>
-    public class ServicesProgram : IDisposable
+    public class ServicesProgramTests : IClassFixture<ServicesFixture>
     {
-        public readonly Hub Hub;
-        private readonly StandInHost _standIns;
-        private readonly ServicesHost _services;
+        private readonly ServicesFixture _program;
 
-        private static readonly string[] HostedServices = { "/WorkflowManagerService", "/MultipleChoiceVoteActionService", "/MailboxService", "/IdentifiedVoteService" };
-
-        public ServicesProgram()
-        {
-            Assembly.Load("DongleLicensing");
-            string hub = FreeAddress() + "/TalreliaHub/", services = FreeAddress(), standIns = FreeAddress();
-            foreach (ChannelEndpointElement endpoint in ((ClientSection)ConfigurationManager.GetSection("system.serviceModel/client")).Endpoints)
-            {
-                string path = endpoint.Address.AbsolutePath;
-                endpoint.Address = new Uri((HostedServices.Contains(path) ? services : standIns) + path);
-            }
-
-            Hub = new Hub(hub, "");
-            _standIns = new StandInHost(standIns);
-            _services = new ServicesHost(services);
-            _services.ConnectToHubs(new List<string> { hub }).Wait();
-        }
-
-        private static string FreeAddress()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "net.tcp://127.0.0.1:" + port;
-        }
-
-        public void Dispose()
-        {
-            _services.Dispose();
-            _standIns.Dispose();
-            Hub.Dispose();
-        }
-    }
-
-    public class ServicesProgramTests : IClassFixture<ServicesProgram>
-    {
-        private readonly ServicesProgram _program;
-
-        public ServicesProgramTests(ServicesProgram program)
+        public ServicesProgramTests(ServicesFixture program)
         {
             _program = program;
         }
