@@ -1,7 +1,8 @@
-// Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance and PersonRegistration.
+// Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance, PersonRegistration and LiveDatabaseBackup.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using Talrelia.LiveDatabaseBackup.ServiceContract;
 using Talrelia.TalreliaHub;
 
 namespace TalreliaServicesStandIn
@@ -21,6 +22,8 @@ namespace TalreliaServicesStandIn
             Host(new AttendanceStandIn(), typeof(IAttendanceSubscriptionStandIn), baseAddress + "/AttendanceService");
             Host(new AgendaStandIn(), typeof(IAgendaSubscriptionStandIn), baseAddress + "/AgendaService");
             Host(new DatabaseManagerStandIn(), typeof(IDatabaseManagerSubscriptionStandIn), baseAddress + "/DatabaseManagerService");
+            LiveDatabaseBackupTypes.RegisterKnownTypes();
+            Host(new LiveDatabaseBackupStandIn(), typeof(ILiveDatabaseBackupService), baseAddress + "/LiveDatabaseBackupService");
         }
 
         private void Host(object service, Type contract, string address)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Talrelia.Data;
+using Talrelia.LiveDatabaseBackup.ServiceContract;
 using Talrelia.Services;
 
 namespace TalreliaServicesStandIn
@@ -359,6 +360,28 @@ namespace TalreliaServicesStandIn
             {
                 _exclusiveSession = null;
             }
+        }
+    }
+
+    /// <summary>
+    /// Live database backup: its licence is refused, so no mirror is ever set up.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public class LiveDatabaseBackupStandIn : ILiveDatabaseBackupService
+    {
+        public bool IsLicensed()
+        {
+            return false;
+        }
+
+        public void RequestLiveBackup(MirroringSession session)
+        {
+            OperationContext.Current.GetCallbackChannel<ILiveDatabaseBackupServiceEvents>().StartLiveBackupFailed("The live database backup service is not licensed");
+        }
+
+        public List<MirroringSession> GetMirroringSessions()
+        {
+            return new List<MirroringSession>();
         }
     }
 }

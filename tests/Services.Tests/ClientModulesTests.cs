@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using APIInterfaces;
@@ -14,6 +15,8 @@ using Talrelia.Data;
 using Talrelia.Modules;
 using Talrelia.Modules.DatabaseManagerServiceProxyModule;
 using Talrelia.Services;
+using LiveDatabaseBackup;
+using Talrelia.LiveDatabaseBackup.ServiceContract;
 using Xunit;
 
 namespace Services.Tests
@@ -82,6 +85,21 @@ namespace Services.Tests
             T service = container.Resolve<T>();
             events.GetEvent<EndpointAddressChangedEvent>().Publish(Host(endpointName));
             return service;
+        }
+
+        [Fact]
+        public void LiveBackupOfAMeetingIsRefusedWhileTheServiceIsUnlicensed()
+        {
+            LiveDatabaseBackupTypes.RegisterKnownTypes();
+            using (var plugin = new LiveDatabaseBackupPlugin())
+            {
+                var failed = new ManualResetEventSlim();
+                plugin.StartLiveBackupFailedEvent += reason => failed.Set();
+                plugin.SetEndpointAddress("net.tcp://" + Host("LiveDatabaseBackupServiceClient"));
+                Assert.Equal(LiveDatabaseBackupServiceState.Unlicensed, plugin.ServiceState);
+                plugin.RequestLiveBackup("MEETINGPC", "MIRRORPC", "MIRRORPC\\SQLEXPRESS", "Talrelia_Board");
+                Assert.True(failed.Wait(10000));
+            }
         }
 
         private static string Host(string endpointName)
