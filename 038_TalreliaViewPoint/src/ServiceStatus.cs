@@ -11,6 +11,7 @@ namespace Talrelia.ViewPoint
             NoHubs,
             NoLicensedHubs,
             NoAccessPoints,
+            PartiallyOperational,
             OK
         }
 

@@ -582,7 +582,7 @@ namespace Talrelia.ViewPoint
             // Remember current state and check on cancelling to stop overall service stalling
             if (_votePromptState != null && 
                 !_votePromptState.IsSimulated &&        
-                _activeServiceInterface.CurrentOverallServiceStatus == ServiceStatus.ServiceStatusEnum.NoLicensedHubs &&
+                _activeServiceInterface.CurrentOverallServiceStatus == ServiceStatus.ServiceStatusEnum.PartiallyOperational &&
                 _votePromptState.VoteState == VoteState.Opening)
             {
                 _votePromptState.VoteState = VoteState.Failing;
