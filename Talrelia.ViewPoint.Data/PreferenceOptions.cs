@@ -9,6 +9,8 @@ namespace Talrelia.ViewPoint.Data
         public bool AllowChoiceTextOnConnectors { get; set; } = true;
         public bool AllowQuestionTextOnConnectors { get; set; } = true;
         public bool RequireSmartcardForVoting { get; set; }
+        // off when the presenter ticks "do not show again" in the Presenter View warning
+        public bool WarnAgainstPresenterView { get; set; } = true;
         public VoteControlOptions VoteControlOpts { get; set; } = new VoteControlOptions();
     }
 }

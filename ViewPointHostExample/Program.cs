@@ -1,64 +1,61 @@
 using System;
-using System.Windows;
-using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
-using Talrelia.Modules;
-using Talrelia.Services;
+using System.Windows.Threading;
 using Talrelia.ViewPoint;
 using Talrelia.ViewPoint.Data;
 using Talrelia.ViewPoint.Utilities;
 
 namespace ViewPointHostExample
 {
-    // The host's part of ViewPoint (PowerPoint's in the product): the container, the proxy modules, a vote on a question.
+    // PowerPoint's part (the host of the ViewPoint add-in): it starts the add-in, starts a slide show in Presenter View and
+    // activates a vote on a slide's question once the add-in knows the voting hubs. Usage: ViewPointHostExample.exe [server]
     public static class Program
     {
         [STAThread]
-        public static void Main()
+        public static void Main(string[] args)
         {
-            // VoteController hands the adapters' events on through Application.Current.Dispatcher
-            var application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-
-            IUnityContainer container = new UnityContainer();
-            container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
-            // resolved by VoteController and by LiveServiceDataAdapter: one monitor
-            container.RegisterType<ServiceStatusMonitor>(new ContainerControlledLifetimeManager());
-
-            foreach (string module in new[] { "Talrelia.Modules.Module, Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule",
-                "Talrelia.Modules.Module, Talrelia.Modules.AgendaServiceProxyModule" })
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            using (var addIn = new GlobalState(args.Length > 0 ? args[0] : "localhost"))
             {
-                ((IModule)container.Resolve(Type.GetType(module, true))).Initialize();
+                bool shown = false;
+                addIn.StatusMonitor.ServiceStatusChangedEvent += status =>
+                {
+                    Console.WriteLine("services: " + status.OverallStatus);
+                    if (status.OverallStatus == ServiceStatus.ServiceStatusEnum.OK && !shown)
+                    {
+                        shown = true;
+                        // after the vote controller has heard of the live services
+                        dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => SlideShow(addIn, dispatcher)));
+                    }
+                };
+                addIn.Start();
+                Dispatcher.Run();
             }
-            // services no module registers (endpoints in App.config)
-            container.RegisterInstance<IAudienceDisplayService>(new AudienceDisplayServiceSendOnlyProxy("AudienceDisplayServiceClient"));
-            container.RegisterInstance<INumericVoteActionService>(new NumericVoteActionServiceSendOnlyProxy("NumericVoteActionServiceClient"));
-            container.RegisterInstance<ITextVoteActionService>(new TextVoteActionServiceSendOnlyProxy("TextVoteActionServiceClient"));
-            container.RegisterInstance<ISessionManagerService>(new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"));
-            container.RegisterInstance<IWorkflowManagerService>(new WorkflowManagerSendOnlyProxy("WorkflowManagerServiceClient"));
+        }
 
-            var voteController = new VoteController(container) { ServiceInterfaceMode = VoteController.ServiceMode.Live };
+        private static void SlideShow(GlobalState addIn, Dispatcher dispatcher)
+        {
+            VoteController voteController = addIn.VoteController;
+            // the add-in's slide code: the vote's chart slide
             voteController.DeleteDataCallback += () => { };
             voteController.UpdateNonPolledSlideCallback += () => { };
-            voteController.VoteResponsesReadyCallback += responses => Console.WriteLine(responses.Count + " responses");
-            voteController.VoteClosedCallback += application.Shutdown;
-            voteController.VoteCancelledCallback += application.Shutdown;
+            voteController.VoteResponsesReadyCallback += responses =>
+            {
+                Console.WriteLine(responses.Count + " responses");
+                addIn.SlideShowEnd();
+                dispatcher.InvokeShutdown();
+            };
+            voteController.VoteCancelledCallback += dispatcher.InvokeShutdown;
 
-            // the modules' proxies connect to the services program
-            container.Resolve<IEventAggregator>().GetEvent<EndpointAddressChangedEvent>().Publish("127.0.0.1:8735");
-
-            var question = new MultipleChoiceQuestion { Text = "Which colour?", MaxNumResponses = 1 };
+            if (!addIn.SlideShowBegin(true))
+            {
+                dispatcher.InvokeShutdown();
+                return;
+            }
+            var question = new MultipleChoiceQuestion { Text = "Which colour?", MaxNumResponses = 1, GUID = Guid.NewGuid() };
             question.Choices.Add(new DiscreteChoice(1, "1", "Red"));
             question.Choices.Add(new DiscreteChoice(1, "2", "Green"));
-            application.Startup += (sender, e) =>
-            {
-                voteController.InitialisePoll();
-                voteController.Activate(ViewPointAddInConstants.SlideType.PollOrMultichoice, false, true, question,
-                    new CountdownOptions { Length = 30 }, 0, 0);
-            };
-            application.Run();
-            voteController.FinalisePoll();
-            voteController.Dispose();
+            voteController.Activate(ViewPointAddInConstants.SlideType.PollOrMultichoice, false, true, question,
+                new CountdownOptions { Length = 30 }, 0, 0);
         }
     }
 }

@@ -20,6 +20,11 @@ namespace Talrelia.Services
             Initialize(this, endpointConfigurationName);
         }
 
+        public NumericVoteActionServiceSendOnlyProxy(string endpointConfigurationName, string remoteAddress)
+        {
+            Initialize(this, endpointConfigurationName, remoteAddress + "/NumericVoteActionService");
+        }
+
         #region Implementation of IServiceStatusEvents
 
         public void ServiceStatusChanged(NumericVoteActionServiceStatus status)

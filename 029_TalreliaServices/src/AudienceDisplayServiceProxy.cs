@@ -262,6 +262,11 @@ namespace Talrelia.Services
            Initialize((IAudienceDisplayServiceEvents)this, endpointConfigurationName);
         }
 
+        public AudienceDisplayServiceSendOnlyProxy(string endpointConfigurationName, string remoteAddress)
+        {
+            Initialize((IAudienceDisplayServiceEvents)this, endpointConfigurationName, remoteAddress + "/AudienceDisplayService");
+        }
+
         public void IsMessageSenderDisplayedChanged(bool isMessageSenderDisplayed, bool senderNotesDisplayed)
         {
             throw new NotImplementedException();

@@ -136,6 +136,11 @@ namespace Talrelia.Services
             Initialize(this, endpointConfigurationName);
         }
 
+        public TextVoteActionServiceSendOnlyProxy(string endpointConfigurationName, string remoteAddress)
+        {
+            Initialize(this, endpointConfigurationName, remoteAddress + "/TextVoteActionService");
+        }
+
         #region ITextVoteActionsServiceEvents Members
 
         //===================================================================

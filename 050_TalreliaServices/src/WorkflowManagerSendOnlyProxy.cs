@@ -12,6 +12,11 @@ namespace Talrelia.Services
             Initialize(this, endpointConfigurationName);
         }
 
+        public WorkflowManagerSendOnlyProxy(string endpointConfigurationName, string remoteAddress)
+        {
+            Initialize(this, endpointConfigurationName, remoteAddress + "/WorkflowManagerService");
+        }
+
         public void ErrorNotification(ErrorNotificationInfo info) { }
 
         public void HubEndpointListChanged(List<SubscriptionEndpoint> validHubEndpointAddresses) { }
