@@ -17,6 +17,7 @@ namespace ViewPointHostExample
             using (var addIn = new GlobalState(args.Length > 0 ? args[0] : "localhost"))
             {
                 bool shown = false;
+                SlideShowVoting voting = null;
                 addIn.StatusMonitor.ServiceStatusChangedEvent += status =>
                 {
                     Console.WriteLine("services: " + status.OverallStatus);
@@ -24,29 +25,31 @@ namespace ViewPointHostExample
                     {
                         shown = true;
                         // after the vote controller has heard of the live services
-                        dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => SlideShow(addIn, dispatcher)));
+                        dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => SlideShow(voting, dispatcher)));
                     }
                 };
-                addIn.Start();
-                Dispatcher.Run();
+                using (voting = new SlideShowVoting(addIn))
+                {
+                    Dispatcher.Run();
+                }
             }
         }
 
-        private static void SlideShow(GlobalState addIn, Dispatcher dispatcher)
+        private static void SlideShow(SlideShowVoting voting, Dispatcher dispatcher)
         {
-            VoteController voteController = addIn.VoteController;
+            VoteController voteController = voting.VoteController;
             // the add-in's slide code: the vote's chart slide
             voteController.DeleteDataCallback += () => { };
             voteController.UpdateNonPolledSlideCallback += () => { };
             voteController.VoteResponsesReadyCallback += responses =>
             {
                 Console.WriteLine(responses.Count + " responses");
-                addIn.SlideShowEnd();
+                voting.SlideShowEnd();
                 dispatcher.InvokeShutdown();
             };
             voteController.VoteCancelledCallback += dispatcher.InvokeShutdown;
 
-            if (!addIn.SlideShowBegin(true))
+            if (!voting.SlideShowBegin(true))
             {
                 dispatcher.InvokeShutdown();
                 return;

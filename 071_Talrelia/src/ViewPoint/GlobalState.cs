@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Unity;
@@ -15,7 +14,7 @@ namespace Talrelia.ViewPoint
     /// <summary>
     /// The start of the ViewPoint add-in, which its host (PowerPoint) creates when it loads the add-in: the preferences,
     /// the log, the container with the proxy modules, the status monitor, the adapters and the vote controller.
-    /// The constructor and Connect touch no WPF; Start and the slide-show calls do.
+    /// It touches no WPF: SlideShowVoting, its WPF part, creates the vote controller and handles the slide shows.
     /// </summary>
     public class GlobalState : IDisposable
     {
@@ -24,7 +23,6 @@ namespace Talrelia.ViewPoint
         public IUnityContainer Container { get; private set; }
         public ServiceStatusMonitor StatusMonitor { get; private set; }
         public LiveServiceDataAdapter LiveAdapter { get; private set; }
-        public VoteController VoteController { get; private set; }
 
         /// <param name="serverName">the host of the Talrelia services: their addresses are net.tcp://serverName/NameService</param>
         public GlobalState(string serverName)
@@ -63,49 +61,9 @@ namespace Talrelia.ViewPoint
             events.GetEvent<MeetingConnectedEvent>().Publish(new MeetingConnectedData { ServerName = _serverName });
         }
 
-        /// <summary>Creates the vote controller (WPF), which hands the adapters' events on through Application.Current, then connects.</summary>
-        public void Start()
-        {
-            if (System.Windows.Application.Current == null)
-            {
-                new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
-            }
-            VoteController = new VoteController(Container);
-            Connect();
-        }
-
-        /// <summary>The host starts a slide show: false when the presenter declines the Presenter View warning.</summary>
-        public bool SlideShowBegin(bool presenterView)
-        {
-            if (presenterView && PreferenceOptions.Instance.WarnAgainstPresenterView)
-            {
-                using (var warning = new WarnAgainstPresenterView())
-                {
-                    bool goOn = warning.ShowDialog() == DialogResult.Yes;
-                    PreferenceOptions.Instance.WarnAgainstPresenterView = !warning.DoNotShowAgain;
-                    if (!goOn)
-                    {
-                        return false;
-                    }
-                }
-            }
-            VoteController.InitialisePoll();
-            return true;
-        }
-
-        public void SlideShowEnd()
-        {
-            VoteController.FinalisePoll();
-            VoteController.Reset();
-        }
-
         /// <summary>The host unloads the add-in: the preferences are saved.</summary>
         public void Dispose()
         {
-            if (VoteController != null)
-            {
-                VoteController.Dispose();
-            }
             Settings.Default.ApplicationCurrentSettings = PreferenceOptions.Instance;
             Settings.Default.Save();
         }
