@@ -383,7 +383,7 @@ namespace Talrelia.SystemManager.AudioManager.ViewModel
 			string eventType = payload.GetType().FullName;
 
 			// forward to dispatcher
-			_dispatcher.BeginInvoke(new Action(() =>
+			_dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
 			{
 				switch (eventType)
 				{

@@ -275,7 +275,7 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
                 if (!this._isCharging.Equals(value))
                 {
                     this._isCharging = value;
-                    OnPropertyChanged("CurrentmA");
+                    OnPropertyChanged("IsCharging");
                 }
             }
         }

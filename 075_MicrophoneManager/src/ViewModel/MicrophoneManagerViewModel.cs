@@ -115,7 +115,7 @@ namespace MicrophoneManager.ViewModel
         public void OnEvent( EventBase payload )
         {
             string eventType = payload.GetType().FullName;
-            _dispatcher.BeginInvoke( new Action( () =>
+            _dispatcher.BeginInvoke( DispatcherPriority.Normal, new Action( () =>
             {
                 switch( eventType )
                 {
@@ -222,7 +222,7 @@ namespace MicrophoneManager.ViewModel
             {
                 var behavior = (MicBehaviorType)param;
                 APIMethodInvocationResult result = _microphoneProxy.SetMicrophoneSession( behavior == MicBehaviorType.Latch ? MicrophoneSessionType.Latched : MicrophoneSessionType.MomentaryHold );
-                _micSessionState = result.Result == APIMethodInvocationResultType.Success ? MicrophoneSessionType.Latched : MicrophoneSessionType.None;
+                MicSessionState = result.Result == APIMethodInvocationResultType.Success ? MicrophoneSessionType.Latched : MicrophoneSessionType.None;
             }
             catch // Eat and cont
             {
