@@ -78,7 +78,8 @@ namespace Talrelia.TalreliaHub
             get { return (ISatelliteEndpointConfiguration)_container.Resolve<IConnectionManager>("SAT"); }
         }
 
-        private void Host(object service, Type contract, string address, NetTcpBinding binding)
+        /// <summary>Hosts a service at an address below the hub's base address, on the hub's port</summary>
+        public void Host(object service, Type contract, string address, NetTcpBinding binding)
         {
             var host = new ServiceHost(service);
             host.AddServiceEndpoint(contract, binding, new Uri(address), _portSharing.Add(new Uri(address)));

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -54,7 +55,8 @@ namespace Satellite
 
         public List<EventBase> Subscribe(List<string> eventTypes, string subscriberName)
         {
-            return _subscribers.Subscribe(eventTypes, subscriberName);
+            // 079 lists the basestations at the satellite's location when their list comes: the location (connection status) goes first
+            return _subscribers.Subscribe(eventTypes, subscriberName).OrderBy(e => e is BasestationListEvent).ToList();
         }
 
         public void KeepAlive()

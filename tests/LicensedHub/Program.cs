@@ -1,7 +1,8 @@
 // Test program: starts the hub as 018's Program does, then, behind its licence checks, sets the licensed state from test code
 // alone (the driver's licence and the receiver's dongle licence), as the hub tests do in their own process.
-// Usage: LicensedHub.exe <base address> [<base station host:port>]. Prints "ready" once the base station is connected; then each line
+// Usage: LicensedHub.exe <base address> [<base station host:port> [connector]]. Prints "ready" once the base station is connected; then each line
 // "satellite <address>" on standard input adds that satellite's connection, which the satellite licence check refuses without a dongle.
+// "connector" also hosts the Connector hub stand-ins at the base address, as stubs/ConnectorHub's program does.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -21,6 +22,8 @@ namespace LicensedHub
             string baseStation = args.Length > 1 ? args[1] : "";
             using (var hub = new Talrelia.TalreliaHub.Hub(args[0], baseStation))
             {
+                if (args.Length > 2 && args[2] == "connector")
+                    ConnectorHub.Program.HostStandIns(hub, args[0]);
                 var clickController = (ClickController.ClickController)Field(hub, "_clickController");
                 typeof(ClickBase).GetField("Validated", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field(clickController, "_baseStn"), true);
                 var dongle = (ReceiverDongleLicense)Field(clickController, "_receiverDongleLicense");

@@ -58,28 +58,7 @@ namespace SystemManager.Tests
             Assert.Equal(HubConnectionState.HubConnectionStates.Connected, state.State);
         }
 
-        [Fact]
-        public void LicensedReceiversListsNoneAndRefusesAForgedLicenceFile()
-        {
-            var aggregator = new EventAggregator();
-            var viewModel = new LicensedReceiversViewModel(aggregator, new UnityContainer());
-            bool listed = false;
-            viewModel.PropertyChanged += (s, e) => listed |= e.PropertyName == string.Empty;
-
-            new HubConnection(aggregator).AttemptToConnect(_hub.Address);
-            Loopback.PumpUntil(() => listed);
-            Assert.Empty(viewModel.LicensedReceivers);
-
-            string path = Path.Combine(Path.GetTempPath(), "Forged-765432.xml");
-            File.WriteAllText(path, ForgedLicence("765432"));
-            var addLicenseKey = new AddLicenseKeyViewModel(viewModel) { LicenseKeyfilePath = path };
-            addLicenseKey.ValidateLicenseKeyfileCommand.Execute(null);
-
-            Assert.Equal("Licence invalid", addLicenseKey.LicenseKeyValidationProgress);
-            Assert.Empty(viewModel.LicensedReceivers);
-        }
-
-        private static string ForgedLicence(string receiverUid)
+        internal static string ForgedLicence(string receiverUid)
         {
             var document = new XmlDocument();
             document.LoadXml("<Licence><LicenceDetail ReceiverUID=\"" + receiverUid + "\" Type=\"Purchase\" ProductName=\"Click\" VersionMajor=\"4\" VersionMinor=\"0\" " +

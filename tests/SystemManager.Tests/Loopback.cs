@@ -18,6 +18,7 @@ namespace SystemManager.Tests
             APIInterfaces.KnownTypesRegistration.RegisterTypes();
             ClickManagementAPI.ClickManagementService.RegisterKnownTypes();
             ConnectorManagementAPI.ConnectorManagementService.RegisterKnownTypes();
+            AudioAPI.AudioService.RegisterKnownTypes();
             ConnectorScreenManagementAPI.ConnectorScreenManagementTypes.RegisterKnownTypes();
         }
 

@@ -45,7 +45,7 @@ namespace SystemManager.Tests
 
             public void Add(uint uid)
             {
-                HubStatusUpdatedEvent(this, new UpdateData { Added = new[] { new BaseStation { UID = uid } } });
+                HubStatusUpdatedEvent(this, new UpdateData { Added = new[] { new HandsetState.BaseStation { UID = uid } } });
             }
 
             public void Report(uint uid, byte sequence, BasestationSubFeature subFeature, params byte[] payload)
