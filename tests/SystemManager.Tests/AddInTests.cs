@@ -186,6 +186,26 @@ namespace SystemManager.Tests
         }
 
         [Fact]
+        public void ReadmesConnectorHubServesTheHubAndTheStandInsAtOneAddressWhereSatellitesStayUnlicensed()
+        {
+            string address = Loopback.FreeAddress() + "TalreliaHub/";
+            using (var program = new ProgramProcess("stubs/ConnectorHub/bin/Debug/ConnectorHub.exe", new Dictionary<string, string> { { "BaseAddress", address } }))
+            {
+                program.WaitFor("stand-in at " + address);
+                var aggregator = new EventAggregator();
+                var handsets = new HandsetManager();
+                aggregator.GetEvent<HubConnectionEvent>().Subscribe(s => { if (s.State == HubConnectionState.HubConnectionStates.Valid) handsets.Subscribe(s.Address); });
+                new HubConnection(aggregator).AttemptToConnect(address);
+
+                EventBase e;
+                while (handsets.Events.TryTake(out e, 20000) && !(e is SubscribedEvent)) { }
+                Assert.IsType<SubscribedEvent>(e);
+                Assert.Equal(SatelliteConfigurationResult.NotLicenced, handsets.Proxy.ConfigureSatelliteAddresses(new List<Uri> { new Uri(ConnectorSatellite.Address(ProgramProcess.FreePort())) }));
+                handsets.Proxy.Abort();
+            }
+        }
+
+        [Fact]
         public void ClickModulesShowTheReceiverAndItsLicencesAndRefuseAForgedLicenceFile()
         {
             var aggregator = new EventAggregator();
