@@ -60,7 +60,9 @@ namespace APIInterfaces
         [EnumMember] None,
         [EnumMember] Smartcard,
         [EnumMember] PIN,
-        [EnumMember] Anonymous
+
+        // ViewPoint's name for None; not sent
+        Anonymous = None
     }
 
     [Flags]

@@ -82,7 +82,7 @@ namespace ClickController
             if (Directory.Exists(ReceiverFileLicense.LicensesDirectory))
             {
                 _fileSystemWatcher = new FileSystemWatcher(ReceiverFileLicense.LicensesDirectory, "*.xml");
-                _fileSystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+                _fileSystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
                 _fileSystemWatcher.Changed += FileSystemChanged;
                 _fileSystemWatcher.Created += FileSystemChanged;
                 _fileSystemWatcher.Deleted += FileSystemChanged;
@@ -570,7 +570,7 @@ namespace ClickController
                                 _isMultiDigitVote = false;
                                 if (VoteModeChanged != null)
                                 {
-                                    VoteModeChanged(this, new EventArgs<bool>(true));
+                                    VoteModeChanged(this, new EventArgs<bool>(_isMultiDigitVote));
                                 }
                                 OnBaseStationStatusChange(BaseStationStatus.StatusEnum.Connected);
                             }
