@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using ConnectorMessaging;
 
 namespace Connector.RadioMessaging
@@ -31,7 +32,10 @@ namespace Connector.RadioMessaging
         }
     }
 
-    /// <summary>The first line of a text message and the number of parts it has.</summary>
+    /// <summary>
+    /// The first line of a text message and the number of parts it has: [user-closeable 0x80 | part count][timeout][message number]
+    /// then the text's UTF-8 bytes up to the end of the message (its 26 bytes and the header fill the 38 bytes a radio message carries).
+    /// </summary>
     public class DisplayMessageStringCommand : RadioCommand
     {
         private readonly bool _userCloseable;
@@ -52,11 +56,10 @@ namespace Connector.RadioMessaging
 
         protected override void WritePayload(List<byte> payload)
         {
-            payload.Add((byte)(_userCloseable ? 1 : 0));
+            payload.Add((byte)((_userCloseable ? 0x80 : 0) | _partCount));
             payload.Add(_timeout);
             payload.Add(_sequenceNo);
-            payload.Add(_partCount);
-            SerializeHelpers.WriteString(payload, _text);
+            payload.AddRange(Encoding.UTF8.GetBytes(_text));
         }
     }
 
@@ -80,6 +83,23 @@ namespace Connector.RadioMessaging
             payload.Add(_sequenceNo);
             payload.Add(_section);
             SerializeHelpers.WriteString(payload, _text);
+        }
+    }
+
+    /// <summary>Takes the text message with this message number off the handset's display.</summary>
+    public class ClearDisplayCommand : RadioCommand
+    {
+        private readonly byte _sequenceNo;
+
+        public ClearDisplayCommand(uint handsetAddress, byte sequenceNo)
+            : base(handsetAddress, BasestationFeature.Display, BasestationSubFeature.ClearDisplay)
+        {
+            _sequenceNo = sequenceNo;
+        }
+
+        protected override void WritePayload(List<byte> payload)
+        {
+            payload.Add(_sequenceNo);
         }
     }
 }

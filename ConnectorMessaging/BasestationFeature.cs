@@ -12,6 +12,7 @@ namespace ConnectorMessaging
         DisplayIdentity = 1,
         DisplayMessageString = 2,
         DisplayMessageStringMultiPart = 3,
+        ClearDisplay = 4,
 
         // Screen link reports from basestations
         ActiveCustomScreensNameReport = 16,

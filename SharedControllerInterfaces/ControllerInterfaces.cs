@@ -92,7 +92,7 @@ namespace SharedControllerInterfaces
         GetLoginsResult GetAllLogins();
     }
 
-    public interface IDisplayController
+    public interface IDisplayController : ISubscriptionPublisher
     {
         SupportedIdentitiesEvent GetSupportedIdentities();
 
@@ -103,5 +103,11 @@ namespace SharedControllerInterfaces
         APIMethodInvocationResult DisplayIdentity(IIdentity identityToRouteTo, FixedIdentityType identityToDisplay, bool userCloseable, byte timeout);
 
         APIMethodInvocationResult DisplayMessages(List<APIInterfaces.Display.MessageInformation> messages);
+
+        APIMethodInvocationResult PopupMessages(List<APIInterfaces.Display.MessageInformation> messages, bool userClosable, byte timeout);
+
+        bool CloseModalDisplay(uint handle);
+
+        ModalStateEvent GetModalState();
     }
 }

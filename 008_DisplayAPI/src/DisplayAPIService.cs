@@ -42,6 +42,8 @@ namespace DisplayAPI
             _subscriberAccess.RegisterGetForType(typeof(FeatureStatusEvent).FullName, () => GetFeatureStatusEvent());
             _subscriberAccess.RegisterGetForType(typeof(AccessPointListUpdateEvent).FullName, () => GetAccessPointsEvent());
             _subscriberAccess.RegisterGetForType(typeof(SupportedIdentitiesEvent).FullName, () => _displayController.GetSupportedIdentities());
+            _subscriberAccess.RegisterGetForType(typeof(ModalStateEvent).FullName, () => _displayController.GetModalState());
+            _displayController.PublishSubscriptionEvent += _subscriberAccess.Publish;
 
             _deviceMonitor = deviceMonitor;
             _deviceMonitor.AccessPointListUpdateEvent += AccessPointListUpdate;
@@ -144,6 +146,22 @@ namespace DisplayAPI
         public APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages)
         {
             return _displayController.DisplayMessages(messages);
+        }
+
+        /// <summary>
+        /// Pops each message up on the handset it is routed to, or on every handset for DeviceIdentity("")
+        /// </summary>
+        public APIMethodInvocationResult PopupMessages(List<MessageInformation> messages, bool userClosable, byte timeout)
+        {
+            return _displayController.PopupMessages(messages, userClosable, timeout);
+        }
+
+        /// <summary>
+        /// Takes the modal display of this handle off the handsets it was shown on
+        /// </summary>
+        public bool CloseModalDisplay(uint handle)
+        {
+            return _displayController.CloseModalDisplay(handle);
         }
 
         #endregion Display

@@ -9,11 +9,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Talrelia.Diagnostics;
 using SharedControllerInterfaces;
+using SubscriptionServices;
 
 namespace DisplayController
 {
     public class DisplayController : IDisplayController
     {
+        public event SubscriptionEventPayload PublishSubscriptionEvent = delegate { };
+
         private FeatureStatus _featureStatus;
         private IHandsetStatusMonitor _handsetStatusMonitor;
         private IBasestationRouter _messageRouter;
@@ -21,6 +24,10 @@ namespace DisplayController
         private ConcurrentQueue<byte[]> _messagesToSendQueue;
         private string _hubUID;
         private SupportedIdentitiesEvent _supportedIdentities;
+        private uint _modeHandle;
+        private uint _lastModeHandle;
+        // the handsets the modal display is shown on, with its message number on each
+        private readonly Dictionary<uint, byte> _modalHandsets = new Dictionary<uint, byte>();
 
         public DisplayController(IBasestationRouter messageRouter, IHandsetStatusMonitor handsetStatusMonitor, IHubUID uidProvider)
         {
@@ -107,6 +114,7 @@ namespace DisplayController
                 message = MessageHelpers.SanitizeStringForHandset(message, 500);
 
                 uint handsetAddress = _handsetStatusMonitor.LookupHandsetAddressFromIdentity(identityToRouteTo);
+                _sequenceNo++;
 
                 List<DisplayMessageStringMultiPartCommand> linesToDisplay = new List<DisplayMessageStringMultiPartCommand>();
 
@@ -164,16 +172,36 @@ namespace DisplayController
 
         public APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages)
         {
+            // A modal display: it replaces the one shown before and stays until CloseModalDisplay takes it off
+            TakeOffModalDisplay();
+            APIMethodInvocationResult result = PopupMessages(messages, true, 0, _modalHandsets);
+            _modeHandle = (result.Result != APIMethodInvocationResultType.Success) ? 0 :
+                (++_lastModeHandle == 0 ? ++_lastModeHandle : _lastModeHandle);
+            PublishSubscriptionEvent(GetModalState());
+            return (_modeHandle == 0) ? result : new APIMethodInvocationResult(_modeHandle);
+        }
+
+        public APIMethodInvocationResult PopupMessages(List<MessageInformation> messages, bool userClosable, byte timeout)
+        {
+            return PopupMessages(messages, userClosable, timeout, null);
+        }
+
+        private APIMethodInvocationResult PopupMessages(List<MessageInformation> messages, bool userClosable, byte timeout, Dictionary<uint, byte> shownOn)
+        {
             var result = new APIMethodInvocationResult(APIMethodInvocationResultType.DeviceNotFound);
             foreach (MessageInformation information in messages)
             {
-                // The empty DeviceIdentity stands for every handset. The message stays until the user closes it.
+                // The empty DeviceIdentity stands for every handset.
                 var device = information.IdentityToRouteTo as DeviceIdentity;
                 List<IIdentity> identities = (device != null && device.DeviceId == string.Empty) ?
                     _handsetStatusMonitor.GetHandsetIdentities() : new List<IIdentity> { information.IdentityToRouteTo };
                 foreach (IIdentity identity in identities)
                 {
-                    APIMethodInvocationResult sent = DisplayMessage(identity, information.Message, true, 0);
+                    APIMethodInvocationResult sent = DisplayMessage(identity, information.Message, userClosable, timeout);
+                    if (shownOn != null && sent.Result == APIMethodInvocationResultType.Success)
+                    {
+                        shownOn[_handsetStatusMonitor.LookupHandsetAddressFromIdentity(identity)] = _sequenceNo;
+                    }
                     if (result.Result != APIMethodInvocationResultType.Success)
                     {
                         result = sent;
@@ -181,6 +209,37 @@ namespace DisplayController
                 }
             }
             return result;
+        }
+
+        public bool CloseModalDisplay(uint handle)
+        {
+            if (handle == 0 || handle != _modeHandle)
+            {
+                return false;
+            }
+            TakeOffModalDisplay();
+            _modeHandle = 0;
+            PublishSubscriptionEvent(GetModalState());
+            return true;
+        }
+
+        public ModalStateEvent GetModalState()
+        {
+            return new ModalStateEvent(_hubUID, _modeHandle != 0, _modeHandle);
+        }
+
+        private void TakeOffModalDisplay()
+        {
+            foreach (KeyValuePair<uint, byte> shown in _modalHandsets)
+            {
+                var msgToSend = new ClearDisplayCommand(shown.Key, shown.Value);
+                //send 5 times to improve the chance of it getting through
+                for (int i = 0; i != 5; i++)
+                {
+                    _messagesToSendQueue.Enqueue(msgToSend.ToBytes());
+                }
+            }
+            _modalHandsets.Clear();
         }
 
         public FeatureStatus GetFeatureStatus()

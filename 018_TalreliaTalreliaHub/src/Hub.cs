@@ -65,7 +65,7 @@ namespace Talrelia.TalreliaHub
             var binding = new NetTcpBinding(SecurityMode.None);
             Host(new APIInterfaceInformationService(uid), typeof(IAPIInterfaceInformation), baseAddress + "apiInformation", binding);
             Host(new ClickManagementService(uid, _clickController, modeController), typeof(IClickManagementSubscriptionService), baseAddress + "clickmanagement", binding);
-            Host(new MultiChoiceVotingService(new MultiChoiceVotingController(uid, modeController, _clickController), uid), typeof(IMultiChoiceVotingSubscriptionService), baseAddress + "multichoicevoting", binding);
+            Host(new MultiChoiceVotingService(new MultiChoiceVotingController(uid, modeController, _clickController), deviceMonitor, uid), typeof(IMultiChoiceVotingSubscriptionService), baseAddress + "multichoicevoting", binding);
             Host(new NumericVotingService(new NumericVotingController(uid, modeController, _clickController), uid), typeof(INumericVotingSubscriptionService), baseAddress + "numericvoting", binding);
             Host(new RegistrationAPI.RegistrationService(new RegistrationService.RegistrationController(uid), uid), typeof(IRegistrationSubscriptionService), baseAddress + "registration", binding);
             Host(new DisplayAPIService(new DisplayController.DisplayController(_router, handsetMonitor, uid), deviceMonitor, uid), typeof(IDisplaySubscriptionService), baseAddress + "display", binding);

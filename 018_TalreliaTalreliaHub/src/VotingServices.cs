@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using APIInterfaces;
+using APIInterfaces.DeviceStatus;
 using APIInterfaces.MultiChoiceVoting;
 using APIInterfaces.NumericVoting;
 using SharedControllerInterfaces;
@@ -15,16 +16,20 @@ namespace Talrelia.TalreliaHub
         IMultiChoiceVotingController _controller;
         ISubscriberAccess _subscriberAccess;
 
-        public MultiChoiceVotingService(IMultiChoiceVotingController controller, IHubUID uidProvider)
+        public MultiChoiceVotingService(IMultiChoiceVotingController controller, IDeviceMonitor deviceMonitor, IHubUID uidProvider)
         {
             _controller = controller;
             _controller.PublishSubscriptionEvent += OnEvent;
+            // the access points votes are heard through, as the display service serves them
+            string hubUid = uidProvider.GetHubUID();
+            deviceMonitor.AccessPointListUpdateEvent += accessPoints => OnEvent(new AccessPointListUpdateEvent(hubUid, accessPoints));
 
             _subscriberAccess = new SubscriberAccess();
             _subscriberAccess.RegisterGetForType(typeof(FeatureStatusEvent).FullName, () => _controller.GetFeatureStatus());
             _subscriberAccess.RegisterGetForType(typeof(ModalStateEvent).FullName, () => _controller.GetModalState());
             _subscriberAccess.RegisterGetForType(typeof(SupportedIdentitiesEvent).FullName, () => _controller.GetSupportedIdentities());
             _subscriberAccess.RegisterGetForType(typeof(MultiChoiceVotingCapabilitiesEvent).FullName, () => _controller.GetCapabilities());
+            _subscriberAccess.RegisterGetForType(typeof(AccessPointListUpdateEvent).FullName, () => new AccessPointListUpdateEvent(hubUid, deviceMonitor.GetAccessPointList()));
         }
 
         public void Dispose()

@@ -36,9 +36,17 @@ namespace APIInterfaces.Display
         [OperationContract]
         APIMethodInvocationResult DisplayIdentity(IIdentity identityToRouteTo, FixedIdentityType identityToDisplay, bool userCloseable, byte timeout);
 
-        /// <summary>A message to DeviceIdentity("") goes to every handset.</summary>
+        /// <summary>A message to DeviceIdentity("") goes to every handset. A modal display: the result's Handle names it.</summary>
         [OperationContract]
         APIMethodInvocationResult DisplayMessages(List<MessageInformation> messages);
+
+        /// <summary>Shows each message on the handset it is routed to, or on every handset for DeviceIdentity(""), without taking the mode.</summary>
+        [OperationContract]
+        APIMethodInvocationResult PopupMessages(List<MessageInformation> messages, bool userClosable, byte timeout);
+
+        /// <summary>Takes the modal display of this handle (from DisplayMessages) off the handsets it was shown on.</summary>
+        [OperationContract]
+        bool CloseModalDisplay(uint handle);
     }
 
     /// <summary>Served at &lt;hub&gt;display.</summary>

@@ -4,10 +4,12 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using APIInterfaces;
+using APIInterfaces.DeviceStatus;
 using APIInterfaces.MultiChoiceVoting;
 using APIInterfaces.NumericVoting;
 using BaseStation;
 using ClickController;
+using ClickManagementAPI;
 using VelleRa;
 using Driver.Tests;
 using Xunit;
@@ -20,11 +22,14 @@ namespace Hub.Tests
         public readonly string Address = Loopback.FreeAddress();
         public readonly KeypadBaseStation Station = new KeypadBaseStation(0, 0x123456, 3, 10, "Hall");
         public readonly Talrelia.TalreliaHub.Hub Hub;
+        /// <summary>Subscribed to the vote mode before the receiver connects.</summary>
+        public readonly Client<IClickManagementSubscriptionService> ClickManagement;
 
         public LicensedBaseStationFixture()
         {
             XDisplay.Ensure();
             Hub = new Talrelia.TalreliaHub.Hub(Address, "127.0.0.1:" + Station.Port);
+            ClickManagement = new Client<IClickManagementSubscriptionService>(Address + "clickmanagement", typeof(VoteMode));
             var clickController = (ClickController.ClickController)Field(Hub, "_clickController");
             typeof(ClickBase).GetField("Validated", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field(clickController, "_baseStn"), true);
             var dongle = (ReceiverDongleLicense)Field(clickController, "_receiverDongleLicense");
@@ -44,6 +49,7 @@ namespace Hub.Tests
 
         public void Dispose()
         {
+            ClickManagement.Dispose();
             Hub.Dispose();
             Station.Dispose();
         }
@@ -81,7 +87,8 @@ namespace Hub.Tests
         {
             using (var client = new Client<IMultiChoiceVotingSubscriptionService>(_hub.Address + "multichoicevoting", typeof(MultiChoiceResultsEvent)))
             {
-                APIMethodInvocationResult opened = client.Service.RequestOpenModalMultiChoiceVote(new List<string> { "a", "b", "c" }, 1, 2, MultiChoiceVotingFlags.NoFlags, OptionalIdentityType.None, "Q");
+                // as ViewPoint asks for it
+                APIMethodInvocationResult opened = client.Service.RequestOpenModalMultiChoiceVote(new List<string> { "a", "b", "c" }, 1, 2, MultiChoiceVotingFlags.NoFlags, OptionalIdentityType.Anonymous, "Q");
                 Assert.Equal(APIMethodInvocationResultType.Success, opened.Result);
                 _hub.Station.SendVote(0xA1, 12, 5, "31");
                 _hub.Station.SendVote(0xB2, 101, 5, "4");
@@ -91,6 +98,22 @@ namespace Hub.Tests
                 Assert.Empty(results.Single(r => r.UID == "0000B2").Responses);   // no such choice
                 Assert.True(client.Service.CloseModalMultiChoiceVote(opened.Handle).IsClosedSuccessfully);
             }
+        }
+
+        [Fact]
+        public void MultiChoiceVotingServesTheReceiversAccessPoint()
+        {
+            using (var client = new Client<IMultiChoiceVotingSubscriptionService>(_hub.Address + "multichoicevoting", typeof(AccessPointListUpdateEvent)))
+            {
+                AccessPoint accessPoint = ((AccessPointListUpdateEvent)client.Current.Single()).AccessPoints.Single();
+                Assert.Equal(_hub.Station.Serial, Convert.ToInt32(accessPoint.Identifier, 16));
+            }
+        }
+
+        [Fact]
+        public void ConnectingReceiverReportsItsSingleDigitVoteMode()
+        {
+            Assert.False(_hub.ClickManagement.WaitFor<VoteMode>(e => e.Count > 0).First().IsMultiDigit);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using ConnectorMessaging;
 using Satellite;
 using SatelliteConnectionManager;
@@ -48,7 +49,7 @@ namespace Services.Tests
                     Until(() =>
                     {
                         lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
-                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && SerializeHelpers.ReadString(m, 13) == "Lunch is served");
+                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && Encoding.UTF8.GetString(m, 12, m.Length - 12) == "Lunch is served");
                     });
                 }
                 finally
