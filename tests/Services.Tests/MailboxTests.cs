@@ -51,6 +51,13 @@ namespace Services.Tests
                         lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
                             && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && Encoding.UTF8.GetString(m, 12, m.Length - 12) == "Lunch is served");
                     });
+
+                    // the hub gave the display a handle: clearing it takes the message off the handset
+                    mailbox.ClearMessageSentToEveryone();
+                    Until(() =>
+                    {
+                        lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.ClearDisplay && MessageHelpers.ExtractMessageAddress(m) == 0x123456u);
+                    });
                 }
                 finally
                 {
