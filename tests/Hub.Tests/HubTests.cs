@@ -31,6 +31,8 @@ namespace Hub.Tests
         public HubFixture()
         {
             Assembly.Load("DongleLicensing");
+            // as installed: the hub watches the licence folder when it finds one
+            Directory.CreateDirectory(Path.Combine(Talrelia.Utils.GetTalreliaSharedDocumentsDirectory("TALRELIA"), "Licences"));
             Hub = new Talrelia.TalreliaHub.Hub(Address, "");
         }
 
