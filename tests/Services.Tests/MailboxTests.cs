@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using ConnectorMessaging;
 using Satellite;
 using SatelliteConnectionManager;
@@ -48,7 +49,14 @@ namespace Services.Tests
                     Until(() =>
                     {
                         lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
-                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && SerializeHelpers.ReadString(m, 13) == "Lunch is served");
+                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && Encoding.UTF8.GetString(m, 12, m.Length - 12) == "Lunch is served");
+                    });
+
+                    // the hub gave the display a handle: clearing it takes the message off the handset
+                    mailbox.ClearMessageSentToEveryone();
+                    Until(() =>
+                    {
+                        lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.ClearDisplay && MessageHelpers.ExtractMessageAddress(m) == 0x123456u);
                     });
                 }
                 finally
