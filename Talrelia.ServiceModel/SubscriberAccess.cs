@@ -31,6 +31,7 @@ namespace Talrelia.Services
         {
             string session = CallingSession;
             TCallback callback = OperationContext.Current.GetCallbackChannel<TCallback>();
+            InheritedCallbackOperations.Add(callback, OperationContext.Current.EndpointDispatcher.DispatchRuntime.CallbackClientRuntime);
             lock (_subscriptions)
             {
                 if (!_subscriptions.Any(s => s.SessionId == session && s.Topic.Equals(topic)))
@@ -83,6 +84,10 @@ namespace Talrelia.Services
                     {
                         _subscriptions.RemoveAll(s => s.SessionId == receiver.SessionId);
                     }
+                }
+                catch (Exception)
+                {
+                    // one subscriber's failing callback leaves the others and the service's call alone
                 }
             }
         }

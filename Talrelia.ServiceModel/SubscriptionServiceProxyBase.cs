@@ -63,9 +63,11 @@ namespace Talrelia.Services
         private DuplexChannelFactory<TService> CreateFactory()
         {
             InstanceContext callbackContext = new InstanceContext(_callback);
-            return _remoteAddress == null
+            DuplexChannelFactory<TService> factory = _remoteAddress == null
                 ? new DuplexChannelFactory<TService>(callbackContext, _endpointConfigurationName)
                 : new DuplexChannelFactory<TService>(callbackContext, _endpointConfigurationName, _remoteAddress);
+            InheritedCallbackOperations.Add(factory.Endpoint.Contract);
+            return factory;
         }
 
         protected void Invoke(string operationName, params object[] args)
