@@ -23,10 +23,18 @@ namespace TalreliaServicesHost
         public readonly MailboxService Mailbox;
 
         public ServicesHost(string baseAddress)
+            : this(baseAddress, new PortSharing(new Uri(baseAddress)))
+        {
+        }
+
+        /// <param name="portSharing">the port shared with other services at the base address (the stand-ins)</param>
+        public ServicesHost(string baseAddress, PortSharing portSharing)
         {
             // Under Mono every net.tcp listener and channel holds a pool thread while it waits
             ThreadPool.SetMinThreads(64, 64);
-            _portSharing = new PortSharing(new Uri(baseAddress));
+            // the events of the hubs' multichoicevoting and display services, which 066 and 065 subscribe to
+            APIInterfaces.KnownTypesRegistration.RegisterTypes();
+            _portSharing = portSharing;
             WorkflowManager = new WorkflowManagerService();
             MultipleChoiceVoteAction = new MultipleChoiceVoteActionService();
             IdentifiedVote = new IdentifiedVoteService();

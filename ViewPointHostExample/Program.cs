@@ -45,7 +45,7 @@ namespace ViewPointHostExample
             voteController.VoteCancelledCallback += application.Shutdown;
 
             // the modules' proxies connect to the services program
-            container.Resolve<IEventAggregator>().GetEvent<EndpointAddressChangedEvent>().Publish("127.0.0.1:8735");
+            container.Resolve<IEventAggregator>().GetEvent<EndpointAddressChangedEvent>().Publish("localhost");
 
             var question = new MultipleChoiceQuestion { Text = "Which colour?", MaxNumResponses = 1 };
             question.Choices.Add(new DiscreteChoice(1, "1", "Red"));

@@ -13,9 +13,14 @@ namespace TalreliaServicesStandIn
         private readonly PortSharing _portSharing;
 
         public StandInHost(string baseAddress)
+            : this(baseAddress, new PortSharing(new Uri(baseAddress)))
         {
-            // Mono's net.tcp listeners cannot share a port
-            _portSharing = new PortSharing(new Uri(baseAddress));
+        }
+
+        /// <param name="portSharing">Mono's net.tcp listeners cannot share a port: the one port of the base address, shared with the services host</param>
+        public StandInHost(string baseAddress, PortSharing portSharing)
+        {
+            _portSharing = portSharing;
             Host(new DatabaseAccessStandIn(), typeof(IDatabaseAccessStandIn), baseAddress + "/DatabaseAccessService");
             Host(new SessionManagerStandIn(), typeof(ISessionManagerSubscriptionStandIn), baseAddress + "/SessionManagerService");
             Host(new PersonRegistrationStandIn(), typeof(IPersonRegistrationSubscriptionStandIn), baseAddress + "/PersonRegistrationService");
