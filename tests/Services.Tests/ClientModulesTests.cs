@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using APIInterfaces;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
+using System.Reflection;
 using Microsoft.Practices.Unity;
 using Talrelia.Data;
 using Talrelia.Modules;
@@ -27,11 +28,11 @@ namespace Services.Tests
         public void VoteModuleStartsAMultipleChoiceVoteAndRelaysItsStart()
         {
             var container = new UnityContainer();
-            var vote = (MultipleChoiceVoteActionServiceProxyModule)Registered<IMultipleChoiceVoteActionService>(container, typeof(MultipleChoiceVoteActionServiceProxyModule), "MultipleChoiceVoteActionServiceClient");
+            var vote = (MultipleChoiceVoteActionServiceProxyModule)Registered<IMultipleChoiceVoteActionService>(container, typeof(MultipleChoiceVoteActionServiceProxyModule));
             using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
             {
                 var events = container.Resolve<IEventAggregator>();
-                LicenseHubReceiver(vote.GetServiceStatus);
+                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
                 VoteAction started = null;
                 events.GetEvent<MultipleChoiceVoteStartedEvent>().Subscribe(a => started = a);
                 sessions.StartSession(3);
@@ -54,12 +55,12 @@ namespace Services.Tests
         {
             var container = new UnityContainer();
             container.RegisterInstance<IMeetingMessageViewModel>(new MessagePanel());
-            var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule), "DatabaseManagerServiceClient");
+            var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule));
             databases.RestoreDatabase("Talrelia_Board", false);
             Assert.Contains(databases.GetDatabases(), d => d.DatabaseName == "Talrelia_Board");
 
             var helper = new DatabaseHelper(null, container, Dispatcher.CurrentDispatcher);
-            helper.ServerName = Host("DatabaseManagerServiceClient");
+            helper.ServerName = _fixture.Server;
             helper.DatabaseName = "Board";
             Assert.Equal(DatabaseAccessibility.Ok, helper.GetDatabaseAccessibility());
 
@@ -76,15 +77,32 @@ namespace Services.Tests
             Assert.Equal("Talrelia_Board", opened.DatabaseName);
         }
 
-        /// <summary>The module's registered service, pointed at the host of the endpoint as the meeting manager does.</summary>
-        private static T Registered<T>(IUnityContainer container, Type moduleType, string endpointName)
+        [Fact]
+        public void ProxyModulesOfTheClientAndViewPointSubscribeAtTheOneAddress()
+        {
+            // the proxy modules of the client's catalog and of ViewPoint whose services the services program serves (076's adapter, the same proxy
+            // base, stays out: its WPF types break Mono's configuration lookups in this process); each subscribes when the address is published
+            foreach (Type module in new[] { typeof(DatabaseManagerServiceProxyModule), typeof(MailboxServiceProxyModule), typeof(AgendaServiceProxyModule),
+                typeof(IdentifiedVoteServiceProxyModule), typeof(MultipleChoiceVoteActionServiceProxyModule) })
+            {
+                var container = new UnityContainer();
+                Task<object> registered = Task.Run(() => Registered<object>(container, module));
+                Assert.True(registered.Wait(30000), module.Name);
+                object proxy = module.GetField("_proxy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(registered.Result);
+                Assert.True(((ISubscriptionService)proxy).AmISubscribed(), module.Name);
+            }
+        }
+
+        /// <summary>The module's registered service, pointed at the one address as the meeting manager does.</summary>
+        private T Registered<T>(IUnityContainer container, Type moduleType)
         {
             var events = new EventAggregator();
             container.RegisterInstance<IEventAggregator>(events);
             ((IModule)Activator.CreateInstance(moduleType.Assembly.GetType(moduleType.Namespace + ".Module"), container)).Initialize();
-            T service = container.Resolve<T>();
-            events.GetEvent<EndpointAddressChangedEvent>().Publish(Host(endpointName));
-            return service;
+            ContainerRegistration registration = container.Registrations.First(r => r.MappedToType == moduleType);
+            object module = container.Resolve(registration.RegisteredType, registration.Name);
+            events.GetEvent<EndpointAddressChangedEvent>().Publish(_fixture.Server);
+            return (T)module;
         }
 
         [Fact]
@@ -95,17 +113,11 @@ namespace Services.Tests
             {
                 var failed = new ManualResetEventSlim();
                 plugin.StartLiveBackupFailedEvent += reason => failed.Set();
-                plugin.SetEndpointAddress("net.tcp://" + Host("LiveDatabaseBackupServiceClient"));
+                plugin.SetEndpointAddress("net.tcp://" + _fixture.Server);
                 Assert.Equal(LiveDatabaseBackupServiceState.Unlicensed, plugin.ServiceState);
                 plugin.RequestLiveBackup("MEETINGPC", "MIRRORPC", "MIRRORPC\\SQLEXPRESS", "Talrelia_Board");
                 Assert.True(failed.Wait(10000));
             }
-        }
-
-        private static string Host(string endpointName)
-        {
-            var client = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");
-            return client.Endpoints.Cast<ChannelEndpointElement>().Single(e => e.Name == endpointName).Address.Authority;
         }
 
         /// <summary>Runs the test thread's dispatcher, which the modules relay their callbacks on, while the work runs on another thread.</summary>

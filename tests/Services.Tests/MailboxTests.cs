@@ -1,13 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using ConnectorMessaging;
+using Programs;
 using Satellite;
-using SatelliteConnectionManager;
 using Microsoft.Practices.Unity;
 using Talrelia.Modules;
 using Talrelia.Services;
@@ -20,43 +16,28 @@ namespace Services.Tests
         [Fact]
         public void MailboxMessageToEveryoneReachesTheHandsetThroughTheSatellite()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = ProgramProcess.FreePort();
             using (var satellite = new ConnectorSatellite(port, "Hall", new List<uint> { 0x20 }))
-            using (var mailbox = (MailboxServiceProxyModule)Registered<IMailboxService>(new UnityContainer(), typeof(MailboxServiceProxyModule), "MailboxServiceClient"))
+            using (var mailbox = (MailboxServiceProxyModule)Registered<IMailboxService>(new UnityContainer(), typeof(MailboxServiceProxyModule)))
             {
-                // Behind the satellite licence check: test code adds the connection ConnectToSatellites refuses without a dongle
-                var uri = new Uri(ConnectorSatellite.Address(port));
-                var satellites = (SatelliteConnections)_fixture.Hub.Satellites;
-                Type connectionType = typeof(SatelliteConnections).Assembly.GetType("SatelliteConnectionManager.SatelliteConnection");
-                object connection = Activator.CreateInstance(connectionType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { uri, satellites }, null);
-                var connections = (IDictionary)Field(typeof(SatelliteConnections), "_connections").GetValue(satellites);
-                connections.Add(uri, connection);
-                try
-                {
+                // Behind the satellite licence check: test code in the hub's process adds the connection ConnectToSatellites refuses without a dongle
+                string uri = ConnectorSatellite.Address(port);
+                _fixture.Hub.WriteLine("satellite " + uri);
+                _fixture.Hub.WaitFor("added " + new Uri(uri));
 
-                    // the handset is heard through the satellite's basestation
-                    satellite.SendToHub(0x20, new byte[] { 0, 0x12, 0x34, 0x56, 0, 0, 9, 1, 1 });
-                    Until(() =>
-                    {
-                        mailbox.SendMessageToEveryone("Lunch is served", false);
-                        return mailbox.GetMessageSentToEveryone() == "Lunch is served";
-                    });
-
-                    Until(() =>
-                    {
-                        lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
-                            && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && SerializeHelpers.ReadString(m, 13) == "Lunch is served");
-                    });
-                }
-                finally
+                // the handset is heard through the satellite's basestation
+                satellite.SendToHub(0x20, new byte[] { 0, 0x12, 0x34, 0x56, 0, 0, 9, 1, 1 });
+                Until(() =>
                 {
-                    // the other tests share the hub: leave it without the satellite
-                    connections.Remove(uri);
-                    ((IDisposable)connection).Dispose();
-                }
+                    mailbox.SendMessageToEveryone("Lunch is served", false);
+                    return mailbox.GetMessageSentToEveryone() == "Lunch is served";
+                });
+
+                Until(() =>
+                {
+                    lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.DisplayMessageString
+                        && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && SerializeHelpers.ReadString(m, 13) == "Lunch is served");
+                });
             }
         }
     }

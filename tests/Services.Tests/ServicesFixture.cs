@@ -1,58 +1,61 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
+using System.IO;
 using System.Reflection;
 using System.ServiceModel.Configuration;
-using Talrelia.TalreliaHub;
-using TalreliaServicesHost;
-using TalreliaServicesStandIn;
+using BaseStation;
+using Programs;
 
 namespace Services.Tests
 {
-    /// <summary>The hub, the stand-ins and the services host on free loopback ports, as the README starts them.</summary>
+    /// <summary>
+    /// As the README starts them, each in a process of its own on free ports: the hub (on the stand-in base station, licensed by test
+    /// code in LicensedHub) and the services program (the stand-ins and the services at one address). The base station, a device,
+    /// runs here and sends the keypads' votes.
+    /// </summary>
     public class ServicesFixture : IDisposable
     {
-        public readonly string HubAddress = FreeAddress() + "/TalreliaHub/";
-        public readonly Hub Hub;
-        private readonly StandInHost _standIns;
-        public readonly ServicesHost Services;
-
-        private static readonly string[] HostedServices = { "/WorkflowManagerService", "/MultipleChoiceVoteActionService", "/MailboxService", "/IdentifiedVoteService" };
+        public readonly KeypadBaseStation Station = new KeypadBaseStation(0, 0x123456, 3, 10, "Hall");
+        public readonly string HubAddress = "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/";
+        /// <summary>The server name the client and ViewPoint are given: net.tcp://Server/&lt;Name&gt;Service</summary>
+        public readonly string Server = "localhost:" + ProgramProcess.FreePort();
+        public readonly ProgramProcess Hub;
+        public readonly ProgramProcess Services;
 
         public ServicesFixture()
         {
-            Assembly.Load("DongleLicensing");
-            string services = FreeAddress(), standIns = FreeAddress();
-            // the configuration's client endpoints point at the free ports
+            // Mono looks a configured contract up by name through the loaded assemblies, in load order, and fails at one whose types need
+            // WPF (the meeting manager's): the contracts come first
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*Contract*.dll"))
+            {
+                Assembly.LoadFrom(file);
+            }
+            // the configuration's client endpoints point at the one address
             foreach (ChannelEndpointElement endpoint in ((ClientSection)ConfigurationManager.GetSection("system.serviceModel/client")).Endpoints)
             {
-                string path = endpoint.Address.AbsolutePath;
-                endpoint.Address = new Uri((HostedServices.Contains(path) ? services : standIns) + path);
+                endpoint.Address = new Uri("net.tcp://" + Server + endpoint.Address.AbsolutePath);
             }
-
-            Hub = new Hub(HubAddress, "");
-            _standIns = new StandInHost(standIns);
-            Services = new ServicesHost(services);
-            Services.ConnectToHubs(new List<string> { HubAddress }).Wait();
-        }
-
-        private static string FreeAddress()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "net.tcp://127.0.0.1:" + port;
+            try
+            {
+                Hub = new ProgramProcess("tests/LicensedHub/bin/Debug/LicensedHub.exe", null, HubAddress, "127.0.0.1:" + Station.Port);
+                Hub.WaitFor("ready");
+                Services = new ProgramProcess("stubs/TalreliaServices/bin/Debug/TalreliaServicesStandIn.exe",
+                    new Dictionary<string, string> { { "BaseAddress", "net.tcp://" + Server }, { "HubEndpoints", HubAddress } });
+                Services.WaitFor("Talrelia services at");
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public void Dispose()
         {
-            Services.Dispose();
-            _standIns.Dispose();
-            Hub.Dispose();
+            Services?.Dispose();
+            Hub?.Dispose();
+            Station.Dispose();
         }
     }
 }

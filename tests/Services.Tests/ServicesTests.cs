@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.ServiceModel;
-using System.ServiceModel.Configuration;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using APIInterfaces;
-using ClickController;
 using SubscriptionServices;
 using Talrelia.Data;
 using Talrelia.Services;
-using Talrelia.TalreliaHub;
-using TalreliaServicesHost;
-using TalreliaServicesStandIn;
 using Xunit;
 
 namespace Services.Tests
@@ -34,6 +25,7 @@ namespace Services.Tests
         {
             using (var workflowManager = new WorkflowManagerSendOnlyProxy("WorkflowManagerServiceClient"))
             {
+                Until(() => workflowManager.GetHubEndpointList().Any());
                 SubscriptionEndpoint hub = Assert.Single(workflowManager.GetHubEndpointList());
                 Assert.Equal(_fixture.HubAddress, hub.Address);
                 Assert.Equal(EndpointDetectionState.Detected, hub.DetectionState);
@@ -41,88 +33,75 @@ namespace Services.Tests
         }
 
         [Fact]
-        public void IdentifiedVotesListThePeopleOfTheCurrentSession()
+        public void ServiceStatusEventsReachASubscriberAndCloseAndOpenReturn()
+        {
+            var events = new StatusEvents();
+            using (var workflowManager = new WorkflowManagerServiceProxy(events, "WorkflowManagerServiceClient"))
+            {
+                workflowManager.Subscribe(WorkflowManagerServiceSubscriptionTopics.HubEndpointListChanged, "test");
+                workflowManager.CloseService();
+                workflowManager.OpenService();
+                Until(() => events.Statuses.Count == 2);
+                Assert.Equal(new[] { ServiceInitialisationStatus.Uninitialised, ServiceInitialisationStatus.Initialised }, events.Statuses.ToArray());
+            }
+        }
+
+        private class StatusEvents : IWorkflowManagerServiceEvents
+        {
+            public readonly List<ServiceInitialisationStatus> Statuses = new List<ServiceInitialisationStatus>();
+            public void ErrorNotification(Talrelia.Exceptions.ErrorNotificationInfo info) { }
+            public void HubEndpointListChanged(List<SubscriptionEndpoint> validHubEndpointAddresses) { }
+            public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName) { Statuses.Add(status); }
+        }
+
+        [Fact]
+        public void MultipleChoiceVoteOnAStoredQuestionGetsTheKeypadsVotesThroughTheHubAndNamesWhoAnswered()
         {
             var people = new List<Person>
             {
                 new Person { FirstName = "Ann", LastName = "Ash" },
                 new Person { FirstName = "Bob", LastName = "Birch" }
             };
-            people[0].Identities.Add(new HandsetIndexIdentity { HandsetIndex = 1, IsActive = true });
-            people[1].Identities.Add(new HandsetIndexIdentity { HandsetIndex = 2, IsActive = true });
+            people[0].Identities.Add(new HandsetIndexIdentity { HandsetIndex = 12, IsActive = true });
+            people[1].Identities.Add(new HandsetIndexIdentity { HandsetIndex = 13, IsActive = true });
             using (var registration = new PersonRegistrationServiceSendOnlyProxy("PersonRegistrationServiceClient"))
             using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
+            using (var database = new DatabaseAccessServiceProxy("DatabaseAccessServiceClient"))
+            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
             using (var identifiedVotes = new IdentifiedVoteServiceSendOnlyProxy("IdentifiedVoteServiceClient"))
             {
                 registration.UpdatePeople(people);
-                sessions.StartSession(1);
-                Until(() =>
-                {
-                    // a new session gives a new, not yet started vote action
-                    IdentifiedVotesOfQuestion current = identifiedVotes.GetAllCurrentIdentifiedVotes();
-                    return current.VoteAction != null && current.VoteAction.ActionId == 0 && current.VoteActionStatus == VoteActionStatusFlags.ReadyToStart
-                        && current.IdentifiedVotes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 1) && current.IdentifiedVotes.Any(v => v.LastName == "Birch" && v.HandsetIndexId == 2);
-                });
-            }
-        }
-
-        [Fact]
-        public void MultipleChoiceVoteRunsOnTheHubAndItsResponsesAreSaved()
-        {
-            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
-            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
-            using (var database = new DatabaseAccessServiceProxy("DatabaseAccessServiceClient"))
-            {
-                LicenseHubReceiver(vote.GetServiceStatus);
                 sessions.StartSession(2);
-                var question = new ChoiceQuestion { Name = "Lunch now?", MaxChoices = 1 };
-                question.Choices.Add(new ChoiceSet { Text = "Yes" });
-                question.Choices.Add(new ChoiceSet { Text = "No" });
-                vote.StartMultipleChoiceVote("Lunch", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
+                var question = new ChoiceQuestion { Name = "Lunch now?", MaxChoices = 1, QuestionGuid = Guid.NewGuid() };
+                question.Choices.Add(new ChoiceSet { Text = "Yes", Value = 1 });
+                question.Choices.Add(new ChoiceSet { Text = "No", Value = 2 });
+                int questionId = database.SaveQuestion(question);
+                // 066 has subscribed to the hub's multichoicevoting and heard its licensed receiver
+                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
 
-                // keypad 5 presses 2, as the receiver reports it
-                object clickController = Field(typeof(Hub), "_clickController").GetValue(_fixture.Hub);
-                var keypads = (Delegate)Field(clickController.GetType(), "KeypadDataReceived").GetValue(clickController);
-                var press = new List<TalreliaClickKeypad> { new TalreliaClickKeypad { SerialNumber = "A1B2C3", KeypadId = 5, Response = "2" } };
+                Assert.Equal(questionId, vote.SubmitQuestion(question));   // the stored question, found by its guid
+                vote.StartMultipleChoiceVote("Lunch", questionId, null, OptionalIdentityType.None, null);
                 Until(() =>
                 {
-                    keypads.DynamicInvoke(clickController, new EventArgs<List<TalreliaClickKeypad>>(press));
+                    _fixture.Station.SendVote(0xA1, 12, 5, "2");
                     return database.GetPersonVoteResponses(2).Any();
                 });
                 vote.StopMultipleChoiceVote();
 
                 VoteResponse response = database.GetPersonVoteResponses(2).First();
                 Assert.Equal("2", response.Value);
-                Assert.Equal("A1B2C3", response.DeviceId);
+                Assert.Equal("0000A1", response.DeviceId);
                 Assert.NotEqual(0, response.PollId);
+                Until(() => identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 12 && v.ResponseText == "No"));
+                Assert.All(identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Where(v => v.FirstName == "Bob"), v => Assert.True(string.IsNullOrEmpty(v.Response)));
             }
         }
 
-        /// <summary>
-        /// Behind the receiver licence check: test code sets the licensed state a licensed receiver reports, once the hub has
-        /// reported its receiver's licence (its first receiver probe, a few seconds after start), which would overwrite it.
-        /// </summary>
-        private void LicenseHubReceiver(Func<MultipleChoiceVoteActionServiceStatus> serviceStatus)
-        {
-            Until(() => serviceStatus().HubFeatureStatuses.Any(h => h.LicensedDeviceLimit != null));
-            var hosts = (List<ServiceHost>)Field(typeof(Hub), "_hosts").GetValue(_fixture.Hub);
-            object votingService = hosts.Select(h => h.SingletonInstance).Single(s => s.GetType().Name == "MultiChoiceVotingService");
-            object controller = Field(votingService.GetType(), "_controller").GetValue(votingService);
-            var status = (FeatureStatus)Field(controller.GetType(), "_featureStatus").GetValue(controller);
-            status.Licenced = true;
-            status.LicensedDeviceLimit = 10;
-        }
-
-        private static FieldInfo Field(Type type, string name)
-        {
-            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        }
-
-        internal static void Until(Func<bool> done)
+        internal static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
         {
             for (int i = 0; !done(); i++)
             {
-                if (i == 200) throw new TimeoutException();
+                if (i == 400) throw new TimeoutException("waited at line " + line);
                 Thread.Sleep(50);
             }
         }
