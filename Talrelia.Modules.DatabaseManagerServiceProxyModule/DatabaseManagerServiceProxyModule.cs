@@ -103,6 +103,23 @@ namespace Talrelia.Modules.DatabaseManagerServiceProxyModule
             _lastProxyState = state;
         }
 
+        /// <summary>
+        /// The proxy to the meeting host; while no host is named (the modules are disconnected) a call fails as one
+        /// to a closed channel does.
+        /// </summary>
+        private DatabaseManagerServiceProxy Proxy
+        {
+            get
+            {
+                DatabaseManagerServiceProxy proxy = _proxy;
+                if (proxy == null)
+                {
+                    throw new CommunicationObjectAbortedException("No meeting host is connected");
+                }
+                return proxy;
+            }
+        }
+
         private void Relay(Action publish)
         {
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, publish);
@@ -114,87 +131,87 @@ namespace Talrelia.Modules.DatabaseManagerServiceProxyModule
 
         public List<Database> GetDatabases()
         {
-            return _proxy.GetDatabases();
+            return Proxy.GetDatabases();
         }
 
         public Database RestoreDatabase(string databaseName, bool openNow, string fileId = null)
         {
-            return _proxy.RestoreDatabase(databaseName, openNow, fileId);
+            return Proxy.RestoreDatabase(databaseName, openNow, fileId);
         }
 
         public Database OpenDatabase(string connection)
         {
-            return _proxy.OpenDatabase(connection);
+            return Proxy.OpenDatabase(connection);
         }
 
         public void CloseDatabase()
         {
-            _proxy.CloseDatabase();
+            Proxy.CloseDatabase();
         }
 
         public Database GetCurrentDatabase()
         {
-            return _proxy.GetCurrentDatabase();
+            return Proxy.GetCurrentDatabase();
         }
 
         public int DeleteDatabases(List<string> databaseNames)
         {
-            return _proxy.DeleteDatabases(databaseNames);
+            return Proxy.DeleteDatabases(databaseNames);
         }
 
         public void DatabaseClosingActionsComplete(string subscriberName)
         {
-            _proxy.DatabaseClosingActionsComplete(subscriberName);
+            Proxy.DatabaseClosingActionsComplete(subscriberName);
         }
 
         public void DatabaseOpenedActionsComplete(string subscriberName)
         {
-            _proxy.DatabaseOpenedActionsComplete(subscriberName);
+            Proxy.DatabaseOpenedActionsComplete(subscriberName);
         }
 
         public Database GetDatabaseInfo(string databaseName)
         {
-            return _proxy.GetDatabaseInfo(databaseName);
+            return Proxy.GetDatabaseInfo(databaseName);
         }
 
         public int BackupDatabase()
         {
-            return _proxy.BackupDatabase();
+            return Proxy.BackupDatabase();
         }
 
         public string StartFileWrite()
         {
-            return _proxy.StartFileWrite();
+            return Proxy.StartFileWrite();
         }
 
         public void WriteChunk(string fileId, byte[] chunk)
         {
-            _proxy.WriteChunk(fileId, chunk);
+            Proxy.WriteChunk(fileId, chunk);
         }
 
         public byte[] ReadFileChunk(string fileId, long position)
         {
-            return _proxy.ReadFileChunk(fileId, position);
+            return Proxy.ReadFileChunk(fileId, position);
         }
 
         public void FinishFileRead(string fileId)
         {
-            _proxy.FinishFileRead(fileId);
+            Proxy.FinishFileRead(fileId);
         }
 
         public bool GetExclusiveAccess(Guid? g = null)
         {
-            return _proxy.GetExclusiveAccess(g);
+            return Proxy.GetExclusiveAccess(g);
         }
 
         public void YieldExclusiveAccess(Guid? g = null)
         {
-            _proxy.YieldExclusiveAccess(g);
+            Proxy.YieldExclusiveAccess(g);
         }
 
         public void InitialiseState()
         {
-            _proxy.InitialiseState();
+            Proxy.InitialiseState();
         }
 
         #endregion

@@ -1,4 +1,5 @@
-// Stand-in: in-memory servers for the services the repo holds only as contracts and proxies, with only the operations called.
+// Stand-in: in-memory servers for the services the repo holds only as contracts and proxies (DatabaseAccess with only the
+// operations called; SessionManager, Attendance, Agenda and LiveDatabaseBackup). DatabaseManager and PersonRegistration have files of their own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,36 +24,18 @@ namespace TalreliaServicesStandIn
         [OperationContract] int SavePollRound(PollRound pollRound);
         [OperationContract] List<VoteResponse> SaveVoteResponses(List<VoteResponse> responses);
         [OperationContract] List<VoteResponse> GetPersonVoteResponses(int sessionId);
+        [OperationContract] VoteAction GetAction(int actionId);
+        [OperationContract] VoteOptionDefault GetVoteOptionDefault();
+        [OperationContract] List<Message> SaveMessages(List<Message> messages);
+        [OperationContract] List<Message> GetMessagesByMessageIds(List<int> messageIds);
     }
 
-    [ServiceContract(Name = "ISessionManagerService")]
-    public interface ISessionManagerStandIn
-    {
-        [OperationContract] Agenda GetCurrentAgenda();
-        [OperationContract] void StartSession(int sessionId);
-    }
+    // The stand-ins below answer the repo's own contracts; StandInHost hosts them under these names.
+    [ServiceContract(CallbackContract = typeof(ISessionManagerServiceEvents))]
+    public interface ISessionManagerSubscriptionStandIn : ISessionManagerSubscriptionService { }
 
-    [ServiceContract(Name = "ISessionManagerSubscriptionService", CallbackContract = typeof(ISessionManagerServiceEvents))]
-    public interface ISessionManagerSubscriptionStandIn : ISessionManagerStandIn, ISubscriptionService
-    {
-        [OperationContract(IsOneWay = true)] void Subscribe(SessionManagerServiceSubscriptionTopics topic, string subscriberName);
-    }
-
-    [ServiceContract(Name = "IPersonRegistrationService", Namespace = "http://www.syberia.com/2011/09")]
-    public interface IPersonRegistrationStandIn
-    {
-        [OperationContract] List<Person> GetPeople(bool includeDeleted);
-        [OperationContract] UpdatePersonReturn UpdatePeople(List<Person> people);
-        [OperationContract] List<Identity> GetIdentities();
-        [OperationContract] Identity FindIdentity(Identity ident);
-        [OperationContract] List<Identity> GetOrCreateIdentities(List<Identity> identities);
-    }
-
-    [ServiceContract(Name = "IPersonRegistrationSubscriptionService", Namespace = "http://www.syberia.com/2011/09", CallbackContract = typeof(IPersonRegistrationServiceEvents))]
-    public interface IPersonRegistrationSubscriptionStandIn : IPersonRegistrationStandIn, ISubscriptionService
-    {
-        [OperationContract(IsOneWay = true)] void Subscribe(PersonRegistrationServiceSubscriptionTopics topic, string subscriberName);
-    }
+    [ServiceContract(Namespace = "http://www.syberia.com/2011/09", CallbackContract = typeof(IPersonRegistrationServiceEvents))]
+    public interface IPersonRegistrationSubscriptionStandIn : IPersonRegistrationSubscriptionService { }
 
     [ServiceContract(Name = "IAttendanceService")]
     public interface IAttendanceStandIn
@@ -66,46 +49,42 @@ namespace TalreliaServicesStandIn
         [OperationContract(IsOneWay = true)] void Subscribe(AttendanceServiceSubscriptionTopics topic, string subscriberName);
     }
 
-    [ServiceContract(Name = "IAgendaSubscriptionService", CallbackContract = typeof(IAgendaServiceEvents))]
-    public interface IAgendaSubscriptionStandIn : ISubscriptionService
-    {
-        [OperationContract(IsOneWay = true)] void Subscribe(AgendaServiceSubscriptionTopics topic, string subscriberName);
-    }
+    [ServiceContract(CallbackContract = typeof(IAgendaServiceEvents))]
+    public interface IAgendaSubscriptionStandIn : IAgendaSubscriptionService { }
 
-    [ServiceContract(Name = "IDatabaseManagerService")]
-    public interface IDatabaseManagerStandIn
-    {
-        [OperationContract] List<Database> GetDatabases();
-        [OperationContract] Database RestoreDatabase(string databaseName, bool openNow, string fileId);
-        [OperationContract] Database OpenDatabase(string connection);
-        [OperationContract] Database GetCurrentDatabase();
-        [OperationContract] Database GetDatabaseInfo(string databaseName);
-        [OperationContract] bool GetExclusiveAccess(Guid? g);
-        [OperationContract] void YieldExclusiveAccess(Guid? g);
-    }
-
-    [ServiceContract(Name = "IServiceStatus")]
-    public interface IServiceStatusStandIn
-    {
-        [OperationContract] ServiceInitialisationStatus GetServiceInitialisationStatus();
-        [OperationContract] Version GetServiceVersion();
-    }
-
-    [ServiceContract(Name = "IDatabaseManagerSubscriptionService", CallbackContract = typeof(IDatabaseManagerServiceEvents))]
-    public interface IDatabaseManagerSubscriptionStandIn : IDatabaseManagerStandIn, ISubscriptionService, IServiceStatusStandIn
-    {
-        [OperationContract(IsOneWay = true)] void Subscribe(DatabaseManagerServiceSubscriptionTopics topic, string subscriberName);
-    }
+    [ServiceContract(CallbackContract = typeof(IDatabaseManagerServiceEvents))]
+    public interface IDatabaseManagerSubscriptionStandIn : IDatabaseManagerSubscriptionService { }
 
     #endregion
 
-    public abstract class SubscriptionStandIn<TCallback> : ISubscriptionService where TCallback : class
+    public abstract class SubscriptionStandIn<TCallback> : ISubscriptionService where TCallback : class, IServiceStatusEvents
     {
         protected readonly SubscriberAccess<TCallback> Subscribers = new SubscriberAccess<TCallback>();
+        private bool _open = true;
 
         public void UnsubscribeFromAllTopics() { Subscribers.UnsubscribeFromAllTopics(); }
 
         public bool AmISubscribed() { return Subscribers.AmISubscribed(); }
+
+        // IServiceStatus: a stand-in is open from its start and subscribes to no other service
+        public ServiceInitialisationStatus GetServiceInitialisationStatus() { return _open ? ServiceInitialisationStatus.Open : ServiceInitialisationStatus.Closed; }
+
+        public Version GetServiceVersion() { return new Version(ServicesInterfaceVersion.MajorVersion, 0); }
+
+        public void SubscribeToOtherServices() { }
+
+        public void UnsubscribeAll() { }
+
+        public void OpenService() { SetOpen(true); }
+
+        public void CloseService() { SetOpen(false); }
+
+        private void SetOpen(bool open)
+        {
+            _open = open;
+            ServiceInitialisationStatus status = GetServiceInitialisationStatus();
+            Subscribers.Publish(ServiceStatusEventsSubscriptionTopics.ServiceInitialisationStatusChanged, c => c.ServiceInitialisationStatusChanged(status, GetType().Name));
+        }
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
@@ -116,6 +95,8 @@ namespace TalreliaServicesStandIn
         private readonly List<Poll> _polls = new List<Poll>();
         private readonly List<PollRound> _pollRounds = new List<PollRound>();
         private readonly List<VoteResponse> _responses = new List<VoteResponse>();
+        private readonly List<Message> _messages = new List<Message>();
+        private readonly VoteOptionDefault _voteOptionDefault = new VoteOptionDefault();
 
         public Question GetQuestion(int questionId)
         {
@@ -187,16 +168,56 @@ namespace TalreliaServicesStandIn
         {
             return _responses.Where(r => r.SessionId == sessionId).ToList();
         }
+
+        public VoteAction GetAction(int actionId)
+        {
+            return _voteActions.FirstOrDefault(a => a.ActionId == actionId);
+        }
+
+        public VoteOptionDefault GetVoteOptionDefault()
+        {
+            return _voteOptionDefault;
+        }
+
+        public List<Message> SaveMessages(List<Message> messages)
+        {
+            foreach (Message message in messages)
+            {
+                if (message.MessageId == 0)
+                {
+                    message.MessageId = _messages.Count == 0 ? 1 : _messages.Max(m => m.MessageId) + 1;
+                }
+                _messages.RemoveAll(m => m.MessageId == message.MessageId);
+                _messages.Add(message);
+            }
+            return messages;
+        }
+
+        public List<Message> GetMessagesByMessageIds(List<int> messageIds)
+        {
+            return _messages.Where(m => messageIds.Contains(m.MessageId)).ToList();
+        }
     }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class SessionManagerStandIn : SubscriptionStandIn<ISessionManagerServiceEvents>, ISessionManagerSubscriptionStandIn
     {
+        private readonly List<Session> _sessions = new List<Session>();
         private Session _currentSession;
 
         public void Subscribe(SessionManagerServiceSubscriptionTopics topic, string subscriberName)
         {
             Subscribers.Subscribe(topic, subscriberName);
+        }
+
+        public List<Session> GetSessions(bool includeDeleted)
+        {
+            return _sessions;
+        }
+
+        public Session GetCurrentSession()
+        {
+            return _currentSession;
         }
 
         public Agenda GetCurrentAgenda()
@@ -205,72 +226,63 @@ namespace TalreliaServicesStandIn
             return null;
         }
 
+        public void NewSession(string sessionName)
+        {
+            var session = new Session { SessionId = _sessions.Count == 0 ? 1 : _sessions.Max(s => s.SessionId) + 1 };
+            _sessions.Add(session);
+            Subscribers.Publish(SessionManagerServiceSubscriptionTopics.SessionsUpdated, c => c.SessionsUpdated(new List<Session> { session }));
+        }
+
         public void StartSession(int sessionId)
         {
-            _currentSession = new Session { SessionId = sessionId };
+            _currentSession = _sessions.FirstOrDefault(s => s.SessionId == sessionId);
+            if (_currentSession == null)
+            {
+                _sessions.Add(_currentSession = new Session { SessionId = sessionId });
+            }
             Subscribers.Publish(SessionManagerServiceSubscriptionTopics.SessionStarted, c => c.SessionStarted(_currentSession));
         }
-    }
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    public class PersonRegistrationStandIn : SubscriptionStandIn<IPersonRegistrationServiceEvents>, IPersonRegistrationSubscriptionStandIn
-    {
-        private readonly List<Person> _people = new List<Person>();
-        private readonly List<Identity> _identities = new List<Identity>();
-        private int _lastTransactionId;
-
-        public void Subscribe(PersonRegistrationServiceSubscriptionTopics topic, string subscriberName)
+        public void UpdateSessions(List<Session> sessions)
         {
-            Subscribers.Subscribe(topic, subscriberName);
+            _sessions.RemoveAll(s => sessions.Any(u => u.SessionId == s.SessionId));
+            _sessions.AddRange(sessions);
+            Subscribers.Publish(SessionManagerServiceSubscriptionTopics.SessionsUpdated, c => c.SessionsUpdated(sessions));
         }
 
-        public List<Person> GetPeople(bool includeDeleted)
+        public void DeleteSessions(List<int> sessionIds)
         {
-            return _people.Where(p => includeDeleted || !p.IsDeleted).ToList();
-        }
-
-        public UpdatePersonReturn UpdatePeople(List<Person> people)
-        {
-            int transactionId = ++_lastTransactionId;
-            foreach (Person person in people)
+            _sessions.RemoveAll(s => sessionIds.Contains(s.SessionId));
+            Subscribers.Publish(SessionManagerServiceSubscriptionTopics.SessionsDeleted, c => c.SessionsDeleted(sessionIds));
+            if (_currentSession != null && sessionIds.Contains(_currentSession.SessionId))
             {
-                if (person.PersonId == 0)
-                {
-                    person.PersonId = _people.Count + 1;
-                }
-                _people.RemoveAll(p => p.PersonId == person.PersonId);
-                _people.Add(person);
-                foreach (Identity identity in person.Identities)
-                {
-                    identity.PersonId = person.PersonId;
-                    Register(identity);
-                }
+                _currentSession = null;
+                Subscribers.Publish(SessionManagerServiceSubscriptionTopics.SessionStopped, c => c.SessionStopped());
             }
-            Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, c => c.PeopleUpdated(transactionId, people));
-            return new UpdatePersonReturn { TransactionId = transactionId, Errors = new List<UpdatePersonError>() };
         }
 
-        public List<Identity> GetIdentities()
+        public void SessionManagerServiceResetActionsComplete(string subscriberName)
         {
-            return _identities;
+            // the stand-in resets no services, so it waits for none
         }
 
-        public Identity FindIdentity(Identity ident)
+        /// <summary>The current session's responses, from the DatabaseAccess service beside this one.</summary>
+        public List<VoteResponse> GetPersonVoteResponses()
         {
-            return _identities.FirstOrDefault(i => i.IsSameAs(ident));
-        }
-
-        public List<Identity> GetOrCreateIdentities(List<Identity> identities)
-        {
-            return identities.Select(i => FindIdentity(i) ?? Register(i)).ToList();
-        }
-
-        private Identity Register(Identity identity)
-        {
-            _identities.RemoveAll(i => i.IsSameAs(identity));
-            identity.IdentityId = _identities.Count == 0 ? 1 : _identities.Max(i => i.IdentityId) + 1;
-            _identities.Add(identity);
-            return identity;
+            if (_currentSession == null)
+            {
+                return new List<VoteResponse>();
+            }
+            var address = new EndpointAddress(new Uri(OperationContext.Current.Channel.LocalAddress.Uri, "DatabaseAccessService"));
+            var factory = new ChannelFactory<IDatabaseAccessStandIn>(new NetTcpBinding(SecurityMode.None), address);
+            try
+            {
+                return factory.CreateChannel().GetPersonVoteResponses(_currentSession.SessionId);
+            }
+            finally
+            {
+                factory.Abort();
+            }
         }
     }
 
@@ -292,73 +304,26 @@ namespace TalreliaServicesStandIn
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class AgendaStandIn : SubscriptionStandIn<IAgendaServiceEvents>, IAgendaSubscriptionStandIn
     {
+        private readonly List<int> _openPollRounds = new List<int>();
+        private int _lastPollRoundId;
+
         public void Subscribe(AgendaServiceSubscriptionTopics topic, string subscriberName)
         {
             Subscribers.Subscribe(topic, subscriberName);
         }
-    }
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    public class DatabaseManagerStandIn : SubscriptionStandIn<IDatabaseManagerServiceEvents>, IDatabaseManagerSubscriptionStandIn
-    {
-        private readonly List<Database> _databases = new List<Database>();
-        private Database _currentDatabase;
-        private string _exclusiveSession;
-
-        public void Subscribe(DatabaseManagerServiceSubscriptionTopics topic, string subscriberName)
+        public void StartPollRound()
         {
-            Subscribers.Subscribe(topic, subscriberName);
+            int pollRoundId = ++_lastPollRoundId;
+            _openPollRounds.Add(pollRoundId);
+            Subscribers.Publish(AgendaServiceSubscriptionTopics.PollRoundChanges, c => c.PollRoundStarted(pollRoundId));
         }
 
-        public ServiceInitialisationStatus GetServiceInitialisationStatus() { return ServiceInitialisationStatus.Ready; }
-
-        public Version GetServiceVersion() { return new Version(ServicesInterfaceVersion.MajorVersion, 0); }
-
-        public List<Database> GetDatabases() { return _databases; }
-
-        public Database GetCurrentDatabase() { return _currentDatabase; }
-
-        public Database GetDatabaseInfo(string databaseName)
+        public void StopPollRound(int pollRoundId)
         {
-            return _databases.FirstOrDefault(d => d.DatabaseName == databaseName) ?? new Database { DatabaseName = databaseName, Accessibility = DatabaseAccessibility.DoesNotExist };
-        }
-
-        public Database RestoreDatabase(string databaseName, bool openNow, string fileId)
-        {
-            // the stand-in keeps no backup files: every meeting it makes is blank
-            _databases.RemoveAll(d => d.DatabaseName == databaseName);
-            _databases.Add(new Database { DatabaseName = databaseName, Accessibility = DatabaseAccessibility.Ok });
-            return openNow ? OpenDatabase(databaseName) : GetDatabaseInfo(databaseName);
-        }
-
-        public Database OpenDatabase(string connection)
-        {
-            Database database = GetDatabaseInfo(connection);
-            if (database.Accessibility == DatabaseAccessibility.Ok)
+            if (_openPollRounds.Remove(pollRoundId))
             {
-                _currentDatabase = database;
-                // the services' own open actions (DatabaseOpened) are not stood in for: the clients hear at once that the meeting is open
-                Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.ServicesHaveOpenedMeetingSuccessfully(database));
-            }
-            return database;
-        }
-
-        public bool GetExclusiveAccess(Guid? g)
-        {
-            string session = OperationContext.Current.SessionId;
-            if (_exclusiveSession != null && _exclusiveSession != session)
-            {
-                return false;
-            }
-            _exclusiveSession = session;
-            return true;
-        }
-
-        public void YieldExclusiveAccess(Guid? g)
-        {
-            if (_exclusiveSession == OperationContext.Current.SessionId)
-            {
-                _exclusiveSession = null;
+                Subscribers.Publish(AgendaServiceSubscriptionTopics.PollRoundChanges, c => c.PollRoundStopped(pollRoundId));
             }
         }
     }
