@@ -85,8 +85,8 @@ namespace TalreliaServicesStandIn
             {
                 database.Accessibility = DatabaseAccessibility.Initialising;
                 _currentDatabase = _opening = database;
-                AwaitServices();
                 Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseOpened, c => c.DatabaseOpened(database));
+                AwaitServices();
                 CompleteWhenAllAnswered();
             }
             return database;
@@ -109,8 +109,8 @@ namespace TalreliaServicesStandIn
             _closePending = true;
             if (closing != null)
             {
-                AwaitServices();
                 Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseClosing, c => c.DatabaseClosing(closing));
+                AwaitServices();
             }
             else
             {
@@ -125,6 +125,7 @@ namespace TalreliaServicesStandIn
             CompleteWhenAllAnswered();
         }
 
+        /// <summary>Called after the announcement, which drops a subscriber that has gone.</summary>
         private void AwaitServices()
         {
             _awaited.Clear();

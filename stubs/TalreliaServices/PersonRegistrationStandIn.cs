@@ -17,6 +17,7 @@ namespace TalreliaServicesStandIn
         private List<RegistrationAction> _registrationActions = new List<RegistrationAction>();
         private bool _selfRegistrationStarted;
         private int _lastTransactionId;
+        private int _lastPersonId;
 
         public void Subscribe(PersonRegistrationServiceSubscriptionTopics topic, string subscriberName)
         {
@@ -57,25 +58,40 @@ namespace TalreliaServicesStandIn
         public UpdatePersonReturn UpdatePeople(List<Person> people)
         {
             int transactionId = ++_lastTransactionId;
-            List<Identity> changed = Store(people);
+            var errors = new List<UpdatePersonError>();
+            List<Person> stored = people.Where(p => Accepts(p, errors)).ToList();
+            List<Identity> changed = Store(stored);
             Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.IdentitiesUpdated, c => c.IdentitiesUpdated(transactionId, changed));
-            Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, c => c.PeopleUpdated(transactionId, people));
-            return new UpdatePersonReturn { TransactionId = transactionId, Errors = new List<UpdatePersonError>() };
+            Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, c => c.PeopleUpdated(transactionId, stored));
+            return new UpdatePersonReturn { TransactionId = transactionId, Errors = errors };
         }
 
         /// <summary>The register becomes the people given (as an import does); subscribers hear a reset.</summary>
         public UpdatePersonReturn ReplacePeople(List<Person> people)
         {
             int transactionId = ++_lastTransactionId;
+            var errors = new List<UpdatePersonError>();
             foreach (Person gone in _people.Where(p => !people.Any(n => n.PersonId == p.PersonId)).ToList())
             {
                 EndIdentities(gone, new List<Identity>());
                 _people.Remove(gone);
             }
-            Store(people);
+            Store(people.Where(p => Accepts(p, errors)).ToList());
             List<Person> register = GetPeople(true);
             Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PersonRegistrationServiceReset, c => c.PersonRegistrationServiceReset(register));
-            return new UpdatePersonReturn { TransactionId = transactionId, Errors = new List<UpdatePersonError>() };
+            return new UpdatePersonReturn { TransactionId = transactionId, Errors = errors };
+        }
+
+        /// <summary>A person is refused when one of their active identities is issued to another person.</summary>
+        private bool Accepts(Person person, List<UpdatePersonError> errors)
+        {
+            Identity issued = person.Identities.Where(i => i.IsActive)
+                .Select(i => _identities.FirstOrDefault(k => k.IsActive && k.PersonId != person.PersonId && k.IsSameAs(i))).FirstOrDefault(k => k != null);
+            if (issued != null)
+            {
+                errors.Add(new UpdatePersonError { PersonInError = person, Result = UpdatePersonError.ResultCode.IdentityAlreadyIssued, ResultParams = new List<object> { issued.IdentityValue } });
+            }
+            return issued == null;
         }
 
         private List<Identity> Store(List<Person> people)
@@ -85,8 +101,9 @@ namespace TalreliaServicesStandIn
             {
                 if (person.PersonId == 0)
                 {
-                    person.PersonId = _people.Count == 0 ? 1 : _people.Max(p => p.PersonId) + 1;
+                    person.PersonId = ++_lastPersonId;
                 }
+                _lastPersonId = Math.Max(_lastPersonId, person.PersonId);
                 Person stored = _people.FirstOrDefault(p => p.PersonId == person.PersonId);
                 if (stored != null)
                 {
