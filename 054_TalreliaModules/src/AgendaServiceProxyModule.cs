@@ -73,7 +73,7 @@ namespace Talrelia.Modules
 
     public void PollRoundStarted(int pollRoundId)
     {
-      _dispatcher.BeginInvoke(new Action(() =>
+      _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
         _eventAggregator.GetEvent<PollRoundStartedEvent>().Publish(pollRoundId)
       ));
     }
@@ -84,7 +84,7 @@ namespace Talrelia.Modules
 
     public void PollRoundStopped(int pollRoundId)
     {
-      _dispatcher.BeginInvoke(new Action(() =>
+      _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
        _eventAggregator.GetEvent<PollRoundStoppedEvent>().Publish(pollRoundId)
      ));
     }
@@ -108,7 +108,7 @@ namespace Talrelia.Modules
 
     public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName)
     {
-      _dispatcher.BeginInvoke(new Action(() =>
+      _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
         _eventAggregator.GetEvent<ServicesOpenedEvent>().Publish(null))
       );
     }
