@@ -273,11 +273,16 @@ namespace TalreliaServicesStandIn
             {
                 return new List<VoteResponse>();
             }
-            var address = new EndpointAddress(new Uri(OperationContext.Current.Channel.LocalAddress.Uri, "DatabaseAccessService"));
+            var address = new EndpointAddress(new Uri(OperationContext.Current.EndpointDispatcher.EndpointAddress.Uri, "DatabaseAccessService"));
             var factory = new ChannelFactory<IDatabaseAccessStandIn>(new NetTcpBinding(SecurityMode.None), address);
             try
             {
-                return factory.CreateChannel().GetPersonVoteResponses(_currentSession.SessionId);
+                IDatabaseAccessStandIn database = factory.CreateChannel();
+                // the call goes on its own channel, not on the context of the call being answered
+                using (new OperationContextScope((IContextChannel)database))
+                {
+                    return database.GetPersonVoteResponses(_currentSession.SessionId);
+                }
             }
             finally
             {
