@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using APIInterfaces;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
+using Talrelia.Modules;
 using Talrelia.Services;
 using Talrelia.ViewPoint;
 using Talrelia.ViewPoint.Data;
@@ -79,6 +82,94 @@ namespace ViewPoint.Tests
                 Assert.Equal("0000A1", response.UID);
                 Assert.Equal("2", response.Value);
                 Assert.True(response.Valid);
+            }
+        }
+
+        // Connect's MeetingConnected has the status monitor ask the NumericVoteAction service, whose stand-in is not yet in the services program
+        [Fact(Skip = "waits for the NumericVoteAction stand-in in stubs/TalreliaServices")]
+        public void AdaptersOfTheAddInStartRunAPollRoundAndALiveVote()
+        {
+            WaitForLicensedHub();
+            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
+            using (var start = new GlobalState(_program.Server))
+            {
+                sessions.StartSession(2);
+                var events = start.Container.Resolve<IEventAggregator>();
+                int? round = null, stoppedRound = null;
+                events.GetEvent<PollRoundStartedEvent>().Subscribe(id => round = id);
+                events.GetEvent<PollRoundStoppedEvent>().Subscribe(id => stoppedRound = id);
+                ServiceStatus status = null;
+                start.StatusMonitor.ServiceStatusChangedEvent += s => status = s;
+                LiveServiceDataAdapter adapter = start.LiveAdapter;
+                var question = new MultipleChoiceQuestion { Text = "Tea or coffee?", MaxNumResponses = 1, GUID = Guid.NewGuid() };
+                question.Choices.Add(new DiscreteChoice(1, "1", "Tea"));
+                question.Choices.Add(new DiscreteChoice(1, "2", "Coffee"));
+                bool opened = false, received = false;
+                List<Response> closed = null;
+                adapter.VoteOpened += () => opened = true;
+                adapter.VoteResponseReceived += r => received = true;
+                adapter.VoteClosed += r => closed = r;
+
+                // the modules relay the services' callbacks on this thread's dispatcher, as on the host's UI thread
+                Pump(() =>
+                {
+                    start.Connect();
+                    Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, status.OverallStatus);
+                    Assert.True(adapter.NumAccessPoints > 0);
+                    adapter.OpenPollRound();
+                    Until(() => round != null);
+                    adapter.PrepareVote(question);
+                    adapter.RequestOpenVote(question, OptionalIdentityType.Anonymous);
+                    Until(() => opened);
+                    // keypad 7 presses 1 on the base station
+                    for (int i = 0; !received; i++)
+                    {
+                        Assert.True(i < 200);
+                        _program.Station.SendVote(0xB2, 7, 5, "1");
+                        Thread.Sleep(50);
+                    }
+                    adapter.RequestStopVote(question);
+                    Until(() => closed != null);
+                    adapter.ClosePollRound();
+                    Until(() => stoppedRound != null);
+                });
+
+                Response response = Assert.Single(closed);
+                Assert.Equal("0000B2", response.UID);
+                Assert.Equal("1", response.Value);
+                Assert.Equal(round, stoppedRound);
+            }
+        }
+
+        private static void WaitForLicensedHub()
+        {
+            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
+            {
+                for (int i = 0; !vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced); i++)
+                {
+                    Assert.True(i < 400);
+                    Thread.Sleep(50);
+                }
+            }
+        }
+
+        /// <summary>Runs this thread's dispatcher while the work runs on another thread.</summary>
+        private static void Pump(Action work)
+        {
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            var frame = new DispatcherFrame();
+            Task task = Task.Run(work);
+            task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
+            Dispatcher.PushFrame(frame);
+            task.GetAwaiter().GetResult();
+        }
+
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; !done(); i++)
+            {
+                Assert.True(i < 400);
+                Thread.Sleep(50);
             }
         }
     }
