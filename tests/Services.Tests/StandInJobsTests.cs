@@ -19,7 +19,7 @@ namespace Services.Tests
         public void MeetingManagerCreatesOpensBacksUpRestoresAndDeletesMeetings()
         {
             var container = new UnityContainer();
-            var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule), "DatabaseManagerServiceClient");
+            var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule));
             var events = container.Resolve<IEventAggregator>();
             var opened = new List<Database>();
             var backups = new List<DatabaseBackupCompletedEventPayload>();
@@ -104,7 +104,7 @@ namespace Services.Tests
         public void PollRoundOpensAndClosesThroughTheAgendaModule()
         {
             var container = new UnityContainer();
-            var agenda = (AgendaServiceProxyModule)Registered<IAgendaService>(container, typeof(AgendaServiceProxyModule), "AgendaServiceClient");
+            var agenda = (AgendaServiceProxyModule)Registered<IAgendaService>(container, typeof(AgendaServiceProxyModule));
             var events = container.Resolve<IEventAggregator>();
             int? started = null, stopped = null;
             events.GetEvent<PollRoundStartedEvent>().Subscribe(id => started = id);
