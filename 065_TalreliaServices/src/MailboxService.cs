@@ -182,7 +182,9 @@ namespace Talrelia.Services
             {
                 ModalStateEvent modalStateEvent = theEvent as ModalStateEvent;
 
+                // the hub publishes a display's mode before its reply names the handle: take the event after the call that records it
                 if (modalStateEvent != null)
+                lock (this)
                 {
                     var displayStateProxy = _proxies[theEvent.EndpointUID];
                     if (displayStateProxy.HandleModeHandleUpdate(modalStateEvent.ModeHandle))

@@ -9,6 +9,7 @@ using System.Text;
 using ConnectorMessaging;
 using Satellite;
 using SatelliteConnectionManager;
+using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
 using Talrelia.Modules;
 using Talrelia.Services;
@@ -25,8 +26,9 @@ namespace Services.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            var container = new UnityContainer();
             using (var satellite = new ConnectorSatellite(port, "Hall", new List<uint> { 0x20 }))
-            using (var mailbox = (MailboxServiceProxyModule)Registered<IMailboxService>(new UnityContainer(), typeof(MailboxServiceProxyModule), "MailboxServiceClient"))
+            using (var mailbox = (MailboxServiceProxyModule)Registered<IMailboxService>(container, typeof(MailboxServiceProxyModule), "MailboxServiceClient"))
             {
                 // Behind the satellite licence check: test code adds the connection ConnectToSatellites refuses without a dongle
                 var uri = new Uri(ConnectorSatellite.Address(port));
@@ -52,12 +54,19 @@ namespace Services.Tests
                             && MessageHelpers.ExtractMessageAddress(m) == 0x123456u && Encoding.UTF8.GetString(m, 12, m.Length - 12) == "Lunch is served");
                     });
 
-                    // the hub gave the display a handle: clearing it takes the message off the handset
-                    mailbox.ClearMessageSentToEveryone();
-                    Until(() =>
+                    // the hub gave the display a handle: clearing it takes the message off the handset, and the mailbox drops it and tells its clients
+                    string published = "none";
+                    container.Resolve<IEventAggregator>().GetEvent<MessageSentToEveryoneChangedEvent>().Subscribe(m => published = m);
+                    Pump(() =>
                     {
-                        lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.ClearDisplay && MessageHelpers.ExtractMessageAddress(m) == 0x123456u);
+                        mailbox.ClearMessageSentToEveryone();
+                        Until(() =>
+                        {
+                            lock (satellite.Received) return satellite.Received.Any(m => m[7] == (byte)BasestationSubFeature.ClearDisplay && MessageHelpers.ExtractMessageAddress(m) == 0x123456u);
+                        });
+                        Until(() => published == null);
                     });
+                    Assert.Null(mailbox.GetMessageSentToEveryone());
                 }
                 finally
                 {
