@@ -66,7 +66,7 @@ namespace Talrelia.TalreliaHub
             Host(new APIInterfaceInformationService(uid), typeof(IAPIInterfaceInformation), baseAddress + "apiInformation", binding);
             Host(new ClickManagementService(uid, _clickController, modeController), typeof(IClickManagementSubscriptionService), baseAddress + "clickmanagement", binding);
             Host(new MultiChoiceVotingService(new MultiChoiceVotingController(uid, modeController, _clickController), deviceMonitor, uid), typeof(IMultiChoiceVotingSubscriptionService), baseAddress + "multichoicevoting", binding);
-            Host(new NumericVotingService(new NumericVotingController(uid, modeController, _clickController), uid), typeof(INumericVotingSubscriptionService), baseAddress + "numericvoting", binding);
+            Host(new NumericVotingService(new NumericVotingController(uid, modeController, _clickController), deviceMonitor, uid), typeof(INumericVotingSubscriptionService), baseAddress + "numericvoting", binding);
             Host(new RegistrationAPI.RegistrationService(new RegistrationService.RegistrationController(uid), uid), typeof(IRegistrationSubscriptionService), baseAddress + "registration", binding);
             Host(new DisplayAPIService(new DisplayController.DisplayController(_router, handsetMonitor, uid), deviceMonitor, uid), typeof(IDisplaySubscriptionService), baseAddress + "display", binding);
             Host(new ConnectorScreenManagementService(uid, _router, handsetMonitor), typeof(IConnectorScreenManagementAPISubscriptionService), baseAddress + "screenmanagement", binding);

@@ -69,16 +69,20 @@ namespace Talrelia.TalreliaHub
         INumericVoteController _controller;
         ISubscriberAccess _subscriberAccess;
 
-        public NumericVotingService(INumericVoteController controller, IHubUID uidProvider)
+        public NumericVotingService(INumericVoteController controller, IDeviceMonitor deviceMonitor, IHubUID uidProvider)
         {
             _controller = controller;
             _controller.PublishSubscriptionEvent += OnEvent;
+            // the access points votes are heard through, as for multiple choice
+            string hubUid = uidProvider.GetHubUID();
+            deviceMonitor.AccessPointListUpdateEvent += accessPoints => OnEvent(new AccessPointListUpdateEvent(hubUid, accessPoints));
 
             _subscriberAccess = new SubscriberAccess();
             _subscriberAccess.RegisterGetForType(typeof(FeatureStatusEvent).FullName, () => _controller.GetFeatureStatus());
             _subscriberAccess.RegisterGetForType(typeof(ModalStateEvent).FullName, () => _controller.GetModalState());
             _subscriberAccess.RegisterGetForType(typeof(SupportedIdentitiesEvent).FullName, () => _controller.GetSupportedIdentities());
             _subscriberAccess.RegisterGetForType(typeof(NumericVotingCapabilitiesEvent).FullName, () => _controller.GetCapabilities());
+            _subscriberAccess.RegisterGetForType(typeof(AccessPointListUpdateEvent).FullName, () => new AccessPointListUpdateEvent(hubUid, deviceMonitor.GetAccessPointList()));
         }
 
         public void Dispose()

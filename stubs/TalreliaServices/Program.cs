@@ -21,9 +21,10 @@ namespace TalreliaServicesStandIn
                 endpoint.Address = new Uri(baseAddress + endpoint.Address.AbsolutePath);
             }
             var portSharing = new PortSharing(new Uri(baseAddress));
-            using (new StandInHost(baseAddress, portSharing))
+            using (var standIns = new StandInHost(baseAddress, portSharing))
             using (var services = new ServicesHost(baseAddress, portSharing))
             {
+                standIns.SubscribeToOtherServices();
                 services.ConnectToHubs(ConfigurationManager.AppSettings["HubEndpoints"].Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).ToList());
                 var stop = new ManualResetEvent(false);
                 Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

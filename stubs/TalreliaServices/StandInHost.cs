@@ -1,4 +1,5 @@
-// Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance, PersonRegistration and LiveDatabaseBackup.
+// Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance, PersonRegistration, LiveDatabaseBackup,
+// NumericVoteAction and TextVoteAction.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -11,6 +12,7 @@ namespace TalreliaServicesStandIn
     {
         private readonly List<ServiceHost> _hosts = new List<ServiceHost>();
         private readonly PortSharing _portSharing;
+        private readonly NumericVoteActionStandIn _numericVoteAction = new NumericVoteActionStandIn();
 
         public StandInHost(string baseAddress)
             : this(baseAddress, new PortSharing(new Uri(baseAddress)))
@@ -29,6 +31,14 @@ namespace TalreliaServicesStandIn
             Host(new DatabaseManagerStandIn(), typeof(IDatabaseManagerSubscriptionStandIn), baseAddress + "/DatabaseManagerService");
             LiveDatabaseBackupTypes.RegisterKnownTypes();
             Host(new LiveDatabaseBackupStandIn(), typeof(ILiveDatabaseBackupService), baseAddress + "/LiveDatabaseBackupService");
+            Host(_numericVoteAction, typeof(INumericVoteActionStandIn), baseAddress + "/NumericVoteActionService");
+            Host(new TextVoteActionStandIn(), typeof(ITextVoteActionStandIn), baseAddress + "/TextVoteActionService");
+        }
+
+        /// <summary>Subscribes the stand-ins that follow other services (the numeric vote action, the WorkflowManager's hubs) once those are served.</summary>
+        public void SubscribeToOtherServices()
+        {
+            _numericVoteAction.SubscribeToOtherServices();
         }
 
         private void Host(object service, Type contract, string address)
@@ -45,6 +55,7 @@ namespace TalreliaServicesStandIn
             {
                 host.Abort();
             }
+            _numericVoteAction.Dispose();
             _portSharing.Dispose();
         }
     }
