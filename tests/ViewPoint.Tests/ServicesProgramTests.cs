@@ -5,6 +5,7 @@ using System.Threading;
 using APIInterfaces;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
+using Talrelia.Modules;
 using Talrelia.Services;
 using Talrelia.ViewPoint;
 using Talrelia.ViewPoint.Data;
@@ -79,6 +80,32 @@ namespace ViewPoint.Tests
                 Assert.Equal("0000A1", response.UID);
                 Assert.Equal("2", response.Value);
                 Assert.True(response.Valid);
+            }
+        }
+
+        [Fact]
+        public void StatusMonitorReachesOkWhenTheMeetingConnects()
+        {
+            var events = new EventAggregator();
+            // as ViewPointHostExample registers the numeric vote action service
+            using (var multiChoice = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
+            using (var numeric = new NumericVoteActionServiceSendOnlyProxy("NumericVoteActionServiceClient"))
+            {
+                // a missing service fails the call instead of being retried
+                multiChoice.RetryOpen = numeric.RetryOpen = false;
+                var monitor = new ServiceStatusMonitor(events, multiChoice, numeric, null);
+                ServiceStatus status = null;
+                monitor.ServiceStatusChangedEvent += s => status = s;
+
+                // the services hear the hub's features and access points a moment after they start
+                for (int i = 0; ; i++)
+                {
+                    events.GetEvent<MeetingConnectedEvent>().Publish(new MeetingConnectedData());
+                    if (status.OverallStatus == ServiceStatus.ServiceStatusEnum.OK || i == 300) break;
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, status.OverallStatus);
+                Assert.Equal(1u, status.NumLicensedHubs);
             }
         }
     }
