@@ -85,8 +85,7 @@ namespace ViewPoint.Tests
             }
         }
 
-        // Connect's MeetingConnected has the status monitor ask the NumericVoteAction service, whose stand-in is not yet in the services program
-        [Fact(Skip = "waits for the NumericVoteAction stand-in in stubs/TalreliaServices")]
+        [Fact]
         public void AdaptersOfTheAddInStartRunAPollRoundAndALiveVote()
         {
             WaitForLicensedHub();
