@@ -70,11 +70,12 @@ namespace Talrelia.Tests
         {
             var manager = new LoopConnectionManager();
             var router = CreateRouter(manager);
-            bool go = false;
+            bool go = false, armed = false;
             int timed = 0, background = 0, response = 0;
-            router.AddBackgroundPriorityCallback(() => go && background++ < 1 ? new byte[] { 3 } : null);
-            router.AddResponsePriorityCallback(1, () => go && response++ < 1 ? new byte[] { 2 } : null);
-            router.AddGuaranteedRateCallback(1, () => go && timed++ < 1 ? new List<byte[]> { new byte[] { 1 } } : new List<byte[]>());
+            // the router may be amid a pass when go is set: the suppliers start together when the timed one is next asked, at a pass's start
+            router.AddBackgroundPriorityCallback(() => armed && background++ < 1 ? new byte[] { 3 } : null);
+            router.AddResponsePriorityCallback(1, () => armed && response++ < 1 ? new byte[] { 2 } : null);
+            router.AddGuaranteedRateCallback(1, () => (armed = go) && timed++ < 1 ? new List<byte[]> { new byte[] { 1 } } : new List<byte[]>());
             go = true;
 
             SpinWait.SpinUntil(() => { lock (manager.Sent) return manager.Sent.Count >= 3; }, 5000);
