@@ -14,11 +14,6 @@ namespace TalreliaServicesStandIn
         private readonly PortSharing _portSharing;
         private readonly NumericVoteActionStandIn _numericVoteAction = new NumericVoteActionStandIn();
 
-        public StandInHost(string baseAddress)
-            : this(baseAddress, new PortSharing(new Uri(baseAddress)))
-        {
-        }
-
         /// <param name="portSharing">Mono's net.tcp listeners cannot share a port: the one port of the base address, shared with the services host</param>
         public StandInHost(string baseAddress, PortSharing portSharing)
         {

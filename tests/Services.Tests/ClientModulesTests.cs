@@ -38,7 +38,7 @@ namespace Services.Tests
                 sessions.StartSession(3);
                 var question = new ChoiceQuestion { Name = "Coffee?", MaxChoices = 1 };
                 question.Choices.Add(new ChoiceSet { Text = "Yes" });
-                Pump(() =>
+                ServicesFixture.Pump(() =>
                 {
                     vote.StartMultipleChoiceVote("Coffee", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
                     Until(() => started != null);
@@ -67,7 +67,7 @@ namespace Services.Tests
             // DatabaseHelper.Open reports through the WPF MeetingManagerViewModel: the open is asked as the module forwards it
             Database opened = null;
             container.Resolve<IEventAggregator>().GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened = d);
-            Pump(() =>
+            ServicesFixture.Pump(() =>
             {
                 databases.OpenDatabase("Talrelia_Board");
                 Until(() => opened != null);
@@ -120,16 +120,6 @@ namespace Services.Tests
             }
         }
 
-        /// <summary>Runs the test thread's dispatcher, which the modules relay their callbacks on, while the work runs on another thread.</summary>
-        private static void Pump(Action work)
-        {
-            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            var frame = new DispatcherFrame();
-            Task task = Task.Run(work);
-            task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
-            Dispatcher.PushFrame(frame);
-            task.GetAwaiter().GetResult();
-        }
 
         private class MessagePanel : IMeetingMessageViewModel
         {

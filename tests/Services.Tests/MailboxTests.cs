@@ -45,7 +45,7 @@ namespace Services.Tests
                 // the hub gave the display a handle: clearing it takes the message off the handset, and the mailbox drops it and tells its clients
                 string published = "none";
                 container.Resolve<IEventAggregator>().GetEvent<MessageSentToEveryoneChangedEvent>().Subscribe(m => published = m);
-                Pump(() =>
+                ServicesFixture.Pump(() =>
                 {
                     mailbox.ClearMessageSentToEveryone();
                     Until(() =>

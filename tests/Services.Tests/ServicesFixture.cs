@@ -4,6 +4,8 @@ using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.ServiceModel.Configuration;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using BaseStation;
 using Programs;
 
@@ -49,6 +51,17 @@ namespace Services.Tests
                 Dispose();
                 throw;
             }
+        }
+
+        /// <summary>Runs the test thread's dispatcher, which the modules relay their callbacks on, while the work runs on another thread.</summary>
+        public static void Pump(Action work)
+        {
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            var frame = new DispatcherFrame();
+            Task task = Task.Run(work);
+            task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
+            Dispatcher.PushFrame(frame);
+            task.GetAwaiter().GetResult();
         }
 
         public void Dispose()

@@ -41,7 +41,7 @@ namespace Services.Tests
                 return databases.GetCurrentDatabase();
             };
             byte[] backup = null;
-            Pump(() =>
+            ServicesFixture.Pump(() =>
             {
                 act(() => databases.RestoreDatabase("Talrelia_Sales", true));
                 act(() => databases.RestoreDatabase("Talrelia_Staff", true));
@@ -109,7 +109,7 @@ namespace Services.Tests
             int? started = null, stopped = null;
             events.GetEvent<PollRoundStartedEvent>().Subscribe(id => started = id);
             events.GetEvent<PollRoundStoppedEvent>().Subscribe(id => stopped = id);
-            Pump(() =>
+            ServicesFixture.Pump(() =>
             {
                 agenda.StartPollRound();
                 Until(() => started != null);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Threading;
 using APIInterfaces;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
@@ -110,7 +108,7 @@ namespace ViewPoint.Tests
                 adapter.VoteClosed += r => closed = r;
 
                 // the modules relay the services' callbacks on this thread's dispatcher, as on the host's UI thread
-                Pump(() =>
+                ServicesFixture.Pump(() =>
                 {
                     start.Connect();
                     Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, status.OverallStatus);
@@ -152,16 +150,6 @@ namespace ViewPoint.Tests
             }
         }
 
-        /// <summary>Runs this thread's dispatcher while the work runs on another thread.</summary>
-        private static void Pump(Action work)
-        {
-            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            var frame = new DispatcherFrame();
-            Task task = Task.Run(work);
-            task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
-            Dispatcher.PushFrame(frame);
-            task.GetAwaiter().GetResult();
-        }
 
         private static void Until(Func<bool> done)
         {
