@@ -21,6 +21,10 @@ using Satellite;
 using SatelliteConnectionManager;
 using Xunit;
 
+// Mono's System.Configuration is not thread-safe: test classes reading the configuration at once (the hub's settings, the
+// fixtures' client endpoints) fail now and then, so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Hub.Tests
 {
     public class HubFixture : IDisposable

@@ -8,6 +8,10 @@ using Talrelia.Modules.DatabaseManagerServiceProxyModule;
 using Talrelia.Services;
 using Xunit;
 
+// Mono's System.Configuration is not thread-safe: test classes reading the configuration at once (the hub's settings, the
+// fixtures' client endpoints) fail now and then, so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MeetingManager.Tests
 {
     public class MeetingInfoTests

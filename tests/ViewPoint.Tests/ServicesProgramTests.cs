@@ -14,6 +14,10 @@ using Services.Tests;
 using Xunit;
 using Response = Talrelia.ViewPoint.Data.Response;
 
+// Mono's System.Configuration is not thread-safe: test classes reading the configuration at once (the hub's settings, the
+// fixtures' client endpoints) fail now and then, so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ViewPoint.Tests
 {
     public class ServicesProgramTests : IClassFixture<ServicesFixture>
