@@ -114,14 +114,32 @@ namespace Programs
             }
         }
 
-        /// <summary>A free TCP port on the loopback interface.</summary>
+        private static readonly Random Ports = new Random(Guid.NewGuid().GetHashCode());
+
+        /// <summary>
+        /// A free TCP port on the loopback interface, below the range the system hands out itself (the hubs' service ports, outgoing
+        /// connections): a program started on it binds it a second or two later, and one of those could have taken it by then.
+        /// </summary>
         public static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                int port;
+                lock (Ports)
+                {
+                    port = Ports.Next(20000, 32000);
+                }
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                try
+                {
+                    listener.Start();
+                    listener.Stop();
+                    return port;
+                }
+                catch (SocketException)
+                {
+                }
+            }
         }
     }
 }

@@ -42,7 +42,7 @@ namespace SystemManager.Tests
     /// </summary>
     public class ConnectorHubFixture : IDisposable
     {
-        public readonly string Address = Loopback.FreeAddress() + "TalreliaHub/";
+        public readonly string Address = "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/";
         public readonly KeypadBaseStation Station = new KeypadBaseStation(0, 0x123456, 3, 10, "Hall") { Channel = 7, Addressing = 0 };
         public readonly ConnectorSatellite Satellite;
         public readonly ProgramProcess Hub;
@@ -188,7 +188,7 @@ namespace SystemManager.Tests
         [Fact]
         public void ReadmesConnectorHubServesTheHubAndTheStandInsAtOneAddressWhereSatellitesStayUnlicensed()
         {
-            string address = Loopback.FreeAddress() + "TalreliaHub/";
+            string address = "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/";
             using (var program = new ProgramProcess("stubs/ConnectorHub/bin/Debug/ConnectorHub.exe", new Dictionary<string, string> { { "BaseAddress", address } }))
             {
                 program.WaitFor("stand-in at " + address);
