@@ -33,14 +33,7 @@ namespace ViewPoint.Tests
         public void LiveAdapterOpensAndStopsAMultipleChoiceVoteAndHandsOnTheResponses()
         {
             // the services program has subscribed to the hub and heard its licensed receiver
-            using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
-            {
-                for (int i = 0; !vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced); i++)
-                {
-                    Assert.True(i < 400);
-                    Thread.Sleep(50);
-                }
-            }
+            WaitForLicensedHub();
 
             var events = new EventAggregator();
             using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
