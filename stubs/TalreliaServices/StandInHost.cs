@@ -1,5 +1,5 @@
 // Stand-in: hosts the stand-ins of DatabaseAccess, DatabaseManager, SessionManager, Agenda, Attendance, PersonRegistration, LiveDatabaseBackup,
-// NumericVoteAction and TextVoteAction.
+// NumericVoteAction, TextVoteAction, FundraiserAction, FundraiserCatalogManager and NumericVoteResultCalculation.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -28,6 +28,9 @@ namespace TalreliaServicesStandIn
             Host(new LiveDatabaseBackupStandIn(), typeof(ILiveDatabaseBackupService), baseAddress + "/LiveDatabaseBackupService");
             Host(_numericVoteAction, typeof(INumericVoteActionStandIn), baseAddress + "/NumericVoteActionService");
             Host(new TextVoteActionStandIn(), typeof(ITextVoteActionStandIn), baseAddress + "/TextVoteActionService");
+            Host(new FundraiserActionStandIn(), typeof(IFundraiserActionSubscriptionStandIn), baseAddress + "/FundraiserActionService");
+            Host(new FundraiserCatalogManagerStandIn(), typeof(IFundraiserCatalogManagerSubscriptionStandIn), baseAddress + "/FundraiserCatalogManagerService");
+            Host(new NumericVoteResultCalculationStandIn(), typeof(INumericVoteResultCalculationSubscriptionStandIn), baseAddress + "/NumericVoteResultCalculationService");
         }
 
         /// <summary>Subscribes the stand-ins that follow other services (the numeric vote action, the WorkflowManager's hubs) once those are served.</summary>

@@ -1,5 +1,6 @@
 // Stand-in: in-memory servers for the services the repo holds only as contracts and proxies (DatabaseAccess with only the
-// operations called; SessionManager, Attendance, Agenda and LiveDatabaseBackup). DatabaseManager and PersonRegistration have files of their own.
+// operations called; SessionManager, Attendance, Agenda and LiveDatabaseBackup; FundraiserAction, FundraiserCatalogManager and NumericVoteResultCalculation
+// with their subscriptions alone). DatabaseManager and PersonRegistration have files of their own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,6 +48,25 @@ namespace TalreliaServicesStandIn
     public interface IAttendanceSubscriptionStandIn : IAttendanceStandIn, ISubscriptionService
     {
         [OperationContract(IsOneWay = true)] void Subscribe(AttendanceServiceSubscriptionTopics topic, string subscriberName);
+    }
+
+    // Fundraiser and numeric result services: their modules subscribe; nothing calls their other operations
+    [ServiceContract(Namespace = "http://schemas.fundraising.example/2011/10", Name = "IFundraiserActionSubscriptionService", CallbackContract = typeof(IFundraiserActionServiceEvents))]
+    public interface IFundraiserActionSubscriptionStandIn : ISubscriptionService
+    {
+        [OperationContract(IsOneWay = true)] void Subscribe(FundraiserActionServiceSubscriptionTopics topic, string subscriberName);
+    }
+
+    [ServiceContract(Name = "IFundraiserCatalogManagerSubscriptionService", CallbackContract = typeof(IFundraiserCatalogManagerServiceEvents))]
+    public interface IFundraiserCatalogManagerSubscriptionStandIn : ISubscriptionService
+    {
+        [OperationContract(IsOneWay = true)] void Subscribe(FundraiserCatalogManagerSubscriptionTopics topic, string subscriberName);
+    }
+
+    [ServiceContract(Name = "INumericVoteResultCalculationSubscriptionService", CallbackContract = typeof(INumericVoteResultCalculationServiceEvents))]
+    public interface INumericVoteResultCalculationSubscriptionStandIn : ISubscriptionService
+    {
+        [OperationContract(IsOneWay = true)] void Subscribe(NumericVoteResultCalculationServiceSubscriptionTopics topic, string subscriberName);
     }
 
     [ServiceContract(CallbackContract = typeof(IAgendaServiceEvents))]
@@ -305,6 +325,25 @@ namespace TalreliaServicesStandIn
             return new List<Attendance>();
         }
     }
+
+    /// <summary>A stand-in whose callers only subscribe.</summary>
+    public abstract class SubscribeOnlyStandIn<TCallback, TTopic> : SubscriptionStandIn<TCallback> where TCallback : class, IServiceStatusEvents where TTopic : struct
+    {
+        public void Subscribe(TTopic topic, string subscriberName)
+        {
+            Subscribers.Subscribe((Enum)(object)topic, subscriberName);
+        }
+    }
+
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public class FundraiserActionStandIn : SubscribeOnlyStandIn<IFundraiserActionServiceEvents, FundraiserActionServiceSubscriptionTopics>, IFundraiserActionSubscriptionStandIn { }
+
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public class FundraiserCatalogManagerStandIn : SubscribeOnlyStandIn<IFundraiserCatalogManagerServiceEvents, FundraiserCatalogManagerSubscriptionTopics>, IFundraiserCatalogManagerSubscriptionStandIn { }
+
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    public class NumericVoteResultCalculationStandIn : SubscribeOnlyStandIn<INumericVoteResultCalculationServiceEvents, NumericVoteResultCalculationServiceSubscriptionTopics>,
+        INumericVoteResultCalculationSubscriptionStandIn { }
 
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class AgendaStandIn : SubscriptionStandIn<IAgendaServiceEvents>, IAgendaSubscriptionStandIn
