@@ -327,11 +327,11 @@ namespace TalreliaServicesStandIn
     }
 
     /// <summary>A stand-in whose callers only subscribe.</summary>
-    public abstract class SubscribeOnlyStandIn<TCallback, TTopic> : SubscriptionStandIn<TCallback> where TCallback : class, IServiceStatusEvents where TTopic : struct
+    public abstract class SubscribeOnlyStandIn<TCallback, TTopic> : SubscriptionStandIn<TCallback> where TCallback : class, IServiceStatusEvents where TTopic : Enum
     {
         public void Subscribe(TTopic topic, string subscriberName)
         {
-            Subscribers.Subscribe((Enum)(object)topic, subscriberName);
+            Subscribers.Subscribe(topic, subscriberName);
         }
     }
 

@@ -19,6 +19,7 @@ using Talrelia.Services;
 using LiveDatabaseBackup;
 using Talrelia.LiveDatabaseBackup.ServiceContract;
 using Xunit;
+using static Services.Tests.ServicesFixture;
 
 namespace Services.Tests
 {
@@ -38,7 +39,7 @@ namespace Services.Tests
                 sessions.StartSession(3);
                 var question = new ChoiceQuestion { Name = "Coffee?", MaxChoices = 1 };
                 question.Choices.Add(new ChoiceSet { Text = "Yes" });
-                ServicesFixture.Pump(() =>
+                Pump(() =>
                 {
                     vote.StartMultipleChoiceVote("Coffee", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
                     Until(() => started != null);
@@ -67,7 +68,7 @@ namespace Services.Tests
             // DatabaseHelper.Open reports through the WPF MeetingManagerViewModel: the open is asked as the module forwards it
             Database opened = null;
             container.Resolve<IEventAggregator>().GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened = d);
-            ServicesFixture.Pump(() =>
+            Pump(() =>
             {
                 databases.OpenDatabase("Talrelia_Board");
                 Until(() => opened != null);
@@ -120,7 +121,6 @@ namespace Services.Tests
                 Assert.True(failed.Wait(10000));
             }
         }
-
 
         private class MessagePanel : IMeetingMessageViewModel
         {

@@ -10,6 +10,7 @@ using Microsoft.Practices.Unity;
 using Talrelia.Modules;
 using Talrelia.Services;
 using Xunit;
+using static Services.Tests.ServicesFixture;
 
 namespace Services.Tests
 {
@@ -45,7 +46,7 @@ namespace Services.Tests
                 // the hub gave the display a handle: clearing it takes the message off the handset, and the mailbox drops it and tells its clients
                 string published = "none";
                 container.Resolve<IEventAggregator>().GetEvent<MessageSentToEveryoneChangedEvent>().Subscribe(m => published = m);
-                ServicesFixture.Pump(() =>
+                Pump(() =>
                 {
                     mailbox.ClearMessageSentToEveryone();
                     Until(() =>

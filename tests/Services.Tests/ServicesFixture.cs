@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.ServiceModel.Configuration;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using BaseStation;
@@ -62,6 +64,16 @@ namespace Services.Tests
             task.ContinueWith(t => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = false)));
             Dispatcher.PushFrame(frame);
             task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Waits up to 20 seconds for a condition.</summary>
+        public static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
+        {
+            for (int i = 0; !done(); i++)
+            {
+                if (i == 400) throw new TimeoutException("waited at line " + line);
+                Thread.Sleep(50);
+            }
         }
 
         public void Dispose()

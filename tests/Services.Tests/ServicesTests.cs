@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using APIInterfaces;
 using SubscriptionServices;
 using Talrelia.Data;
 using Talrelia.Services;
 using Xunit;
+using static Services.Tests.ServicesFixture;
 
 namespace Services.Tests
 {
@@ -94,15 +94,6 @@ namespace Services.Tests
                 Assert.NotEqual(0, response.PollId);
                 Until(() => identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 12 && v.ResponseText == "No"));
                 Assert.All(identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Where(v => v.FirstName == "Bob"), v => Assert.True(string.IsNullOrEmpty(v.Response)));
-            }
-        }
-
-        internal static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
-        {
-            for (int i = 0; !done(); i++)
-            {
-                if (i == 400) throw new TimeoutException("waited at line " + line);
-                Thread.Sleep(50);
             }
         }
     }

@@ -9,6 +9,7 @@ using Talrelia.Modules;
 using Talrelia.Modules.DatabaseManagerServiceProxyModule;
 using Talrelia.Services;
 using Xunit;
+using static Services.Tests.ServicesFixture;
 
 namespace Services.Tests
 {
@@ -41,7 +42,7 @@ namespace Services.Tests
                 return databases.GetCurrentDatabase();
             };
             byte[] backup = null;
-            ServicesFixture.Pump(() =>
+            Pump(() =>
             {
                 act(() => databases.RestoreDatabase("Talrelia_Sales", true));
                 act(() => databases.RestoreDatabase("Talrelia_Staff", true));
@@ -109,7 +110,7 @@ namespace Services.Tests
             int? started = null, stopped = null;
             events.GetEvent<PollRoundStartedEvent>().Subscribe(id => started = id);
             events.GetEvent<PollRoundStoppedEvent>().Subscribe(id => stopped = id);
-            ServicesFixture.Pump(() =>
+            Pump(() =>
             {
                 agenda.StartPollRound();
                 Until(() => started != null);

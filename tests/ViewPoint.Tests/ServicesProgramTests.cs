@@ -12,6 +12,7 @@ using Talrelia.ViewPoint.Data;
 using Talrelia.ViewPoint.DataServiceInterface;
 using Services.Tests;
 using Xunit;
+using static Services.Tests.ServicesFixture;
 using Response = Talrelia.ViewPoint.Data.Response;
 
 // Mono's System.Configuration is not thread-safe: test classes reading the configuration at once (the hub's settings, the
@@ -105,7 +106,7 @@ namespace ViewPoint.Tests
                 adapter.VoteClosed += r => closed = r;
 
                 // the modules relay the services' callbacks on this thread's dispatcher, as on the host's UI thread
-                ServicesFixture.Pump(() =>
+                Pump(() =>
                 {
                     start.Connect();
                     Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, status.OverallStatus);
@@ -139,21 +140,7 @@ namespace ViewPoint.Tests
         {
             using (var vote = new MultipleChoiceVoteActionServiceSendOnlyProxy("MultipleChoiceVoteActionServiceClient"))
             {
-                for (int i = 0; !vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced); i++)
-                {
-                    Assert.True(i < 400);
-                    Thread.Sleep(50);
-                }
-            }
-        }
-
-
-        private static void Until(Func<bool> done)
-        {
-            for (int i = 0; !done(); i++)
-            {
-                Assert.True(i < 400);
-                Thread.Sleep(50);
+                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
             }
         }
     }
