@@ -13,6 +13,8 @@ namespace ClickManagementAPIProxy
         ReceiverLicenseInstallInfo InstallReceiverLicense(byte[] file, string filename);
 
         bool DeleteReceverLicense(string receiverUID, DateTime fromDateTime, DateTime toDateTime);
+
+        void ConfigureReceiver(bool isDynamic, int channel);
     }
 
     public class ClickManagementAPIProxyFactory
@@ -39,6 +41,11 @@ namespace ClickManagementAPIProxy
         public bool DeleteReceverLicense(string receiverUID, DateTime fromDateTime, DateTime toDateTime)
         {
             return Invoke<bool>(MethodBase.GetCurrentMethod().Name, receiverUID, fromDateTime, toDateTime);
+        }
+
+        public void ConfigureReceiver(bool isDynamic, int channel)
+        {
+            Invoke(MethodBase.GetCurrentMethod().Name, isDynamic, channel);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * The receiver's channel and addressing mode, as the hub's ReceiverData reports them, and the edited
- * copies the change dialog works on.
+ * copies the change dialog works on; its OK sends them to the hub's receiver.
  */
 namespace ClickStatusManager
 {
@@ -11,6 +11,7 @@ namespace ClickStatusManager
   using ClickManagementAPI;
   using ClickManagementAPIProxy;
   using Microsoft.Practices.Composite.Events;
+  using Microsoft.Practices.Composite.Presentation.Commands;
   using SubscriptionServices;
   using Talrelia.Modules.Shared.Events;
   using Talrelia.MVVM;
@@ -24,6 +25,7 @@ namespace ClickStatusManager
     public ClickStatusManagerViewModel(IEventAggregator eventAggregator)
     {
       _dispatcher = Dispatcher.CurrentDispatcher;
+      ChangeReceiverSettingsCommand = new DelegateCommand<object>(ChangeReceiverSettings);
       eventAggregator.GetEvent<HubConnectionEvent>().Subscribe(OnHubConnectionStatus);
     }
 
@@ -36,6 +38,12 @@ namespace ClickStatusManager
       var endpoint = new EndpointAddress(new Uri(hubConnectionState.Address + "clickmanagement"), EndpointIdentity.CreateSpnIdentity(string.Empty));
       _clickManagementProxy = new ClickManagementAPIProxyFactory().CreateInstance(string.Empty, "ClickSystemManager", this, events,
         new NetTcpBinding { Security = new NetTcpSecurity { Mode = SecurityMode.None } }, endpoint, false);
+    }
+
+    // The hub answers with the receiver's new ReceiverData.
+    private void ChangeReceiverSettings(object parameter)
+    {
+      _clickManagementProxy.ConfigureReceiver(IsReceiverAddressModeDynamicTemp, ReceiverChannelNumberTemp);
     }
 
     public void OnEvent(EventBase payload)
@@ -64,6 +72,8 @@ namespace ClickStatusManager
     #endregion
 
     #region Properties
+
+    public DelegateCommand<object> ChangeReceiverSettingsCommand { get; private set; }
 
     public int ReceiverChannel
     {

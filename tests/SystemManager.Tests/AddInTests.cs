@@ -206,7 +206,7 @@ namespace SystemManager.Tests
         }
 
         [Fact]
-        public void ClickModulesShowTheReceiverAndItsLicencesAndRefuseAForgedLicenceFile()
+        public void ClickModulesShowAndChangeTheReceiverListItsLicencesAndRefuseAForgedLicenceFile()
         {
             var aggregator = new EventAggregator();
             var licensedReceivers = new LicensedReceiversViewModel(aggregator, new UnityContainer());
@@ -225,6 +225,14 @@ namespace SystemManager.Tests
             addLicenseKey.ValidateLicenseKeyfileCommand.Execute(null);
             Assert.Equal("Licence invalid", addLicenseKey.LicenseKeyValidationProgress);
             Assert.Empty(licensedReceivers.LicensedReceivers);
+
+            // the change dialog's OK, on the values edited there
+            status.ReceiverChannelNumberTemp = 12;
+            status.IsReceiverAddressModeDynamicTemp = true;
+            status.ChangeReceiverSettingsCommand.Execute(null);
+            Loopback.PumpUntil(() => status.ReceiverChannel == 12 && status.ReceiverAddressingMode == ReceiverData.ReceiverAddressingMode.Dynamic);
+            Assert.Equal(12, _hub.Station.Channel);
+            Assert.Equal(1, _hub.Station.Addressing);
         }
     }
 }
