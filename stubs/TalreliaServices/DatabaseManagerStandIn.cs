@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using Talrelia.Data;
 using Talrelia.Services;
 
@@ -181,7 +182,12 @@ namespace TalreliaServicesStandIn
             return handle;
         }
 
-        /// <summary>Backs up the open meeting while exclusive access is held; 0 when it cannot.</summary>
+        /// <summary>
+        /// Starts a backup of the open meeting while exclusive access is held; 0 when it cannot. As the server does, it backs up in
+        /// the background: the call returns the handle at once, and DatabaseBackupCompleted is announced under it when the backup
+        /// is written, not before the reply (the caller keeps the handle only once the call returns; Mono raises no
+        /// OperationCompleted that would mark the reply as sent).
+        /// </summary>
         public int BackupDatabase()
         {
             if (_currentDatabase == null || _exclusiveHolder == null)
@@ -189,9 +195,13 @@ namespace TalreliaServicesStandIn
                 return 0;
             }
             int handle = ++_lastHandle;
-            string fileId = NewFile();
-            File.WriteAllText(fileId, BackupHeader + _currentDatabase.DatabaseName, Encoding.UTF8);
-            Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseBackupCompleted, c => c.DatabaseBackupCompleted(handle, true, null, fileId));
+            string meeting = _currentDatabase.DatabaseName;
+            Task.Run(() =>
+            {
+                string fileId = NewFile();
+                File.WriteAllText(fileId, BackupHeader + meeting, Encoding.UTF8);
+                Subscribers.Publish(DatabaseManagerServiceSubscriptionTopics.DatabaseBackupCompleted, c => c.DatabaseBackupCompleted(handle, true, null, fileId));
+            });
             return handle;
         }
 

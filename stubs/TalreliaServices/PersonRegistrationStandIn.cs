@@ -52,14 +52,14 @@ namespace TalreliaServicesStandIn
         }
 
         /// <summary>
-        /// Stores the people; an identity keeps its id, a new one gets the next, and one the person no longer has is
+        /// Stores the people accepted; an identity keeps its id, a new one gets the next, and one the person no longer has is
         /// ended. The changed identities are published as IdentitiesUpdated, the people as PeopleUpdated.
         /// </summary>
         public UpdatePersonReturn UpdatePeople(List<Person> people)
         {
             int transactionId = ++_lastTransactionId;
             var errors = new List<UpdatePersonError>();
-            List<Person> stored = people.Where(p => Accepts(p, errors)).ToList();
+            List<Person> stored = Accepted(people, errors);
             List<Identity> changed = Store(stored);
             Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.IdentitiesUpdated, c => c.IdentitiesUpdated(transactionId, changed));
             Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PeopleUpdated, c => c.PeopleUpdated(transactionId, stored));
@@ -76,22 +76,42 @@ namespace TalreliaServicesStandIn
                 EndIdentities(gone, new List<Identity>());
                 _people.Remove(gone);
             }
-            Store(people.Where(p => Accepts(p, errors)).ToList());
+            Store(Accepted(people, errors));
             List<Person> register = GetPeople(true);
             Subscribers.Publish(PersonRegistrationServiceSubscriptionTopics.PersonRegistrationServiceReset, c => c.PersonRegistrationServiceReset(register));
             return new UpdatePersonReturn { TransactionId = transactionId, Errors = errors };
         }
 
-        /// <summary>A person is refused when one of their active identities is issued to another person.</summary>
-        private bool Accepts(Person person, List<UpdatePersonError> errors)
+        /// <summary>
+        /// The people of the batch, their derived names built, less those refused: a person is refused when one of their active
+        /// identities is held by another in the register as the whole batch leaves it (the people accepted with the identities
+        /// given, the others with those stored; a person refused keeps theirs, so the check is made again until none is refused).
+        /// </summary>
+        private List<Person> Accepted(List<Person> people, List<UpdatePersonError> errors)
         {
-            Identity issued = person.Identities.Where(i => i.IsActive)
-                .Select(i => _identities.FirstOrDefault(k => k.IsActive && k.PersonId != person.PersonId && k.IsSameAs(i))).FirstOrDefault(k => k != null);
-            if (issued != null)
+            people.ForEach(p => p.CorrectFields());
+            var accepted = people.ToList();
+            List<UpdatePersonError> refused;
+            do
             {
-                errors.Add(new UpdatePersonError { PersonInError = person, Result = UpdatePersonError.ResultCode.IdentityAlreadyIssued, ResultParams = new List<object> { issued.IdentityValue } });
+                List<Identity> othersStored = _identities.Where(i => i.IsActive && !accepted.Any(p => p.PersonId != 0 && p.PersonId == i.PersonId)).ToList();
+                refused = accepted.Select(p => Refusal(p, othersStored.Concat(accepted.Where(a => a != p).SelectMany(a => a.Identities.Where(i => i.IsActive)))))
+                    .Where(e => e != null).ToList();
+                accepted.RemoveAll(p => refused.Any(e => e.PersonInError == p));
+                errors.AddRange(refused);
             }
-            return issued == null;
+            while (refused.Count > 0);
+            return accepted;
+        }
+
+        /// <summary>The refusal of a person one of whose active identities is among those held by others; null when none is.</summary>
+        private static UpdatePersonError Refusal(Person person, IEnumerable<Identity> heldByOthers)
+        {
+            Identity issued = heldByOthers.FirstOrDefault(k => person.Identities.Any(i => i.IsActive && k.IsSameAs(i)));
+            return issued == null ? null : new UpdatePersonError
+            {
+                PersonInError = person, Result = UpdatePersonError.ResultCode.IdentityAlreadyIssued, ResultParams = new List<object> { issued.IdentityValue }
+            };
         }
 
         private List<Identity> Store(List<Person> people)

@@ -1,36 +1,36 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using Microsoft.Practices.Composite.Events;
+using Programs;
 using Talrelia.Data;
 using Talrelia.Modules;
 using Talrelia.Modules.PersonRegistrationModule;
 using Talrelia.Services;
-using TalreliaServicesStandIn;
 using Xunit;
 
 namespace PersonRegistration.Tests
 {
-    /// <summary>076's adapter, connected as the meeting manager connects it, against the PersonRegistration stand-in (stubs/TalreliaServices).</summary>
+    /// <summary>
+    /// 076's adapter, connected as the meeting manager connects it, against the services program as the README starts it, in a
+    /// process of its own (its PersonRegistration stand-in; no hub answers at the HubEndpoints given).
+    /// </summary>
     public class ServiceDataAdapterTests : IDisposable
     {
-        private readonly ServiceHost _host = new ServiceHost(new PersonRegistrationStandIn());
         private readonly EventAggregator _events = new EventAggregator();
-        private readonly string _server;
+        private readonly string _server = "localhost:" + ProgramProcess.FreePort();
+        private readonly ProgramProcess _services;
         private readonly ServiceDataAdapter _adapter;
 
         public ServiceDataAdapterTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            _server = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _host.AddServiceEndpoint(typeof(IPersonRegistrationSubscriptionStandIn), new NetTcpBinding(SecurityMode.None), "net.tcp://" + _server + "/PersonRegistrationService");
-            _host.Open();
+            _services = new ProgramProcess("stubs/TalreliaServices/bin/Debug/TalreliaServicesStandIn.exe", new Dictionary<string, string>
+            {
+                { "BaseAddress", "net.tcp://" + _server }, { "HubEndpoints", "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/" }
+            });
+            _services.WaitFor("Talrelia services at");
             // Mono looks the configuration's contract name up in every loaded assembly; its first look fails on 019, whose
             // WPF references are missing here, and the later ones succeed: the first look is made here
             try
@@ -46,7 +46,7 @@ namespace PersonRegistration.Tests
 
         public void Dispose()
         {
-            _host.Abort();
+            _services.Dispose();
         }
 
         // An add comes back as PersonsChanged.
@@ -74,7 +74,7 @@ namespace PersonRegistration.Tests
         }
 
         // The register's columns (identity types) and attribute settings show; a person keeps the ids of the identities kept
-        // across an edit, and an identity issued to someone else is refused.
+        // across an edit, and an identity issued to someone else is refused, the message (019's) naming the person.
         [Fact]
         public void AdapterAddsAndEditsPeopleWithHandsetIndexesCredentialsAndAttributes()
         {
@@ -103,7 +103,33 @@ namespace PersonRegistration.Tests
 
             var twin = new Person { FirstName = "Ada", LastName = "Twin" };
             twin.Identities.Add(new UsernamePasswordIdentity { Username = "ada", Password = "x", IsActive = true });
-            Assert.Equal(Talrelia.Modules.PersonRegistrationModule.UpdatePersonError.ResultCode.IdentityAlreadyIssued, Assert.Single(_adapter.UpdatePeople(new List<Person> { twin }).Errors).Result);
+            var refused = _adapter.UpdatePeople(new List<Person> { twin });
+            Assert.Equal(Talrelia.Modules.PersonRegistrationModule.UpdatePersonError.ResultCode.IdentityAlreadyIssued, Assert.Single(refused.Errors).Result);
+            Assert.Equal("Ada Twin: the identity is already issued to another attendee. ada", ErrorMessageGenerator.GetErrorString(refused, 1));
+        }
+
+        // Handset numbers for the selected people, as 019 registers them (PersonRegistrationViewModel's RegisterSelectedHandsetIndex):
+        // numbered on from the highest number of those not selected, in one save, where a selected person may take the number another gives up.
+        [Fact]
+        public void SelectedPeopleAreRenumberedTogether()
+        {
+            var people = new[] { "Ada Lovelace", "Alan Turing", "Grace Hopper" }.Select((name, i) =>
+            {
+                var person = new Person { FirstName = name.Split(' ')[0], LastName = name.Split(' ')[1] };
+                person.Identities.Add(new HandsetIndexIdentity { HandsetIndex = i + 1, IsActive = true });
+                return person;
+            }).ToList();
+            Assert.Empty(_adapter.UpdatePeople(people).Errors);
+            Func<Person, int> number = p => ((HandsetIndexIdentity)p.GetActiveIdentity(typeof(HandsetIndexIdentity))).HandsetIndex;
+            List<Person> selected = _adapter.GetPeople(false).Where(p => p.FirstName != "Alan").ToList();
+
+            int max = _adapter.GetPeople(false).Where(p => p.FirstName == "Alan").Max(number);
+            List<Person> peopleToSave = selected.Select(p => p.Clone()).ToList();
+            peopleToSave.ForEach(p => ((HandsetIndexIdentity)p.GetActiveIdentity(typeof(HandsetIndexIdentity))).HandsetIndex = ++max);
+            var ret = _adapter.UpdatePeople(peopleToSave);
+
+            Assert.Equal("", ErrorMessageGenerator.GetErrorString(ret, 2));
+            Assert.Equal(new[] { "Ada Lovelace 3", "Alan Turing 2", "Grace Hopper 4" }, _adapter.GetPeople(false).Select(p => p.DisplayName + " " + number(p)).OrderBy(s => s));
         }
 
         // Excel import replaces the register: the adapter hears a reset and lists only the people imported.

@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Threading;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
+using Talrelia.CALExtensions;
 using Talrelia.Data;
 using Talrelia.Modules;
 using Talrelia.Modules.DatabaseManagerServiceProxyModule;
@@ -20,14 +25,16 @@ namespace Services.Tests
         public void MeetingManagerCreatesOpensBacksUpRestoresAndDeletesMeetings()
         {
             var container = new UnityContainer();
+            container.RegisterInstance<IMeetingMessageViewModel>(new MessagePanel());
             var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule));
             var events = container.Resolve<IEventAggregator>();
             var opened = new List<Database>();
-            var backups = new List<DatabaseBackupCompletedEventPayload>();
-            int closed = 0;
+            int closed = 0, backupHandle = 0;
+            string backupFile = null;
             events.GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened.Add(d));
             events.GetEvent<DatabaseClosedEvent>().Subscribe(o => closed++);
-            events.GetEvent<DatabaseBackupCompletedEvent>().Subscribe(p => backups.Add(p));
+            // the meeting manager (049 OnDatabaseBackupComplete) takes only the completion under the handle its BackupDatabase call returned
+            events.GetEvent<DatabaseBackupCompletedEvent>().Subscribe(p => { if (p.BackupHandle == backupHandle) backupFile = p.FileId; });
             // as DatabaseHelper.DoAction (049) does it: exclusive access, close the current meeting, then open or restore
             Func<Func<Database>, Database> act = openOrRestore =>
             {
@@ -41,7 +48,10 @@ namespace Services.Tests
                 databases.YieldExclusiveAccess(null);
                 return databases.GetCurrentDatabase();
             };
-            byte[] backup = null;
+            string saved = Path.GetTempFileName();
+            var wizard = new Wizard();
+            var helper = new DatabaseHelper(null, container, Dispatcher.CurrentDispatcher);
+            typeof(DatabaseHelper).GetField("_parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(helper, wizard);
             Pump(() =>
             {
                 act(() => databases.RestoreDatabase("Talrelia_Sales", true));
@@ -49,24 +59,28 @@ namespace Services.Tests
                 Assert.Subset(new HashSet<string>(databases.GetDatabases().Select(d => d.DatabaseName)), new HashSet<string> { "Talrelia_Sales", "Talrelia_Staff" });
                 Assert.Equal("Talrelia_Sales", act(() => databases.OpenDatabase("Talrelia_Sales")).DatabaseName);
 
-                Assert.True(databases.GetExclusiveAccess(null));
-                int handle = databases.BackupDatabase();
-                Until(() => backups.Any(b => b.BackupHandle == handle));
-                databases.YieldExclusiveAccess(null);
-                string backupFile = backups.Single(b => b.BackupHandle == handle).FileId;
-                var bytes = new List<byte>();
-                for (byte[] chunk; (chunk = databases.ReadFileChunk(backupFile, bytes.Count)).Length > 0;)
+                // a backup as the meeting manager makes it (049 ExecuteBackupMeeting; on a host that is not this machine,
+                // OnDatabaseBackupComplete reads the file in chunks to where the user asked), then a restore from that file (049 DatabaseHelper)
+                using (var proxy = new DatabaseManagerServiceSendOnlyProxy("DatabaseManagerServiceClient", "net.tcp://" + _fixture.Server) { RetryOpen = false })
                 {
-                    bytes.AddRange(chunk);
+                    Assert.True(proxy.GetExclusiveAccess(null));
+                    backupHandle = proxy.BackupDatabase();
+                    proxy.YieldExclusiveAccess(null);
+                    proxy.UnsubscribeFromAllTopics();
+                    Until(() => backupFile != null);
+                    using (var file = File.Create(saved))
+                    {
+                        for (byte[] chunk; (chunk = proxy.ReadFileChunk(backupFile, file.Length)).Length > 0;)
+                        {
+                            file.Write(chunk, 0, chunk.Length);
+                        }
+                    }
                 }
-                databases.FinishFileRead(backupFile);
-                backup = bytes.ToArray();
-                Database restored = act(() =>
-                {
-                    string upload = databases.StartFileWrite();
-                    databases.WriteChunk(upload, backup);
-                    return databases.RestoreDatabase("Talrelia_SalesCopy", true, upload);
-                });
+                helper.ServerName = _fixture.Server;
+                helper.DatabaseName = "SalesCopy";
+                helper.Restore(saved);
+                Until(() => wizard.Hidden);
+                Database restored = databases.GetCurrentDatabase();
                 Assert.Equal("Talrelia_SalesCopy", restored.DatabaseName);
                 Assert.Equal(DatabaseAccessibility.Ok, restored.Accessibility);
 
@@ -76,7 +90,39 @@ namespace Services.Tests
                 Assert.DoesNotContain(databases.GetDatabases(), d => d.DatabaseName == "Talrelia_Staff");
                 databases.Dispose();
             });
-            Assert.NotEmpty(backup);
+            File.Delete(saved);
+        }
+
+        /// <summary>The meeting manager's view model (WPF) as DatabaseHelper reports to it: the wizard hides once the meeting is open.</summary>
+        private class Wizard : IMeetingManagerViewModel
+        {
+            public volatile bool Hidden;
+            public void HideWizard() { Hidden = true; }
+            // 049's IsLocalMachine takes "localhost:<port>" for another machine
+            public bool IsLocalMachine(string machineName) { return false; }
+            public bool ShowMessagePanel(string title, string message, MeetingMessageViewModel.MeetingMessageMode mode) { throw new InvalidOperationException(title + ": " + message); }
+            public IMeetingManagerView View { get { return null; } }
+            public Database Database { get { return null; } }
+            public ObservableCollection<MenuComponent> MenuItems { get { return null; } }
+            public void Initialise() { }
+            public void MoveToNewPage(WizardState ws) { }
+            public void ShowLoadingPanel(string text, string subText) { }
+            public void HideLoadingPanel() { }
+            public void SetLoadingPanelSubMessage(string message) { }
+            public void DisplayWizardFromStart(bool userRequest) { }
+            public void DisconnectUIsAndProxyModules() { }
+            public void ConnectUIsAndProxyModules(string serverName) { }
+            public string GetServerDisplayName(string serverName) { return serverName; }
+            public string GetDatabaseDisplayName() { return null; }
+            public void ExecuteCreateMeeting(object param) { }
+            public void ExecuteJoinMeeting(object param) { }
+            public void ExecuteOpenExistingMeeting(object param) { }
+            public void ExecuteDeleteMeeting(object param) { }
+            public void ExecuteBackupMeeting(object param) { }
+            public void ExecuteRestoreMeeting(object param) { }
+            public void ExecuteMirrorMeeting(object param) { }
+            public void ExecuteSummaryMeeting(object param) { }
+            public void ShowLDBMonitor(object param) { }
         }
 
         [Fact]
