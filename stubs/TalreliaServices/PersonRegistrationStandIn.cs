@@ -86,6 +86,7 @@ namespace TalreliaServicesStandIn
         /// The people of the batch, their derived names built, less those refused: a person is refused when one of their active
         /// identities is held by another in the register as the whole batch leaves it (the people accepted with the identities
         /// given, the others with those stored; a person refused keeps theirs, so the check is made again until none is refused).
+        /// An identity that no person holds (one a keypad's vote created) is taken by the person registered with it.
         /// </summary>
         private List<Person> Accepted(List<Person> people, List<UpdatePersonError> errors)
         {
@@ -94,7 +95,7 @@ namespace TalreliaServicesStandIn
             List<UpdatePersonError> refused;
             do
             {
-                List<Identity> othersStored = _identities.Where(i => i.IsActive && !accepted.Any(p => p.PersonId != 0 && p.PersonId == i.PersonId)).ToList();
+                List<Identity> othersStored = _identities.Where(i => i.IsActive && i.PersonId != 0 && !accepted.Any(p => p.PersonId == i.PersonId)).ToList();
                 refused = accepted.Select(p => Refusal(p, othersStored.Concat(accepted.Where(a => a != p).SelectMany(a => a.Identities.Where(i => i.IsActive)))))
                     .Where(e => e != null).ToList();
                 accepted.RemoveAll(p => refused.Any(e => e.PersonInError == p));
