@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting;
+using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 
@@ -43,10 +44,14 @@ namespace Talrelia.Services
         }
 
         /// <summary>
-        /// The service's side, for a callback channel it got: the contract of the channel's proxy and the callback runtime
-        /// of the endpoint.
+        /// The service's side, for a callback channel it got in this operation's context: the contract of the channel's proxy
+        /// and the callback runtime of the endpoint, which sends the messages. Mono gives the proxy the service contract with
+        /// its callback contract or, where the service's class implements a contract that the callback contract inherits
+        /// (IServiceStatusEvents), the callback interface's own contract, which holds the inherited operations already but
+        /// under other actions than the client's: the runtime takes its operations from the endpoint's contract, as the
+        /// client does.
         /// </summary>
-        public static void Add(object callbackChannel, ClientRuntime callbackRuntime)
+        public static void Add(object callbackChannel, OperationContext context)
         {
             if (FillOperations == null || FillClientOperations == null || !RemotingServices.IsTransparentProxy(callbackChannel))
             {
@@ -60,9 +65,14 @@ namespace Talrelia.Services
                 return;
             }
             Add(contract);
+            EndpointDispatcher endpoint = context.EndpointDispatcher;
+            ContractDescription endpointContract = context.Host.Description.Endpoints
+                .First(e => e.Contract.Name == endpoint.ContractName && e.Contract.Namespace == endpoint.ContractNamespace).Contract;
+            Add(endpointContract);
+            ClientRuntime callbackRuntime = endpoint.DispatchRuntime.CallbackClientRuntime;
             lock (callbackRuntime)
             {
-                FillClientOperations.Invoke(contract, new object[] { callbackRuntime, true });
+                FillClientOperations.Invoke(endpointContract, new object[] { callbackRuntime, true });
             }
         }
     }

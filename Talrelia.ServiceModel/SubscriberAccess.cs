@@ -31,7 +31,7 @@ namespace Talrelia.Services
         {
             string session = CallingSession;
             TCallback callback = OperationContext.Current.GetCallbackChannel<TCallback>();
-            InheritedCallbackOperations.Add(callback, OperationContext.Current.EndpointDispatcher.DispatchRuntime.CallbackClientRuntime);
+            InheritedCallbackOperations.Add(callback, OperationContext.Current);
             lock (_subscriptions)
             {
                 if (!_subscriptions.Any(s => s.SessionId == session && s.Topic.Equals(topic)))

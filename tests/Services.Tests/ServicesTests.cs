@@ -32,26 +32,34 @@ namespace Services.Tests
             }
         }
 
+        /// <summary>021 implements its subscription contract alone; 065, as 039 and 066, also implements events contracts that its callback contract inherits from</summary>
         [Fact]
         public void ServiceStatusEventsReachASubscriberAndCloseAndOpenReturn()
         {
             var events = new StatusEvents();
             using (var workflowManager = new WorkflowManagerServiceProxy(events, "WorkflowManagerServiceClient"))
+            using (var mailbox = new MailboxServiceProxy(events, "MailboxServiceClient"))
             {
                 workflowManager.Subscribe(WorkflowManagerServiceSubscriptionTopics.HubEndpointListChanged, "test");
+                mailbox.Subscribe(MailBoxServiceSubscriptionTopics.ServiceAvailabilityAndConfiguration, "test");
                 workflowManager.CloseService();
                 workflowManager.OpenService();
                 Until(() => events.Statuses.Count == 2);
-                Assert.Equal(new[] { ServiceInitialisationStatus.Uninitialised, ServiceInitialisationStatus.Initialised }, events.Statuses.ToArray());
+                mailbox.CloseService();
+                mailbox.OpenService();
+                Until(() => events.Statuses.Count == 4);
+                Assert.Equal(new[] { "WorkflowManagerService Closed", "WorkflowManagerService Open", "MailboxService Closed", "MailboxService Open" },
+                    events.Statuses.ToArray());
             }
         }
 
-        private class StatusEvents : IWorkflowManagerServiceEvents
+        private class StatusEvents : IWorkflowManagerServiceEvents, IMailboxServiceEvents
         {
-            public readonly List<ServiceInitialisationStatus> Statuses = new List<ServiceInitialisationStatus>();
+            public readonly List<string> Statuses = new List<string>();
             public void ErrorNotification(Talrelia.Exceptions.ErrorNotificationInfo info) { }
             public void HubEndpointListChanged(List<SubscriptionEndpoint> validHubEndpointAddresses) { }
-            public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName) { Statuses.Add(status); }
+            public void MessageSentToEveryoneChanged(string message) { }
+            public void ServiceInitialisationStatusChanged(ServiceInitialisationStatus status, string serviceName) { Statuses.Add(serviceName + " " + status); }
         }
 
         [Fact]

@@ -186,14 +186,15 @@ namespace SystemManager.Tests
         }
 
         [Fact]
-        public void ReadmesConnectorHubServesTheHubAndTheStandInsAtOneAddressWhereSatellitesStayUnlicensed()
+        public void ReadmesConnectorHubServesTheHubAndTheStandInsAtOneAddressWhereSatellitesStayUnlicensedAndStartsThereAgainAtOnce()
         {
             string address = "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/";
-            using (var program = new ProgramProcess("stubs/ConnectorHub/bin/Debug/ConnectorHub.exe", new Dictionary<string, string> { { "BaseAddress", address } }))
+            var settings = new Dictionary<string, string> { { "BaseAddress", address } };
+            var handsets = new HandsetManager();
+            using (var program = new ProgramProcess("stubs/ConnectorHub/bin/Debug/ConnectorHub.exe", settings))
             {
                 program.WaitFor("stand-in at " + address);
                 var aggregator = new EventAggregator();
-                var handsets = new HandsetManager();
                 aggregator.GetEvent<HubConnectionEvent>().Subscribe(s => { if (s.State == HubConnectionState.HubConnectionStates.Valid) handsets.Subscribe(s.Address); });
                 new HubConnection(aggregator).AttemptToConnect(address);
 
@@ -201,8 +202,13 @@ namespace SystemManager.Tests
                 while (handsets.Events.TryTake(out e, 20000) && !(e is SubscribedEvent)) { }
                 Assert.IsType<SubscribedEvent>(e);
                 Assert.Equal(SatelliteConfigurationResult.NotLicenced, handsets.Proxy.ConfigureSatelliteAddresses(new List<Uri> { new Uri(ConnectorSatellite.Address(ProgramProcess.FreePort())) }));
-                handsets.Proxy.Abort();
             }
+            // stopped while its client still holds a connection (its end of it waits to close on the port), it starts again there at once
+            using (var program = new ProgramProcess("stubs/ConnectorHub/bin/Debug/ConnectorHub.exe", settings))
+            {
+                program.WaitFor("stand-in at " + address);
+            }
+            handsets.Proxy.Abort();
         }
 
         [Fact]
