@@ -26,8 +26,8 @@ namespace TalreliaServicesStandIn
             Host(new DatabaseManagerStandIn(), typeof(IDatabaseManagerSubscriptionStandIn), baseAddress + "/DatabaseManagerService");
             LiveDatabaseBackupTypes.RegisterKnownTypes();
             Host(new LiveDatabaseBackupStandIn(), typeof(ILiveDatabaseBackupService), baseAddress + "/LiveDatabaseBackupService");
-            Host(_numericVoteAction, typeof(INumericVoteActionStandIn), baseAddress + "/NumericVoteActionService");
-            Host(new TextVoteActionStandIn(), typeof(ITextVoteActionStandIn), baseAddress + "/TextVoteActionService");
+            Host(_numericVoteAction, typeof(INumericVoteActionSubscriptionStandIn), baseAddress + "/NumericVoteActionService");
+            Host(new TextVoteActionStandIn(), typeof(ITextVoteActionSubscriptionStandIn), baseAddress + "/TextVoteActionService");
             Host(new FundraiserActionStandIn(), typeof(IFundraiserActionSubscriptionStandIn), baseAddress + "/FundraiserActionService");
             Host(new FundraiserCatalogManagerStandIn(), typeof(IFundraiserCatalogManagerSubscriptionStandIn), baseAddress + "/FundraiserCatalogManagerService");
             Host(new NumericVoteResultCalculationStandIn(), typeof(INumericVoteResultCalculationSubscriptionStandIn), baseAddress + "/NumericVoteResultCalculationService");

@@ -86,12 +86,12 @@ namespace TalreliaServicesStandIn
 
         public bool AmISubscribed() { return Subscribers.AmISubscribed(); }
 
-        // IServiceStatus: a stand-in is open from its start and subscribes to no other service
+        // IServiceStatus: a stand-in is open from its start and subscribes to no other service unless it says so
         public ServiceInitialisationStatus GetServiceInitialisationStatus() { return _open ? ServiceInitialisationStatus.Open : ServiceInitialisationStatus.Closed; }
 
         public Version GetServiceVersion() { return new Version(ServicesInterfaceVersion.MajorVersion, 0); }
 
-        public void SubscribeToOtherServices() { }
+        public virtual void SubscribeToOtherServices() { }
 
         public void UnsubscribeAll() { }
 
@@ -225,9 +225,20 @@ namespace TalreliaServicesStandIn
         private readonly List<Session> _sessions = new List<Session>();
         private Session _currentSession;
 
+        /// <summary>The screens that start a session are not in this repo: a session is current from the start.</summary>
+        public SessionManagerStandIn()
+        {
+            _sessions.Add(_currentSession = new Session { SessionId = 1 });
+        }
+
+        /// <summary>A subscriber to started sessions hears of the session current when it subscribes.</summary>
         public void Subscribe(SessionManagerServiceSubscriptionTopics topic, string subscriberName)
         {
             Subscribers.Subscribe(topic, subscriberName);
+            if (topic == SessionManagerServiceSubscriptionTopics.SessionStarted && _currentSession != null)
+            {
+                OperationContext.Current.GetCallbackChannel<ISessionManagerServiceEvents>().SessionStarted(_currentSession);
+            }
         }
 
         public List<Session> GetSessions(bool includeDeleted)

@@ -30,25 +30,21 @@ namespace Services.Tests
         {
             var container = new UnityContainer();
             var vote = (MultipleChoiceVoteActionServiceProxyModule)Registered<IMultipleChoiceVoteActionService>(container, typeof(MultipleChoiceVoteActionServiceProxyModule));
-            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
+            var events = container.Resolve<IEventAggregator>();
+            Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
+            VoteAction started = null;
+            events.GetEvent<MultipleChoiceVoteStartedEvent>().Subscribe(a => started = a);
+            var question = new ChoiceQuestion { Name = "Coffee?", MaxChoices = 1 };
+            question.Choices.Add(new ChoiceSet { Text = "Yes" });
+            Pump(() =>
             {
-                var events = container.Resolve<IEventAggregator>();
-                Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
-                VoteAction started = null;
-                events.GetEvent<MultipleChoiceVoteStartedEvent>().Subscribe(a => started = a);
-                sessions.StartSession(3);
-                var question = new ChoiceQuestion { Name = "Coffee?", MaxChoices = 1 };
-                question.Choices.Add(new ChoiceSet { Text = "Yes" });
-                Pump(() =>
-                {
-                    vote.StartMultipleChoiceVote("Coffee", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
-                    Until(() => started != null);
-                    vote.StopMultipleChoiceVote();
-                    vote.Dispose();
-                });
+                vote.StartMultipleChoiceVote("Coffee", vote.SubmitQuestion(question), null, OptionalIdentityType.None, null);
+                Until(() => started != null);
+                vote.StopMultipleChoiceVote();
+                vote.Dispose();
+            });
 
-                Assert.Equal("Coffee", started.Name);
-            }
+            Assert.Equal("Coffee", started.Name);
         }
 
         [Fact]

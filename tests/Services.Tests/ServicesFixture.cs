@@ -24,7 +24,7 @@ namespace Services.Tests
         public readonly string HubAddress = "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/";
         /// <summary>The server name the client and ViewPoint are given: net.tcp://Server/&lt;Name&gt;Service</summary>
         public readonly string Server = "localhost:" + ProgramProcess.FreePort();
-        public readonly ProgramProcess Hub;
+        public ProgramProcess Hub;
         public readonly ProgramProcess Services;
 
         public ServicesFixture()
@@ -42,8 +42,7 @@ namespace Services.Tests
             }
             try
             {
-                Hub = new ProgramProcess("tests/LicensedHub/bin/Debug/LicensedHub.exe", null, HubAddress, "127.0.0.1:" + Station.Port);
-                Hub.WaitFor("ready");
+                StartHub();
                 Services = new ProgramProcess("stubs/TalreliaServices/bin/Debug/TalreliaServicesStandIn.exe",
                     new Dictionary<string, string> { { "BaseAddress", "net.tcp://" + Server }, { "HubEndpoints", HubAddress } });
                 Services.WaitFor("Talrelia services at");
@@ -53,6 +52,13 @@ namespace Services.Tests
                 Dispose();
                 throw;
             }
+        }
+
+        /// <summary>Starts the hub's program at its address, on the base station, and waits until it is ready.</summary>
+        public void StartHub()
+        {
+            Hub = new ProgramProcess("tests/LicensedHub/bin/Debug/LicensedHub.exe", null, HubAddress, "127.0.0.1:" + Station.Port);
+            Hub.WaitFor("ready");
         }
 
         /// <summary>Runs the test thread's dispatcher, which the modules relay their callbacks on, while the work runs on another thread.</summary>
@@ -66,12 +72,12 @@ namespace Services.Tests
             task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Waits up to 20 seconds for a condition.</summary>
-        public static void Until(Func<bool> done, [CallerLineNumber] int line = 0)
+        /// <summary>Waits up to 20 seconds (or those given) for a condition.</summary>
+        public static void Until(Func<bool> done, int seconds = 20, [CallerLineNumber] int line = 0)
         {
             for (int i = 0; !done(); i++)
             {
-                if (i == 400) throw new TimeoutException("waited at line " + line);
+                if (i == seconds * 20) throw new TimeoutException("waited at line " + line);
                 Thread.Sleep(50);
             }
         }

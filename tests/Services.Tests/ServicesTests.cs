@@ -71,7 +71,6 @@ namespace Services.Tests
             using (var identifiedVotes = new IdentifiedVoteServiceSendOnlyProxy("IdentifiedVoteServiceClient"))
             {
                 registration.UpdatePeople(people);
-                sessions.StartSession(2);
                 var question = new ChoiceQuestion { Name = "Lunch now?", MaxChoices = 1, QuestionGuid = Guid.NewGuid() };
                 question.Choices.Add(new ChoiceSet { Text = "Yes", Value = 1 });
                 question.Choices.Add(new ChoiceSet { Text = "No", Value = 2 });
@@ -84,11 +83,12 @@ namespace Services.Tests
                 Until(() =>
                 {
                     _fixture.Station.SendVote(0xA1, 12, 5, "2");
-                    return database.GetPersonVoteResponses(2).Any();
+                    return sessions.GetPersonVoteResponses().Any();
                 });
                 vote.StopMultipleChoiceVote();
 
-                VoteResponse response = database.GetPersonVoteResponses(2).First();
+                // the session the services program holds from its start
+                VoteResponse response = sessions.GetPersonVoteResponses().First();
                 Assert.Equal("2", response.Value);
                 Assert.Equal("0000A1", response.DeviceId);
                 Assert.NotEqual(0, response.PollId);

@@ -37,10 +37,8 @@ namespace ViewPoint.Tests
             WaitForLicensedHub();
 
             var events = new EventAggregator();
-            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
             using (var proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(events), "MultipleChoiceVoteActionServiceClient"))
             {
-                sessions.StartSession(1);
                 // the subscriptions of the proxy module (058)
                 foreach (var topic in new[] { MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStarted, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped,
                     MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteResponsesReceived })
@@ -53,28 +51,8 @@ namespace ViewPoint.Tests
                 var question = new MultipleChoiceQuestion { Text = "Lunch now?", MaxNumResponses = 1 };
                 question.Choices.Add(new DiscreteChoice(1, "1", "Yes"));
                 question.Choices.Add(new DiscreteChoice(1, "2", "No"));
-                var opened = new ManualResetEventSlim();
-                var received = new ManualResetEventSlim();
-                List<Response> closed = null;
-                var stopped = new ManualResetEventSlim();
-                adapter.VoteOpened += opened.Set;
-                adapter.VoteResponseReceived += r => received.Set();
-                adapter.VoteClosed += r => { closed = r; stopped.Set(); };
 
-                adapter.PrepareVote(question);
-                adapter.RequestOpenVote(question, OptionalIdentityType.None);
-                Assert.True(opened.Wait(10000));
-
-                // keypad 5 presses 2 on the base station
-                for (int i = 0; !received.Wait(50); i++)
-                {
-                    Assert.True(i < 200);
-                    _program.Station.SendVote(0xA1, 5, 5, "2");
-                }
-                adapter.RequestStopVote(question);
-                Assert.True(stopped.Wait(10000));
-
-                Response response = Assert.Single(closed);
+                Response response = Assert.Single(Vote(adapter, question, 0xA1, 5, "2"));
                 Assert.Equal("0000A1", response.UID);
                 Assert.Equal("2", response.Value);
                 Assert.True(response.Valid);
@@ -85,10 +63,8 @@ namespace ViewPoint.Tests
         public void AdaptersOfTheAddInStartRunAPollRoundAndALiveVote()
         {
             WaitForLicensedHub();
-            using (var sessions = new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient"))
             using (var start = new GlobalState(_program.Server))
             {
-                sessions.StartSession(2);
                 var events = start.Container.Resolve<IEventAggregator>();
                 int? round = null, stoppedRound = null;
                 events.GetEvent<PollRoundStartedEvent>().Subscribe(id => round = id);
@@ -99,11 +75,7 @@ namespace ViewPoint.Tests
                 var question = new MultipleChoiceQuestion { Text = "Tea or coffee?", MaxNumResponses = 1, GUID = Guid.NewGuid() };
                 question.Choices.Add(new DiscreteChoice(1, "1", "Tea"));
                 question.Choices.Add(new DiscreteChoice(1, "2", "Coffee"));
-                bool opened = false, received = false;
                 List<Response> closed = null;
-                adapter.VoteOpened += () => opened = true;
-                adapter.VoteResponseReceived += r => received = true;
-                adapter.VoteClosed += r => closed = r;
 
                 // the modules relay the services' callbacks on this thread's dispatcher, as on the host's UI thread
                 Pump(() =>
@@ -113,18 +85,7 @@ namespace ViewPoint.Tests
                     Assert.True(adapter.NumAccessPoints > 0);
                     adapter.OpenPollRound();
                     Until(() => round != null);
-                    adapter.PrepareVote(question);
-                    adapter.RequestOpenVote(question, OptionalIdentityType.Anonymous);
-                    Until(() => opened);
-                    // keypad 7 presses 1 on the base station
-                    for (int i = 0; !received; i++)
-                    {
-                        Assert.True(i < 200);
-                        _program.Station.SendVote(0xB2, 7, 5, "1");
-                        Thread.Sleep(50);
-                    }
-                    adapter.RequestStopVote(question);
-                    Until(() => closed != null);
+                    closed = Vote(adapter, question, 0xB2, 7, "1");
                     adapter.ClosePollRound();
                     Until(() => stoppedRound != null);
                 });
@@ -134,6 +95,97 @@ namespace ViewPoint.Tests
                 Assert.Equal("1", response.Value);
                 Assert.Equal(round, stoppedRound);
             }
+        }
+
+        [Fact]
+        public void AddInStartRunsAValueQuestionThroughTheNumericModuleAndEndsWithTheKeypadsValues()
+        {
+            WaitForLicensedHub();
+            using (var start = new GlobalState(_program.Server))
+            {
+                var question = new ValueQuestion { Text = "How many days?", Lowest = 1, Highest = 5, GUID = Guid.NewGuid() };
+                List<Response> closed = null;
+
+                Pump(() =>
+                {
+                    start.Connect();
+                    closed = Vote(start.LiveAdapter, question, 0xC3, 9, "4");
+                });
+
+                Response response = Assert.Single(closed);
+                Assert.Equal("0000C3", response.UID);
+                Assert.Equal("4", response.Value);
+                Assert.True(response.Valid);
+            }
+        }
+
+        [Fact]
+        public void AddInStartReportsTheFailureOfATextQuestionNoHubServesAndOfARangeTheHubRefuses()
+        {
+            WaitForLicensedHub();
+            using (var start = new GlobalState(_program.Server))
+            {
+                LiveServiceDataAdapter adapter = start.LiveAdapter;
+                var failed = new List<string>();
+                adapter.VoteFailed += failed.Add;
+
+                Pump(() =>
+                {
+                    start.Connect();
+                    // the hub's numeric voting takes no values below 0
+                    foreach (Question question in new Question[] { new TextVoteQuestion { Text = "Any questions?" }, new ValueQuestion { Text = "Degrees?", Lowest = -5, Highest = 5 } })
+                    {
+                        adapter.PrepareVote(question);
+                        adapter.RequestOpenVote(question, OptionalIdentityType.Anonymous);
+                        Until(() => failed.Count == 1);
+                        failed.Clear();
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void StatusMonitorOfTheAddInStartLeavesOkWhenTheHubStopsAndReturnsWhenItComesUp()
+        {
+            WaitForLicensedHub();
+            using (var start = new GlobalState(_program.Server))
+            {
+                ServiceStatus status = null;
+                start.StatusMonitor.ServiceStatusChangedEvent += s => status = s;
+
+                // the services hear of a lost hub at its next keep-alive, and try it again every ten seconds
+                Pump(() =>
+                {
+                    start.Connect();
+                    Assert.Equal(ServiceStatus.ServiceStatusEnum.OK, status.OverallStatus);
+                    _program.Hub.Dispose();
+                    Until(() => status.OverallStatus == ServiceStatus.ServiceStatusEnum.NoHubs, 60);
+                    _program.StartHub();
+                    Until(() => status.OverallStatus == ServiceStatus.ServiceStatusEnum.OK, 60);
+                });
+            }
+        }
+
+        /// <summary>Opens the question's vote through the adapter, the keypad presses its key on the base station until the adapter hears it, and the vote stops.</summary>
+        /// <returns>the responses the adapter ends the vote with</returns>
+        private List<Response> Vote(LiveServiceDataAdapter adapter, Question question, int keypadSerial, int keypadId, string key)
+        {
+            bool opened = false, received = false;
+            List<Response> closed = null;
+            adapter.VoteOpened += () => opened = true;
+            adapter.VoteResponseReceived += r => received = true;
+            adapter.VoteClosed += r => closed = r;
+            adapter.PrepareVote(question);
+            adapter.RequestOpenVote(question, OptionalIdentityType.Anonymous);
+            Until(() => opened);
+            Until(() =>
+            {
+                _program.Station.SendVote(keypadSerial, keypadId, 5, key);
+                return received;
+            });
+            adapter.RequestStopVote(question);
+            Until(() => closed != null);
+            return closed;
         }
 
         private static void WaitForLicensedHub()

@@ -37,6 +37,7 @@ namespace Talrelia.ViewPoint
             Container.RegisterType<ServiceStatusMonitor>(new ContainerControlledLifetimeManager());
             Container.RegisterType<LiveServiceDataAdapter>(new ContainerControlledLifetimeManager());
             foreach (string module in new[] { "Talrelia.Modules.Module, Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule",
+                "Talrelia.Modules.Module, Talrelia.Modules.NumericVoteActionServiceProxyModule", "Talrelia.Modules.Module, Talrelia.Modules.TextVoteActionServiceProxyModule",
                 "Talrelia.Modules.Module, Talrelia.Modules.AgendaServiceProxyModule" })
             {
                 ((IModule)Container.Resolve(Type.GetType(module, true))).Initialize();
@@ -44,8 +45,6 @@ namespace Talrelia.ViewPoint
             // the services no module registers
             string services = "net.tcp://" + serverName;
             Container.RegisterInstance<IAudienceDisplayService>(new AudienceDisplayServiceSendOnlyProxy("AudienceDisplayServiceClient", services));
-            Container.RegisterInstance<INumericVoteActionService>(new NumericVoteActionServiceSendOnlyProxy("NumericVoteActionServiceClient", services));
-            Container.RegisterInstance<ITextVoteActionService>(new TextVoteActionServiceSendOnlyProxy("TextVoteActionServiceClient", services));
             Container.RegisterInstance<ISessionManagerService>(new SessionManagerServiceSendOnlyProxy("SessionManagerServiceClient", services));
             Container.RegisterInstance<IWorkflowManagerService>(new WorkflowManagerSendOnlyProxy("WorkflowManagerServiceClient", services));
 
