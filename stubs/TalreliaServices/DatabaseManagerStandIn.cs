@@ -23,6 +23,8 @@ namespace TalreliaServicesStandIn
         private readonly Dictionary<string, KeyValuePair<string, ICommunicationObject>> _services = new Dictionary<string, KeyValuePair<string, ICommunicationObject>>();
         private readonly HashSet<string> _awaited = new HashSet<string>();
         private readonly HashSet<string> _files = new HashSet<string>();
+        // the backups started under the exclusive access held now, written and announced when the holder yields it
+        private readonly List<Action> _backupsAwaitingYield = new List<Action>();
         private Database _currentDatabase;
         private Database _opening;
         private bool _closePending;
@@ -183,10 +185,10 @@ namespace TalreliaServicesStandIn
         }
 
         /// <summary>
-        /// Starts a backup of the open meeting while exclusive access is held; 0 when it cannot. As the server does, it backs up in
-        /// the background: the call returns the handle at once, and DatabaseBackupCompleted is announced under it when the backup
-        /// is written, not before the reply (the caller keeps the handle only once the call returns; Mono raises no
-        /// OperationCompleted that would mark the reply as sent).
+        /// Starts a backup of the open meeting while exclusive access is held; 0 when it cannot. The call returns the handle at
+        /// once; the backup is written, and DatabaseBackupCompleted announced under the handle, in the background once the holder
+        /// yields its exclusive access. The caller keeps the handle only once the call returns and yields only after that, so
+        /// the announcement cannot reach it first (Mono raises no OperationCompleted that would mark the reply as sent).
         /// </summary>
         public int BackupDatabase()
         {
@@ -196,7 +198,7 @@ namespace TalreliaServicesStandIn
             }
             int handle = ++_lastHandle;
             string meeting = _currentDatabase.DatabaseName;
-            Task.Run(() =>
+            _backupsAwaitingYield.Add(() =>
             {
                 string fileId = NewFile();
                 File.WriteAllText(fileId, BackupHeader + meeting, Encoding.UTF8);
@@ -266,13 +268,17 @@ namespace TalreliaServicesStandIn
             if (_exclusiveHolder == g)
             {
                 _exclusiveHolder = null;
+                Action[] backups = _backupsAwaitingYield.ToArray();
+                _backupsAwaitingYield.Clear();
+                Task.Run(() => Array.ForEach(backups, backup => backup()));
             }
         }
 
-        /// <summary>Forgets the exclusive access and an open or close still waiting for the services.</summary>
+        /// <summary>Forgets the exclusive access, the backups started under it, and an open or close still waiting for the services.</summary>
         public void InitialiseState()
         {
             _exclusiveHolder = null;
+            _backupsAwaitingYield.Clear();
             _awaited.Clear();
             CompleteWhenAllAnswered();
         }

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Unity;
@@ -29,12 +30,11 @@ namespace Services.Tests
             var databases = (DatabaseManagerServiceProxyModule)Registered<IDatabaseManagerService>(container, typeof(DatabaseManagerServiceProxyModule));
             var events = container.Resolve<IEventAggregator>();
             var opened = new List<Database>();
-            int closed = 0, backupHandle = 0;
-            string backupFile = null;
+            int closed = 0;
+            var backups = new List<DatabaseBackupCompletedEventPayload>();
             events.GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened.Add(d));
             events.GetEvent<DatabaseClosedEvent>().Subscribe(o => closed++);
-            // the meeting manager (049 OnDatabaseBackupComplete) takes only the completion under the handle its BackupDatabase call returned
-            events.GetEvent<DatabaseBackupCompletedEvent>().Subscribe(p => { if (p.BackupHandle == backupHandle) backupFile = p.FileId; });
+            events.GetEvent<DatabaseBackupCompletedEvent>().Subscribe(p => { lock (backups) backups.Add(p); });
             // as DatabaseHelper.DoAction (049) does it: exclusive access, close the current meeting, then open or restore
             Func<Func<Database>, Database> act = openOrRestore =>
             {
@@ -59,15 +59,20 @@ namespace Services.Tests
                 Assert.Subset(new HashSet<string>(databases.GetDatabases().Select(d => d.DatabaseName)), new HashSet<string> { "Talrelia_Sales", "Talrelia_Staff" });
                 Assert.Equal("Talrelia_Sales", act(() => databases.OpenDatabase("Talrelia_Sales")).DatabaseName);
 
-                // a backup as the meeting manager makes it (049 ExecuteBackupMeeting; on a host that is not this machine,
-                // OnDatabaseBackupComplete reads the file in chunks to where the user asked), then a restore from that file (049 DatabaseHelper)
+                // a backup as the meeting manager makes it (049 ExecuteBackupMeeting: it keeps the handle once the call returns, then
+                // yields; OnDatabaseBackupComplete takes only the completion under that handle and, on a host that is not this machine,
+                // reads the file in chunks to where the user asked), then a restore from that file (049 DatabaseHelper)
                 using (var proxy = new DatabaseManagerServiceSendOnlyProxy("DatabaseManagerServiceClient", "net.tcp://" + _fixture.Server) { RetryOpen = false })
                 {
                     Assert.True(proxy.GetExclusiveAccess(null));
-                    backupHandle = proxy.BackupDatabase();
+                    int backupHandle = proxy.BackupDatabase();
+                    Thread.Sleep(1000);
+                    Assert.Empty(backups);
                     proxy.YieldExclusiveAccess(null);
                     proxy.UnsubscribeFromAllTopics();
-                    Until(() => backupFile != null);
+                    Until(() => backups.Count > 0);
+                    Assert.Equal(backupHandle, backups.Single().BackupHandle);
+                    string backupFile = backups[0].FileId;
                     using (var file = File.Create(saved))
                     {
                         for (byte[] chunk; (chunk = proxy.ReadFileChunk(backupFile, file.Length)).Length > 0;)

@@ -557,7 +557,7 @@ namespace Talrelia.Modules.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Meeting host found at &apos;{0}&apos;.
+        ///   Looks up a localized string similar to Meeting found.
         /// </summary>
         public static string MeetingFound {
             get {
