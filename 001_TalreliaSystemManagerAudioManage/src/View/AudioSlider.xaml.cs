@@ -18,12 +18,12 @@ namespace Talrelia.SystemManager.AudioManager.View
 			InitializeComponent();
 		}
 
-		public int Maximum { get; set; }
+		public int Maximum { get { return (int)GetValue(MaxProperty); } set { SetValue(MaxProperty, value); } }
 
-		public int Minimum { get; set; }
+		public int Minimum { get { return (int)GetValue(MinProperty); } set { SetValue(MinProperty, value); } }
 
-		public string Ticks { get; set; }
+		public string Ticks { get { return (string)GetValue(TicksProperty); } set { SetValue(TicksProperty, value); } }
 
-		public int Value { get; set; }
+		public int Value { get { return (int)GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
 	}
 }
