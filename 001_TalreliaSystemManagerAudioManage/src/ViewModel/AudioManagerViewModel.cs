@@ -459,6 +459,10 @@ namespace Talrelia.SystemManager.AudioManager.ViewModel
 					return;
 				var proxyEPAddress = new EndpointAddress(new Uri(address + "audio"), EndpointIdentity.CreateSpnIdentity(string.Empty)); // address + audio feature name
 
+				// release any previous proxy before creating a new one
+				Dispose();
+				_audioProxy = null;
+
 				// pass the listenerAPI to the proxy
 				_audioProxy = proxyFactory.CreateInstance(
 					string.Empty,
@@ -508,7 +512,10 @@ namespace Talrelia.SystemManager.AudioManager.ViewModel
 					ExtMicHpf = (byte)_extMicHPF,
 				});
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				ErrorText = "Failed to send audio settings: " + ex.Message;
+			}
 		}
 		
 		private void OnResetLevels(object obj)
@@ -544,7 +551,10 @@ namespace Talrelia.SystemManager.AudioManager.ViewModel
 					ExtMicHpf = 0,
 				});
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				ErrorText = "Failed to reset levels: " + ex.Message;
+			}
 		}
 
 		private void HandleAudioStateChangedEvent(AudioStateEvent newAudioState)
