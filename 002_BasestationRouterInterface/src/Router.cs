@@ -31,6 +31,10 @@ namespace BasestationRouterInterface
         public void Dispose()
         {
             _threadRunning = false;
+            foreach (IConnectionManager connectionManager in _connectionManagers)
+            {
+                connectionManager.MessageReceivedEvent -= OnMessageReceived;
+            }
         }
         #endregion
 
