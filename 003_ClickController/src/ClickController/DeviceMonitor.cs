@@ -109,6 +109,8 @@ namespace ClickController
 
         public void Dispose()
         {
+            _clickController.BaseStationStatusChanged -= BaseStationStatusChanged;
+            _clickController.KeypadCountChanged -= KeypadCountChanged;
             _sendUpdateTimer.Dispose();
         }
 
