@@ -101,6 +101,24 @@ namespace Hub.Tests
         }
 
         [Fact]
+        public void MultiDigitAnswerAboveAByteIsInvalidAndTheOthersStillCount()
+        {
+            using (var client = new Client<IMultiChoiceVotingSubscriptionService>(_hub.Address + "multichoicevoting", typeof(MultiChoiceResultsEvent)))
+            {
+                List<string> choices = Enumerable.Range(1, 12).Select(c => c.ToString()).ToList();
+                APIMethodInvocationResult opened = client.Service.RequestOpenModalMultiChoiceVote(choices, 1, 1, MultiChoiceVotingFlags.NoFlags, OptionalIdentityType.Anonymous, "Q");
+                Assert.Equal(APIMethodInvocationResultType.Success, opened.Result);
+                _hub.Station.SendVote(0xA1, 12, 5, "300");
+                _hub.Station.SendVote(0xB2, 101, 5, "11");
+
+                List<MultiChoiceResults> results = client.WaitFor<MultiChoiceResultsEvent>(e => e.SelectMany(r => r.Results).Count() == 2).SelectMany(r => r.Results).ToList();
+                Assert.Empty(results.Single(r => r.UID == "0000A1").Responses);
+                Assert.Equal(new byte[] { 11 }, results.Single(r => r.UID == "0000B2").Responses);
+                Assert.True(client.Service.CloseModalMultiChoiceVote(opened.Handle).IsClosedSuccessfully);
+            }
+        }
+
+        [Fact]
         public void MultiChoiceVotingServesTheReceiversAccessPoint()
         {
             using (var client = new Client<IMultiChoiceVotingSubscriptionService>(_hub.Address + "multichoicevoting", typeof(AccessPointListUpdateEvent)))

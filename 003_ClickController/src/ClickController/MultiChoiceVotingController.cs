@@ -215,14 +215,16 @@ namespace ClickController
                     {
                         if (!string.IsNullOrEmpty(responseStr))
                         {
-                            responses.Add(Byte.Parse(responseStr));    
+                            byte value;
+                            responses.Add(Byte.TryParse(responseStr, out value) ? value : (byte)0);    
                         }
                     }
                     else
                     {
                         foreach (char c in responseStr)
                         {
-                            responses.Add(Byte.Parse(c.ToString()));
+                            byte digit;
+                            responses.Add(Byte.TryParse(c.ToString(), out digit) ? digit : (byte)0);
                         }
                     }
 
