@@ -157,6 +157,12 @@ namespace ConnectorScreenManagementAPI
 					{
 						case BasestationSubFeature.ActiveCustomScreensNameReport:
 							CustomScreenName screenName = CustomScreenName.FromBytes(message);
+							if (bssInfo.Valid)
+							{
+								// A new report has begun; discard the previously completed list
+								bssInfo.ScreenList.Clear();
+								bssInfo.Valid = false;
+							}
 							bssInfo.ScreenList.Add(new CustomScreenInformation { Name = screenName.ScreenName, IsRoot = screenName.IsRoot != 0 });
 							break;
 						case BasestationSubFeature.ActiveCustomScreensLink:

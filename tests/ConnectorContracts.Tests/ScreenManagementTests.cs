@@ -144,5 +144,23 @@ namespace ConnectorContracts.Tests
             Assert.Equal((byte)ScreenLinkType.Home, sent[MessageHelpers.HeaderLength]);
             Assert.Equal("Main", SerializeHelpers.ReadString(sent, MessageHelpers.HeaderLength + 1));
         }
+
+        [Fact]
+        public void ANewScreenReportReplacesTheBasestationsEarlierList()
+        {
+            _basestations.Add(8);
+            _basestations.Report(8, 1, BasestationSubFeature.ActiveCustomScreensNameReport, 1, 4, (byte)'M', (byte)'a', (byte)'i', (byte)'n');
+            _basestations.Report(8, 2, BasestationSubFeature.ActiveCustomScreensLink, (byte)ScreenLinkType.Home, 4, (byte)'M', (byte)'a', (byte)'i', (byte)'n');
+            _basestations.Report(8, 3, BasestationSubFeature.ActiveCustomScreensLink, (byte)ScreenLinkType.Link, 0);
+            _basestations.Report(8, 4, BasestationSubFeature.ActiveLinkMenuDescription, (byte)Connector.RadioMessaging.LinkMenuDescriptionType.Sponsors, 0);
+            _basestations.Report(8, 5, BasestationSubFeature.ActiveCustomScreensComplete, 3, (byte)'c', (byte)'f', (byte)'g');
+            _subscriber.Next<CustomScreenListEvent>(e => e.ConfigUID == "cfg");
+
+            _basestations.Report(8, 6, BasestationSubFeature.ActiveCustomScreensNameReport, 1, 4, (byte)'M', (byte)'e', (byte)'n', (byte)'u');
+            _basestations.Report(8, 7, BasestationSubFeature.ActiveCustomScreensComplete, 3, (byte)'c', (byte)'f', (byte)'2');
+
+            CustomScreenListEvent list = _subscriber.Next<CustomScreenListEvent>(e => e.ConfigUID == "cf2");
+            Assert.Equal("Menu", list.CustomScreenList.Single().Name);
+        }
     }
 }
