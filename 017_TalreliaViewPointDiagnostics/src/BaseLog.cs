@@ -92,6 +92,7 @@ namespace Talrelia.Diagnostics
                 // cleanup rollover files over max count
                 string rollOverFilePattern = string.Format("{0}_*{1}", Path.GetFileNameWithoutExtension(fileName), _LogFileExtension);
                 string[] rollOverFiles = Directory.GetFiles(Path.GetDirectoryName(fileName), rollOverFilePattern);
+                Array.Sort(rollOverFiles, StringComparer.Ordinal);
 
                 for(int i=0; i < rollOverFiles.GetLength(0) - _LogfileMaxRollovers ; ++i)
                 {
