@@ -288,7 +288,17 @@ namespace Talrelia.Diagnostics
 			{
 				foreach (EventHandler<LogEventArgs> handler in evtLogEvent.GetInvocationList())
 				{
-					handler.BeginInvoke(null, new LogEventArgs(messageText, category), null, null);
+					handler.BeginInvoke(null, new LogEventArgs(messageText, category), delegate(IAsyncResult ar)
+					{
+						try
+						{
+							((EventHandler<LogEventArgs>)ar.AsyncState).EndInvoke(ar);
+						}
+						catch (Exception ex)
+						{
+							Trace.WriteLine(ex.ToString(), Resources.errorCategory);
+						}
+					}, handler);
 				}
 			}
 		}
