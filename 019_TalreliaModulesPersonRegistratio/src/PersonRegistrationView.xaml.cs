@@ -172,6 +172,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
 					((Binding)column.Binding).Converter = new ColumnStateSelector();
 					((Binding)column.Binding).ConverterParameter = state.Name;
 				}
+				state.PropertyChanged -= OnColumnPropertyChanged;
 				state.PropertyChanged += OnColumnPropertyChanged;
 				registerGrid.Columns.Add(column);
 			}
@@ -273,12 +274,15 @@ namespace Talrelia.Modules.PersonRegistrationModule
 				{
 					//Flush queue
 					Dequeue();
+					_toadd.Clear();
+					_toremove.Clear();
 				}
 			}
 		}
 
 		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
 		{
+			base.OnSelectionChanged(e);
 			Enqueue(e);
 			if (!_batchingUpdates)
 			{
