@@ -67,9 +67,16 @@ namespace Talrelia.Modules.PersonRegistrationModule
                     int resultAB;
                     if (char.IsDigit(processingLhs[0]) && char.IsDigit(processingRhs[0]))
                     {
-                        double resPLhs = double.Parse(aLhs);
-                        double resPRhs = double.Parse(bRhs);
-                        resultAB = resPLhs.CompareTo(resPRhs);
+                        double resPLhs;
+                        double resPRhs;
+                        if (double.TryParse(aLhs, out resPLhs) && double.TryParse(bRhs, out resPRhs))
+                        {
+                            resultAB = resPLhs.CompareTo(resPRhs);
+                        }
+                        else
+                        {
+                            resultAB = aLhs.CompareTo(bRhs);
+                        }
                     }
                     else
                     {
