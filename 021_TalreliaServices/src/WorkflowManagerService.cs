@@ -59,6 +59,7 @@ namespace Talrelia.Services
             if (key != null)
             {
                 var subkeys = key.GetValueNames();
+                key.Close();
                 if (subkeys != null)
                 {
                     var hostname = "localhost";
