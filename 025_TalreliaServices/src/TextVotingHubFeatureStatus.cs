@@ -29,7 +29,8 @@ using System.Runtime.Serialization;
         {
             if (HubUid.Equals(other.HubUid))
                 if (FeatureLicenced.Equals(other.FeatureLicenced))
-                    return HubFeatureAvailability.Equals(other.HubFeatureAvailability);
+                    return HubFeatureAvailability.Equals(other.HubFeatureAvailability)
+                        && DeviceFeatureAvailability.Equals(other.DeviceFeatureAvailability);
             return false;
         }
     }
