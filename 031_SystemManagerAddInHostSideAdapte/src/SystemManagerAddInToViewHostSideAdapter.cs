@@ -25,6 +25,6 @@ namespace SystemManager.AddIn.HostSideAdapters
         public void SetEndpointAddress(string address) { _contract.SetEndpointAddress(address); }
         public void GetSizeHint(out double width, out double height, out bool controlResizes) { _contract.GetSizeHint(out width, out height, out controlResizes); }
         public FrameworkElement GetAddInUI() { return FrameworkElementAdapters.ContractToViewAdapter(_contract.GetAddInUI()); }
-        public void Dispose() { _contract?.Dispose(); }
+        public void Dispose() { _contract?.Dispose(); _handle?.Dispose(); _handle = null; }
     }
 }
