@@ -296,8 +296,20 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 //Call to the underlying service may take a while, do it asynchronously
 				Task openMcVoteTask = Task.Factory.StartNew(delegate
 				{
-					string questionString = _entityFwkChoiceQuestion.Name.Substring(0, Math.Min(_entityFwkChoiceQuestion.Name.Length, 200));
-					_multiChoiceVotingService.StartMultipleChoiceVote(questionString, _entityFwkChoiceQuestion.QuestionId, _currentPollRoundId, authentication, deviceSpecificOverrides);
+					try
+					{
+						string questionString = _entityFwkChoiceQuestion.Name.Substring(0, Math.Min(_entityFwkChoiceQuestion.Name.Length, 200));
+						_multiChoiceVotingService.StartMultipleChoiceVote(questionString, _entityFwkChoiceQuestion.QuestionId, _currentPollRoundId, authentication, deviceSpecificOverrides);
+					}
+					catch (Exception ex)
+					{
+						Tools.LogException(ex, "LiveServiceAdaptor.RequestOpenMultipleChoiceVote");
+						VoteFailedHandler handler = VoteFailed;
+						if (handler != null)
+						{
+							handler(Properties.Resources.FailedToOpenVote);
+						}
+					}
 				}
 				);
 			}
@@ -368,8 +380,20 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 //Call to the underlying service may take a while, do it asynchronously
 				Task openNvTask = Task.Factory.StartNew(delegate
 				{
-					string questionString = _entityFwkValueQuestion.Name.Substring(0, Math.Min(_entityFwkValueQuestion.Name.Length, 200));
-					_numericVotingService.StartNumericVote(questionString, _entityFwkValueQuestion.QuestionId, _currentPollRoundId, authentication, deviceSpecificOverrides);
+					try
+					{
+						string questionString = _entityFwkValueQuestion.Name.Substring(0, Math.Min(_entityFwkValueQuestion.Name.Length, 200));
+						_numericVotingService.StartNumericVote(questionString, _entityFwkValueQuestion.QuestionId, _currentPollRoundId, authentication, deviceSpecificOverrides);
+					}
+					catch (Exception ex)
+					{
+						Tools.LogException(ex, "LiveServiceAdaptor.RequestOpenNumericVote");
+						VoteFailedHandler handler = VoteFailed;
+						if (handler != null)
+						{
+							handler(Properties.Resources.FailedToOpenVote);
+						}
+					}
 				}
 				);
 			}
@@ -403,8 +427,20 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 //Call to the underlying service may take a while, do it asynchronously
                 Task openTextVote = Task.Factory.StartNew(delegate
                 {
-                    string questionString = _entityFwkTextQuestion.Name.Substring(0, Math.Min(_entityFwkTextQuestion.Name.Length, 200));
-                    _textVoteService.StartTextVote(questionString, questionString, authentication, deviceSpecificOverrides);
+                    try
+                    {
+                        string questionString = _entityFwkTextQuestion.Name.Substring(0, Math.Min(_entityFwkTextQuestion.Name.Length, 200));
+                        _textVoteService.StartTextVote(questionString, questionString, authentication, deviceSpecificOverrides);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.LogException(ex, "LiveServiceAdaptor.RequestOpenTextVote");
+                        VoteFailedHandler handler = VoteFailed;
+                        if (handler != null)
+                        {
+                            handler(Properties.Resources.FailedToOpenVote);
+                        }
+                    }
                 }
                 );
             }
