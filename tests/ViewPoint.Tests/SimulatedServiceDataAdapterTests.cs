@@ -41,5 +41,27 @@ namespace ViewPoint.Tests
                 Assert.All(keys, k => Assert.Contains(k, new[] { "1", "2", "3" }));
             }
         }
+
+        [Fact]
+        public void AVoteCancelledAndOpenedAgainGetsAnswersOnlyFromItsOwnHandsets()
+        {
+            PreferenceOptions.Instance.NumberSimulatedHandsets = 50;
+            var adapter = new SimulatedServiceDataAdapter();
+            var question = new MultipleChoiceQuestion { Text = "Which?", MaxNumResponses = 1 };
+            question.Choices.Add(new DiscreteChoice(1, "1", "Red"));
+            var twentyAnswered = new ManualResetEventSlim();
+            adapter.VoteResponseReceived += r => { if (r.Count == 20) twentyAnswered.Set(); };
+
+            adapter.RequestOpenVote(question, APIInterfaces.OptionalIdentityType.Anonymous);
+            Assert.True(twentyAnswered.Wait(20000));
+            adapter.RequestCancelVote(question);
+            adapter.RequestOpenVote(question, APIInterfaces.OptionalIdentityType.Anonymous);
+            Thread.Sleep(700);
+            adapter.RequestStopVote(question);
+
+            // one generator numbers its handsets from 0 without gaps
+            List<int> handsets = adapter.Responses.Select(r => int.Parse(r.UID)).OrderBy(h => h).ToList();
+            Assert.Equal(Enumerable.Range(0, handsets.Count), handsets);
+        }
     }
 }

@@ -14,6 +14,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
         int _votingPeriodMS = 5000;
 
         bool _runningVote;
+        volatile int _voteGeneration;
         Dictionary<int, Response> _responses = new Dictionary<int,Response>();
 
         int _timeBetweenResponsesMS = 100;
@@ -27,7 +28,7 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 
         public List<Response> Responses
         {
-            get { return _responses.Values.ToList(); }
+            get { lock (_responses) { return _responses.Values.ToList(); } }
         }
 
         public uint NumKnownHandsets
@@ -71,7 +72,10 @@ namespace Talrelia.ViewPoint.DataServiceInterface
         public void RequestCancelVote(Question question)
         {
             _runningVote = false;
-            _responses.Clear();
+            lock (_responses)
+            {
+                _responses.Clear();
+            }
             if (VoteCancelled != null)
             {
                 VoteCancelled();
@@ -120,7 +124,12 @@ namespace Talrelia.ViewPoint.DataServiceInterface
         void StartResponseGenerator()
         {
             _timeBetweenResponsesMS = (_votingPeriodMS - _pauseTimeBeforeVoteMS) / PreferenceOptions.Instance.NumberSimulatedHandsets;
-            _responses.Clear();
+            int generation;
+            lock (_responses)
+            {
+                generation = ++_voteGeneration;
+                _responses.Clear();
+            }
             _runningVote = true;
 
             _startTime = DateTime.Now;
@@ -139,9 +148,13 @@ namespace Talrelia.ViewPoint.DataServiceInterface
                 int keypadCounter = 0;
                 for (int access_point = 0; access_point < _numberAccessPoints; access_point++)
                 {
-                    for (int handset_index = 0; handset_index < _numberKnownHandsets && _runningVote; handset_index++)
+                    for (int handset_index = 0; handset_index < _numberKnownHandsets && _runningVote && generation == _voteGeneration; handset_index++)
                     {
                         Thread.Sleep(_timeBetweenResponsesMS);
+                        if (!_runningVote || generation != _voteGeneration)
+                        {
+                            break;
+                        }
                         RaiseVoteResponseReceived(keypadCounter++, CreateResponse(rand));
                     }
                 }
@@ -158,18 +171,23 @@ namespace Talrelia.ViewPoint.DataServiceInterface
 
         void RaiseVoteResponseReceived(int keypad, string text)
         {
-            if (_responses.ContainsKey(keypad))
+            List<Response> snapshot;
+            lock (_responses)
             {
-                _responses[keypad].Value = text;
-            }
-            else
-            {
-                _responses.Add(keypad, new Response { UID = keypad.ToString(), Valid = true, TimeStamp = DateTime.Now, Value = text, Index = (uint)keypad, ResponseDelay = (int)((DateTime.Now.Subtract(_startTime)).Ticks / TimeSpan.TicksPerMillisecond) });
+                if (_responses.ContainsKey(keypad))
+                {
+                    _responses[keypad].Value = text;
+                }
+                else
+                {
+                    _responses.Add(keypad, new Response { UID = keypad.ToString(), Valid = true, TimeStamp = DateTime.Now, Value = text, Index = (uint)keypad, ResponseDelay = (int)((DateTime.Now.Subtract(_startTime)).Ticks / TimeSpan.TicksPerMillisecond) });
+                }
+                snapshot = _responses.Values.ToList();
             }
 
             if (VoteResponseReceived != null)
             {
-                VoteResponseReceived(_responses.Values.ToList());
+                VoteResponseReceived(snapshot);
             }
         }
 
@@ -177,7 +195,12 @@ namespace Talrelia.ViewPoint.DataServiceInterface
         {
             if (VoteClosed != null)
             {
-                VoteClosed(_responses.Values.ToList());
+                List<Response> snapshot;
+                lock (_responses)
+                {
+                    snapshot = _responses.Values.ToList();
+                }
+                VoteClosed(snapshot);
             }
         }
 
