@@ -63,12 +63,15 @@ namespace Talrelia.Services
         /// <returns></returns>
         public IdentifiedVotesOfQuestion GetAllCurrentIdentifiedVotes()
         {
-            return new IdentifiedVotesOfQuestion()
+            lock (_lock)
             {
-                VoteAction = _currentVoteAction,
-                VoteActionStatus = _currentVoteActionStatus,
-                IdentifiedVotes = _identifiedVotes
-            };
+                return new IdentifiedVotesOfQuestion()
+                {
+                    VoteAction = _currentVoteAction,
+                    VoteActionStatus = _currentVoteActionStatus,
+                    IdentifiedVotes = _identifiedVotes == null ? null : new List<IdentifiedVote>(_identifiedVotes)
+                };
+            }
         }
         #endregion
 
@@ -145,6 +148,7 @@ namespace Talrelia.Services
         public void UnsubscribeAll()
         {
             _multipleChoiceVoteActionService.UnsubscribeFromAllTopics();
+            _multipleChoiceVoteActionService.Close();
             _sessionManagerService.UnsubscribeFromAllTopics();
             _sessionManagerService.Close();
             _personRegistrationService.UnsubscribeFromAllTopics();
@@ -495,6 +499,8 @@ namespace Talrelia.Services
                 {
                     //its a multi-poll so a string of "1,3,4"
                     var responsesAsArray = response.Value.Split(',');
+                    vote.Response = null;
+                    vote.ResponseText = null;
                     for (int loop = 0; loop < responsesAsArray.Count(); loop++)
                     {
                         var item = responsesAsArray[loop];
@@ -503,7 +509,7 @@ namespace Talrelia.Services
                         var responseText = choiceQuestion.Choices.FirstOrDefault(i => i.Value == responseAsInt);
                         if (responseText != null)
                         {
-                            if (loop == 0)
+                            if (vote.Response == null)
                             {
                                 vote.Response = item;
                                 vote.ResponseText = responseText.Text;
@@ -600,7 +606,7 @@ namespace Talrelia.Services
                         callback.IdentifiedVotesUpdated(clientNotificationList);
                     };
 
-                    _subscriberAccess.Publish(IdentifiedVoteServiceSubscriptionTopics.VoteActionStatusChanged, action);
+                    _subscriberAccess.Publish(IdentifiedVoteServiceSubscriptionTopics.IdentifiedVotesUpdated, action);
 
                 }
             });
