@@ -15,7 +15,7 @@ namespace Talrelia.Services {
 		[EnumMember]
 		Cancelled = 0x8,
 		[EnumMember]
-		Failed = 0x16,
+		Failed = 0x10,
 	}
 
 }
