@@ -56,8 +56,8 @@ namespace Talrelia.Services
 
             public bool Equals(AccessPointStatus other)
             {
-                return Identifier.Equals(other.Identifier) && InUseAttachedDevices.Equals(other.InUseAttachedDevices) &&
-                       Location.Equals(other.Location) && TotalAttachedDevices.Equals(other.TotalAttachedDevices);
+                return string.Equals(Identifier, other.Identifier) && InUseAttachedDevices.Equals(other.InUseAttachedDevices) &&
+                       string.Equals(Location, other.Location) && TotalAttachedDevices.Equals(other.TotalAttachedDevices);
             }
         }
 
@@ -67,6 +67,7 @@ namespace Talrelia.Services
                    && LicensedDeviceLimit.Equals(other.LicensedDeviceLimit)
                    && RemainingLicenceDays.Equals(other.RemainingLicenceDays)
                    && HubFeatureAvailability.Equals(other.HubFeatureAvailability)
+                   && DeviceFeatureAvailability.Equals(other.DeviceFeatureAvailability)
                    && AccessPoints.SequenceEqual(other.AccessPoints);
         }
     }
