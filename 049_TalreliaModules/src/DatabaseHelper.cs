@@ -391,50 +391,50 @@ namespace Talrelia.Modules
                 try
                 {
                     // The lock keeps this handler from overlapping another operation on the
-                    // helper. The dispatcher call below runs on the UI thread while the lock is
-                    // still held.
+                    // helper. The dispatcher call below runs on the UI thread after the lock is
+                    // released.
+                    bool deletingCurrentDB;
                     lock (this)
                     {
                         Log.Verbose("DatabaseDeleteCompleted");
                         _parent.HideLoadingPanel();
                         _parent.HideWizard();
                         CleanUpProxy();
-
-                        _dispatcher.Invoke(new Action(() =>
+                        deletingCurrentDB = _deletingCurrentDB;
+                    }
+                    _dispatcher.Invoke(new Action(() =>
+                    {
+                        // CleanUpProxy does not reset this flag, so the copy holds the value
+                        // set by Delete.
+                        if (deletingCurrentDB)
                         {
-                            // CleanUpProxy does not reset this flag, so it still holds the value
-                            // set by Delete.
-                            if (_deletingCurrentDB)
-                            {
-                                _parent.DisplayWizardFromStart(false);
-                            }
+                            _parent.DisplayWizardFromStart(false);
+                        }
 
-                            String message = String.Empty;
-                            // Examples: 1 deleted and 0 failed gives the single message; 3 deleted
-                            // and 0 failed formats AllDatabasesDeleted with 3; 2 deleted and 1
-                            // failed joins the error messages with newlines into the third
-                            // message.
-                            if (numFailed == 0)
+                        String message = String.Empty;
+                        // Examples: 1 deleted and 0 failed gives the single message; 3 deleted
+                        // and 0 failed formats AllDatabasesDeleted with 3; 2 deleted and 1
+                        // failed joins the error messages with newlines into the third
+                        // message.
+                        if (numFailed == 0)
+                        {
+                            if (numDeleted == 1)
                             {
-                                if (numDeleted == 1)
-                                {
-                                    message = Resources.OneDatabaseDeleted;
-                                }
-                                else
-                                {
-                                    message = String.Format(Resources.AllDatabasesDeleted, numDeleted);
-                                }
+                                message = Resources.OneDatabaseDeleted;
                             }
                             else
                             {
-                                string allErrors = String.Join("\n", errorMessages);
-                                message = String.Format(Resources.SomeDatabasesFailedToDelete, numDeleted, numFailed, allErrors);
+                                message = String.Format(Resources.AllDatabasesDeleted, numDeleted);
                             }
+                        }
+                        else
+                        {
+                            string allErrors = String.Join("\n", errorMessages);
+                            message = String.Format(Resources.SomeDatabasesFailedToDelete, numDeleted, numFailed, allErrors);
+                        }
 
-                            _parent.ShowMessagePanel(Resources.DeleteMeeting, message, MeetingMessageViewModel.MeetingMessageMode.OK);
-                        }), null);
-
-                    }
+                        _parent.ShowMessagePanel(Resources.DeleteMeeting, message, MeetingMessageViewModel.MeetingMessageMode.OK);
+                    }), null);
                 }
                 catch (Exception e)
                 {
