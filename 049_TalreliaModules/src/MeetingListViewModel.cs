@@ -31,6 +31,7 @@ namespace Talrelia.Modules
     public bool IsMeetingListVisible { get { return (_mode != MeetingListMode.Hidden); } }
     private String _numMeetingsText;
     private String _currentHostText;
+    private int _populateGeneration;
   
     /// <summary>
     /// Builds a new list on every read, in list order, holding only the ticked items.
@@ -293,6 +294,7 @@ namespace Talrelia.Modules
       {
         // Invoke blocks until the list is cleared, so the background task only starts after the
         // previous host's items are gone.
+        int generation = ++_populateGeneration;
         _dispatcher.Invoke(new Action(delegate() { ListBoxItems.Clear(); OnPropertyChanged("IsMeetingListBoxVisible"); }));
 
         Task.Factory.StartNew(delegate()
@@ -357,6 +359,8 @@ namespace Talrelia.Modules
                   // run before this update completes.
                   _dispatcher.BeginInvoke(new Action(() =>
                    {
+                     if (generation != _populateGeneration) return;
+
                      int i = 0;
 
                      currentDatabases.Sort(CompareDatabases);
