@@ -740,6 +740,8 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
                     var endpointAddress = new EndpointAddress(new Uri(address + "connectormanagement"),
                                                               EndpointIdentity.CreateSpnIdentity(string.Empty));
 
+                    if (_connectorManagementProxy != null)
+                        _connectorManagementProxy.Abort();
                     _connectorManagementProxy = proxyFactory.CreateInstance(string.Empty, "SystemManager", this, wantedEvents, binding, endpointAddress, false);
                 }
                 _dispatcher.BeginInvoke(new Action(() =>
@@ -1089,7 +1091,9 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
                     }
                     catch
                     {
-                        // Ignore errors
+                        // Report the invalid line and send nothing
+                        MessageBox.Show(string.Format("Invalid satellite address: {0}", line), Resources.HandsetManager, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        return;
                     }
                 }
 
