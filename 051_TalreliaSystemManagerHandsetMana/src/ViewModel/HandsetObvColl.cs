@@ -96,6 +96,11 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
 
         protected override void SetItem(int index, HandsetViewModel item)
         {
+            HandsetViewModel oldItem = this[index];
+            if (oldItem != null)
+            {
+                _hashByHandsetId.Remove(oldItem.HandsetId);
+            }
             if (_hashByHandsetId.ContainsKey(item.HandsetId))
             {
                 _hashByHandsetId[item.HandsetId] = item;
