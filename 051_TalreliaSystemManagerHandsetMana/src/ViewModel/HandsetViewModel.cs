@@ -128,6 +128,7 @@ namespace Talrelia.SystemManager.HandsetManager.ViewModel
                         this.ClearDisconnectedFields();
                     }
                     OnPropertyChanged("Connected");
+                    OnPropertyChanged("Status");
                 }
             }
         }
