@@ -50,6 +50,9 @@ namespace HubConnectionManager
                         _eventAggregator.GetEvent<HubConnectionEvent>().Publish(new HubConnectionState(HubConnectionState.HubConnectionStates.NotConnected,
                                                                                                         fullAddress));
                 }
+                else
+                    _eventAggregator.GetEvent<HubConnectionEvent>().Publish(new HubConnectionState(HubConnectionState.HubConnectionStates.NotConnected,
+                                                                                                    fullAddress));
             }
             catch
             {
