@@ -44,8 +44,8 @@ namespace Talrelia.Data
         public const string DisplayNameColumnName = "DisplayName";
 
         /// <summary>
-        /// CorrectFields cuts Title, FirstName, LastName and Suffix to their own limits and builds
-        /// all three derived names with DisplayNameMaxLength.
+        /// CorrectFields cuts Title, FirstName, LastName and Suffix to their own limits, builds
+        /// FullName with FullNameMaxLength and the other two derived names with DisplayNameMaxLength.
         /// </summary>
         public const int TitleMaxLength = 25;
         public const int FirstNameMaxLength = 30;
@@ -241,11 +241,12 @@ namespace Talrelia.Data
             if (FirstName == null)  FirstName = string.Empty;
             if (LastName == null)   LastName = string.Empty;
 
-            // All three derived names come from the same call with the same inputs and limit, so
+            // DisplayName and ShortName come from the same call with the same inputs and limit, so
             // they end up equal. For "Alexandra Montgomery-Smithson" each becomes "A
-            // Montgomery-Smithson". They are built before FirstName and LastName are cut below, so
+            // Montgomery-Smithson", while FullName keeps the whole name within its longer limit.
+            // They are built before FirstName and LastName are cut below, so
             // they use the names at their full length.
-            FullName    = IntelligentlyTruncateName(FirstName, LastName, DisplayNameMaxLength);
+            FullName    = IntelligentlyTruncateName(FirstName, LastName, FullNameMaxLength);
             DisplayName = IntelligentlyTruncateName(FirstName, LastName, DisplayNameMaxLength);
             ShortName   = IntelligentlyTruncateName(FirstName, LastName, DisplayNameMaxLength);
 
