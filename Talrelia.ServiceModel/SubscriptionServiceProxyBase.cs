@@ -114,6 +114,20 @@ namespace Talrelia.Services
             Invoke("UnsubscribeFromAllTopics");
         }
 
+        /// <summary>Unsubscribes without waiting for a host that has gone (a faulted channel is not retried), then disposes.</summary>
+        public void UnsubscribeFromAllTopicsAndDispose()
+        {
+            RetryOpen = false;
+            try
+            {
+                UnsubscribeFromAllTopics();
+            }
+            catch (Exception)
+            {
+            }
+            Dispose();
+        }
+
         public bool AmISubscribed()
         {
             return Invoke<bool>("AmISubscribed");
