@@ -63,7 +63,8 @@ namespace Talrelia.Services
                 if (MicrophoneFeatureLicenced.Equals(other.MicrophoneFeatureLicenced))
                     if (QueueFeatureLicenced.Equals(other.QueueFeatureLicenced))
                         if (HubFeatureAvailability.Equals(other.HubFeatureAvailability))
-                            return DeviceFeatureAvailability.Equals(other.DeviceFeatureAvailability);
+                            return DeviceFeatureAvailability.Equals(other.DeviceFeatureAvailability) &&
+                                   MicrophoneSessionState.Equals(other.MicrophoneSessionState);
             return false;
         }
     }
