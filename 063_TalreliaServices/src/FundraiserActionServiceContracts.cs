@@ -196,6 +196,7 @@ namespace Talrelia.Services
         [OperationContract(IsOneWay = true)]
         void PledgeTotalChanged(int actionId, List<FundraiserItem> pledgeTotalChangedNotifications);
 
+        [OperationContract(IsOneWay = true)]
         void QuantitySoldChanged(int actionId, List<FundraiserItem> itemQuantitySoldChangedNotifications);
 
         [OperationContract(IsOneWay = true)]
