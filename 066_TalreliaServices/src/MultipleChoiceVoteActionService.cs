@@ -190,7 +190,7 @@ namespace Talrelia.Services
                             if (IsCurrentVoteActionActive())
                             {
                                 Log.Info("MultipleChoiceVoteActionService: Start Vote - Cancel previous");
-                                CancelMultipleChoiceVote();
+                                CancelActiveVote();
                                 MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Cancelled);
                             }
 
@@ -262,9 +262,12 @@ namespace Talrelia.Services
                                 Task.WaitAll(tasks.ToArray());
 
                             }
-                            catch (AggregateException){}
+                            catch (AggregateException ex)
+                            {
+                                Log.Error("Exception in StartMultipleChoiceVote when requesting vote: " + ex);
+                            }
 
-                            if (tasks.Any(t => t.Status == TaskStatus.RanToCompletion && t.Result != null && t.Result.Result == APIInterfaces.APIMethodInvocationResultType.Success))
+                            if (_currentSession != null && tasks.Any(t => t.Status == TaskStatus.RanToCompletion && t.Result != null && t.Result.Result == APIInterfaces.APIMethodInvocationResultType.Success))
                             {
                                 _voteActionName = voteActionName.Substring(0, Math.Min(voteActionName.Length, 200));
                                 _hubsAcquiredForVoting = true;
@@ -279,10 +282,10 @@ namespace Talrelia.Services
                                 }
 
                                 APIInterfaces.APIMethodInvocationResultType result =
-                                    tasks.Where(t => t.Result != null).Select(t => t.Result.Result).
+                                    tasks.Where(t => t.Status == TaskStatus.RanToCompletion && t.Result != null).Select(t => t.Result.Result).
                                         FirstOrDefault();
 
-                                if (tasks.All(t => t.Result == null || t.Result.Result == result))
+                                if (tasks.All(t => t.Status != TaskStatus.RanToCompletion || t.Result == null || t.Result.Result == result))
                                 {
                                     switch (result)
                                     {
@@ -382,22 +385,7 @@ namespace Talrelia.Services
                         // we only stop a vote if one is running
                         if (IsCurrentVoteActionActive())
                         {
-                            lock (_proxies)
-                            {
-                                CloseAnyOpenVote();
-                            }
-                            _hubsAcquiredForVoting = false;
-                            VoidCurrentPollEntity();
-                            _currentVoteAction.IsStarted = false;
-
-                            var tempActionId = _currentVoteAction.ActionId;
-                            Action<IMultipleChoiceVoteActionServiceEvents> eventAction =
-                                delegate(IMultipleChoiceVoteActionServiceEvents callback)
-                                {
-                                    callback.MultipleChoiceVoteCancelled(tempActionId);
-                                };
-                            
-                            _subscriberAccess.Publish(MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped, eventAction);
+                            CancelActiveVote();
                             MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Cancelled);
                         }
                     }
@@ -725,7 +713,12 @@ namespace Talrelia.Services
                         // Leave the current action the same so we still now which voting action was cancelled.
                         if (_currentSession != null && IsCurrentVoteActionActive())
                         {
-                            StopMultipleChoiceVote();
+                            lock (_proxies)
+                            {
+                                CloseAnyOpenVote();
+                            }
+                            MultipleChoiceVoteStopped();
+                            MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Ready);
                         }
 
                         _databaseManagerService.DatabaseClosingActionsComplete("MultipleChoiceVoteActionService");
@@ -773,6 +766,12 @@ namespace Talrelia.Services
 
             if (_sessionManagerService.State == CommunicationState.Opened)
                 _sessionManagerService.Close();
+
+            if (_workflowManagerServiceProxy.State == CommunicationState.Opened)
+                _workflowManagerServiceProxy.Close();
+
+            if (_agendaService.State == CommunicationState.Opened)
+                _agendaService.Close();
 
             try
             {
@@ -1244,6 +1243,26 @@ namespace Talrelia.Services
         {
             // if we have a vote action, and is active
             return _currentVoteAction != null && _currentVoteAction.IsStarted;
+        }
+
+        private void CancelActiveVote()
+        {
+            lock (_proxies)
+            {
+                CloseAnyOpenVote();
+            }
+            _hubsAcquiredForVoting = false;
+            VoidCurrentPollEntity();
+            _currentVoteAction.IsStarted = false;
+
+            var tempActionId = _currentVoteAction.ActionId;
+            Action<IMultipleChoiceVoteActionServiceEvents> eventAction =
+                delegate(IMultipleChoiceVoteActionServiceEvents callback)
+                {
+                    callback.MultipleChoiceVoteCancelled(tempActionId);
+                };
+
+            _subscriberAccess.Publish(MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped, eventAction);
         }
 
         private void CloseAnyOpenVote()

@@ -102,6 +102,22 @@ namespace Services.Tests
                 Assert.NotEqual(0, response.PollId);
                 Until(() => identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Any(v => v.FirstName == "Ann" && v.HandsetIndexId == 12 && v.ResponseText == "No"));
                 Assert.All(identifiedVotes.GetAllCurrentIdentifiedVotes().IdentifiedVotes.Where(v => v.FirstName == "Bob"), v => Assert.True(string.IsNullOrEmpty(v.Response)));
+
+                // a vote started while one runs cancels that one, and the new one takes the keypads' votes
+                vote.StartMultipleChoiceVote("Lunch", questionId, null, OptionalIdentityType.None, null);
+                Until(() =>
+                {
+                    _fixture.Station.SendVote(0xA1, 12, 5, "1");
+                    return sessions.GetPersonVoteResponses().Any(r => r.PollId != response.PollId);
+                });
+                int cancelledPoll = sessions.GetPersonVoteResponses().First(r => r.PollId != response.PollId).PollId;
+                vote.StartMultipleChoiceVote("Lunch", questionId, null, OptionalIdentityType.None, null);
+                Until(() =>
+                {
+                    _fixture.Station.SendVote(0xA1, 12, 5, "2");
+                    return sessions.GetPersonVoteResponses().Any(r => r.PollId != response.PollId && r.PollId != cancelledPoll);
+                });
+                vote.StopMultipleChoiceVote();
             }
         }
     }
