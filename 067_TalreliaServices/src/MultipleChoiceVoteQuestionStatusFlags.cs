@@ -16,7 +16,7 @@ namespace Talrelia.Services
 		[EnumMember]
 		Cancelled = 0x08,
 		[EnumMember]
-		Failed = 0x16,
+		Failed = 0x10,
 		[EnumMember]
 		New = 0x20,
 		[EnumMember]
