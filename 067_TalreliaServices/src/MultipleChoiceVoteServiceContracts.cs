@@ -46,9 +46,9 @@ namespace Talrelia.Services
 
             public bool Equals(AccessPointStatus other)
             {
-                return Identifier.Equals(other.Identifier) &&
+                return string.Equals(Identifier, other.Identifier) &&
                        InUseAttachedDevices.Equals(other.InUseAttachedDevices) &&
-                       Location.Equals(other.Location) &&
+                       string.Equals(Location, other.Location) &&
                        TotalAttachedDevices.Equals(other.TotalAttachedDevices);
             }
         }
@@ -81,6 +81,7 @@ namespace Talrelia.Services
                    FeatureLicenced.Equals(other.FeatureLicenced) &&
                    LicensedDeviceLimit.Equals(other.LicensedDeviceLimit) &&
                    HubFeatureAvailability.Equals(other.HubFeatureAvailability) &&
+                   DeviceFeatureAvailability.Equals(other.DeviceFeatureAvailability) &&
                    AccessPoints.SequenceEqual(other.AccessPoints);
         }
     }
