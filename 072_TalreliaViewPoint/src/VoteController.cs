@@ -183,6 +183,8 @@ namespace Talrelia.ViewPoint
         //---------------------------------------------------------------------------------------
         public void Reset()
         {
+            if (_countdownTimer != null)
+                _countdownTimer.Stop();
             _countdownTimer = null;
             _countdownTime = 0;
 
@@ -241,6 +243,7 @@ namespace Talrelia.ViewPoint
                 catch (Exception e)
                 {
                     Log.Error("ERROR: FAILED TO SUBMIT QUESTION : " + e);
+                    _awaitingQuestion.Set();
                 }
             });
 
@@ -299,6 +302,9 @@ namespace Talrelia.ViewPoint
                     UpdateVotePrompt();
                     break;
                 case VoteState.Failing:
+                    Log.Info("-- Closing prompt");
+                    _votePromptState.VoteState = VoteState.Inactive;
+                    UpdateVotePrompt();
                     break;
             }
         }
@@ -527,6 +533,8 @@ namespace Talrelia.ViewPoint
             Application.Current.Dispatcher.BeginInvoke(new Action(()=>
             {
                 UpdateNonPolledSlideCallback.Invoke();
+                if (_votePromptState == null)
+                    return;
                 _votePromptState.VoteState = VoteState.Inactive;
                 UpdateVotePrompt();
             }));
@@ -653,20 +661,29 @@ namespace Talrelia.ViewPoint
                 return;
             }
             
-            _responses.Clear(); // need to do this because the previous validity setting needs clearing
+            lock (_lockObject)
+            {
+                _responses.Clear(); // need to do this because the previous validity setting needs clearing
+            }
 
             // Can't assume the vote prompt exists, it may have been closed while waiting for a response
             Application.Current.Dispatcher.BeginInvoke(new Action(()=>
             {
                 Log.Verbose("Dispatcher IN _serviceInterface_VoteOpened");
+                if (_votePromptState == null)
+                    return;
                 _votePromptState.VoteState = VoteState.Polling;
                 UpdateVotePrompt();
                 Log.Verbose("Dispatcher OUT _serviceInterface_VoteOpened");
             }));
             Log.Verbose("Dispatcher End _serviceInterface_VoteOpened");
 
-            _votePromptState.NumAPsWhenVoteStarted = _activeServiceInterface.NumAccessPoints;
-            _votePromptState.NumAPsNow = _activeServiceInterface.NumAccessPoints;
+            var promptState = _votePromptState;
+            if (promptState != null)
+            {
+                promptState.NumAPsWhenVoteStarted = _activeServiceInterface.NumAccessPoints;
+                promptState.NumAPsNow = _activeServiceInterface.NumAccessPoints;
+            }
 
 			if (VoteOpeningCallback != null)
 				VoteOpeningCallback.Invoke();
@@ -698,6 +715,8 @@ namespace Talrelia.ViewPoint
                     Log.Info("VoteClosed in vote controller");
                     if (VoteResponsesReadyCallback != null)
                         VoteResponsesReadyCallback.Invoke(Responses);
+                if (_votePromptState == null)
+                    return;
                     _votePromptState.VoteState = VoteState.Inactive;
                     UpdateVotePrompt();
                 }));
@@ -828,6 +847,14 @@ namespace Talrelia.ViewPoint
 
         public void Dispose()
         {
+            _realServiceInterface.VoteCancelled -= serviceInterface_VoteCancelled;
+            _realServiceInterface.VoteClosed -= serviceInterface_VoteClosed;
+            _realServiceInterface.VoteOpened -= serviceInterface_VoteOpened;
+            _realServiceInterface.VoteFailed -= serviceInterface_VoteFailed;
+            _realServiceInterface.VoteResponseReceived -= serviceInterface_VoteResponseReceived;
+            _realServiceInterface.ServiceStatusChanged -= serviceInterface_ServiceStatusChanged;
+            _serviceStatusMonitor.ServiceStatusChangedEvent -= _serviceStatusMonitor_ServiceStatusChanged;
+
             VotePrompt.StopHooks();
         }
 
