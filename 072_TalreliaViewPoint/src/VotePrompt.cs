@@ -101,7 +101,7 @@ namespace Talrelia.ViewPoint
             {
                 if ((code >= 0) && (_pptWindows != null))
                 {
-                    if ((parameters.ToInt32() & 0x80000000) == 0) //key was not released
+                    if ((parameters.ToInt64() & 0x80000000) == 0) //key was not released
                     {
                         IntPtr foregroundWindow = NativeMethods.GetForegroundWindow();
                         if (_pptWindows.Contains(foregroundWindow))
