@@ -106,7 +106,7 @@ namespace VelleRa.Packets.MTC27
                   msg = rr.Current;
                   fTMTC27[info2 - 1] = msg.FGroup;
                   fTMTC27[info2] = msg.FAddress;
-                  for (info1 = 0; info1 < msg.FMessage.Length; info1++)
+                  for (info1 = 0; info1 < msg.FMessage.Length && info1 < 12; info1++)
                   {
                     // Characters are copied as their low 8 bits, without the '@' substitution used
                     // by the other message packets. Unused text bytes stay zero from the array
