@@ -402,6 +402,7 @@ namespace VelleRa
           case 0x13: this.Error.ErrorDescription = "Feature not supported"; break;
           case 0x14: this.Error.ErrorDescription = "UART Overrun"; break;
           case 0x20: this.Error.ErrorDescription = "Invalid Parameter"; break;
+          default: this.Error.ErrorDescription = string.Empty; break;
         }
       }
     }
