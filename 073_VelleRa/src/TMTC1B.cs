@@ -22,16 +22,17 @@ namespace VelleRa
 
 		public Byte[] GetSendBytes()
 		{
-			byte numberOfChars = (byte)(m_FLockedKeys.Count * 4);
+			int keyCount = Math.Min(m_FLockedKeys.Count, (byte.MaxValue - 2) / 4);	// Data length must fit in one byte
+			byte numberOfChars = (byte)(keyCount * 4);
 
 			byte[] arrByte = new byte[5 + numberOfChars + 1];	// # chars + # blocks + overhead
 			arrByte[0] = (byte)TPeripheralToBase.MTC1B; 
 			arrByte[1] = (byte)(numberOfChars + 2);	// Data length
 			arrByte[2] = 0;	// Key feedback
-			arrByte[3] = (byte)m_FLockedKeys.Count;
+			arrByte[3] = (byte)keyCount;
 			int messageOffset = 4;
 
-			for(int i = 0; i < m_FLockedKeys.Count; i++)
+			for(int i = 0; i < keyCount; i++)
 			{
                 ThreadSafeKeypadLockQueue currentItem = this.m_FLockedKeys[i];
                 arrByte[messageOffset + 0] = (byte) (currentItem.Serial >> 16);
