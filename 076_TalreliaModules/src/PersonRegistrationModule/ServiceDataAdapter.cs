@@ -52,8 +52,9 @@ namespace Talrelia.Modules.PersonRegistrationModule
 			{
 				return _proxy.GetPeople(includeDeleted);
 			}
-			catch
+			catch (Exception ex)
 			{
+				Log.Error("Error in Person Registration Service adapter.GetPeople : " + ex);
 				return new List<Person>();
 			}
 		}
@@ -136,8 +137,9 @@ namespace Talrelia.Modules.PersonRegistrationModule
 					Errors = updateErrors
 				};
 			}
-			catch
+			catch (Exception ex)
 			{
+				Log.Error("Error in Person Registration Service adapter.UpdatePeople : " + ex);
 				return null;
 			}
 		}
@@ -170,8 +172,9 @@ namespace Talrelia.Modules.PersonRegistrationModule
 					Errors = updateErrors
 				};
 			}
-			catch
+			catch (Exception ex)
 			{
+				Log.Error("Error in Person Registration Service adapter.ReplacePeople : " + ex);
 				return null;
 			}
 		}
@@ -184,8 +187,9 @@ namespace Talrelia.Modules.PersonRegistrationModule
 				{
 					_proxy.UpdateRegistrationActions(regActions);
 				}
-				catch
+				catch (Exception ex)
 				{
+					Log.Error("Error in Person Registration Service adapter.UpdateRegistrationActions : " + ex);
 				}
 			}
 		}
@@ -332,6 +336,14 @@ namespace Talrelia.Modules.PersonRegistrationModule
 			_createProxyResetEvent.Reset();
 			CreateProxy("net.tcp://" + newAddress);
 			_createProxyResetEvent.WaitOne(1000 * 60);
+			if (_proxy == null)
+			{
+				Log.Error("Error in Person Registration Service adapter.EndpointAddressChanged : proxy not created");
+				_connected = false;
+				_regActions = new List<RegistrationAction>();
+				_error = ServiceConnectorError.NotConfigured;
+				return;
+			}
 			try
 			{
 				_regActions = _proxy.GetRegistrationActions();
