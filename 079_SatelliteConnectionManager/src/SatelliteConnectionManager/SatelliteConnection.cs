@@ -314,6 +314,12 @@ namespace SatelliteConnectionManager
                             currentRec += rec;
                         }
 
+                        if (currentRec < head.Length) {
+                            Log.Info("Satellite closed the data socket");
+                            _clientSocket.Close();
+                            continue;
+                        }
+
                         UInt16 messageLen = BitConverter.ToUInt16(head, 0);
                         byte[] data = new byte[messageLen];
                         recCount++;
