@@ -12,7 +12,7 @@ namespace SatelliteConnectionManager
         public event ConnectionListChangedEventHandler ConnectionListChangedEvent = (name, idList) => { };
         public event SatelliteListChanged SatelliteListChangedEvent = (satelliteList) => { };
 
-        public event MessageEventHandler MessageReceivedEvent;
+        public event MessageEventHandler MessageReceivedEvent = (data, basestation) => { };
         private object _returnPacketSyncObject = new object();
 
         public SatelliteConnections()
