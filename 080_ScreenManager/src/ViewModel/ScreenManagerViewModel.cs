@@ -314,6 +314,7 @@ namespace ScreenManager.ViewModel
                 }
                 catch
                 {
+                    StatusText = "Problem";
                 }
             }
         }
