@@ -55,15 +55,18 @@ namespace USBRouterService
         public void MonitorInterface(string interfaceGuid, IConnectionListCallback callbackInstance)
         {
             // right now each interface gets it's own manager - I assume it will be most common
-            if (!_usbConnectionManagerMap.ContainsKey(interfaceGuid))
+            lock (_usbConnectionManagerMap)
             {
-                USBConnectionManager manager = new USBConnectionManager(interfaceGuid);
-                manager.ConnectionListChangedEvent += OnConnectionListChanged;
-                manager.MessageReceivedEvent += OnMessageReceived;
-                _usbConnectionManagerMap.Add(interfaceGuid, manager);
-                _connectionSubscriberMap.Add(interfaceGuid, callbackInstance);
-                // start monitoring for usb connections
-                manager.Start();
+                if (!_usbConnectionManagerMap.ContainsKey(interfaceGuid))
+                {
+                    USBConnectionManager manager = new USBConnectionManager(interfaceGuid);
+                    manager.ConnectionListChangedEvent += OnConnectionListChanged;
+                    manager.MessageReceivedEvent += OnMessageReceived;
+                    _usbConnectionManagerMap.Add(interfaceGuid, manager);
+                    _connectionSubscriberMap.Add(interfaceGuid, callbackInstance);
+                    // start monitoring for usb connections
+                    manager.Start();
+                }
             }
         }
 
@@ -77,9 +80,15 @@ namespace USBRouterService
         internal void SendMessage(string interfaceGuid, byte[] message)
         {
             // this assumes that the interface has already been enabled for monitoring, otherwise this will be unable to send 
-            if (_usbConnectionManagerMap.ContainsKey(interfaceGuid))
+            USBConnectionManager manager;
+            bool found;
+            lock (_usbConnectionManagerMap)
             {
-                _usbConnectionManagerMap[interfaceGuid].SendMessage(message);
+                found = _usbConnectionManagerMap.TryGetValue(interfaceGuid, out manager);
+            }
+            if (found)
+            {
+                manager.SendMessage(message);
 
                 // this sleep can give the controller time to digest and respond from our previous message, before we send another
                 System.Threading.Thread.Sleep(10);
