@@ -44,7 +44,7 @@ namespace Talrelia.Services.Utilities
         {
             List<Talrelia.Data.Identity> identities = new List<Talrelia.Data.Identity>();
 
-            foreach (IIdentity identity in talreliaHubIdentities)
+            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
             {
                 var hubSmartcardIdentity = (APIInterfaces.SmartcardIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.SmartcardIdentity).FirstOrDefault();
 
@@ -58,7 +58,7 @@ namespace Talrelia.Services.Utilities
                 }
             }
 
-            foreach (IIdentity identity in talreliaHubIdentities)
+            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
             {
                 var hubUsernamePasswordIdentity = (APIInterfaces.UsernamePasswordIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.UsernamePasswordIdentity).FirstOrDefault();
 
@@ -73,7 +73,7 @@ namespace Talrelia.Services.Utilities
                 }
             }
 
-            foreach (IIdentity identity in talreliaHubIdentities)
+            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
             {
                 var hubIndexIdentity = (IndexIdentity)talreliaHubIdentities.Where(i => i is IndexIdentity).FirstOrDefault();
 
