@@ -119,8 +119,7 @@ namespace Talrelia.Modules
         {
             if (_proxy != null)
             {
-                _proxy.UnsubscribeFromAllTopics();
-                _proxy.Dispose();
+                _proxy.UnsubscribeFromAllTopicsAndDispose();
                 _proxy = null;
             }
             if (!string.IsNullOrEmpty(newAddress))

@@ -43,8 +43,7 @@ namespace Talrelia.Modules
         {
             if (this._proxy != null)
             {
-                this._proxy.UnsubscribeFromAllTopics();
-                this._proxy.Dispose();
+                this._proxy.UnsubscribeFromAllTopicsAndDispose();
                 this._proxy = null;
             }
         }

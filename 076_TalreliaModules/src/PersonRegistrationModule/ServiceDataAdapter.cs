@@ -313,8 +313,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
 		{
 			if (_proxy != null)
 			{
-				_proxy.UnsubscribeFromAllTopics();
-				_proxy.Dispose();
+				_proxy.UnsubscribeFromAllTopicsAndDispose();
 				_proxy = null;
 			}
 		}
