@@ -36,6 +36,7 @@ namespace ClickStatusManager
         return;
       var events = new List<string> { typeof(ReceiverData).FullName };
       var endpoint = new EndpointAddress(new Uri(hubConnectionState.Address + "clickmanagement"), EndpointIdentity.CreateSpnIdentity(string.Empty));
+      (_clickManagementProxy as IDisposable)?.Dispose();
       _clickManagementProxy = new ClickManagementAPIProxyFactory().CreateInstance(string.Empty, "ClickSystemManager", this, events,
         new NetTcpBinding { Security = new NetTcpSecurity { Mode = SecurityMode.None } }, endpoint, false);
     }

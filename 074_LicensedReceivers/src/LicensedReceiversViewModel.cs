@@ -177,6 +177,7 @@ namespace LicensedReceivers
                                                           new AddressHeader[0]);
 
 
+                    (_clickManagementProxy as IDisposable)?.Dispose();
                     _clickManagementProxy = factory.CreateInstance(string.Empty, "ClickSystemManager", this, registeredEvents, binding, endpoint, false /*useCertBasedAuthentication*/);
 
                     _connected = true;

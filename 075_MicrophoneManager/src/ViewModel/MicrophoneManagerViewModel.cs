@@ -104,6 +104,8 @@ namespace MicrophoneManager.ViewModel
                 if( binding != null )
                 {
                     var endpoint = new EndpointAddress( new Uri( address + "microphones" ), EndpointIdentity.CreateSpnIdentity( string.Empty ) );
+                    if( _microphoneProxy != null )
+                        _microphoneProxy.Dispose();
                     _microphoneProxy = factory.CreateInstance( string.Empty, "SystemManager", this, eventsOfInterests, binding, endpoint );
                 }
             }

@@ -230,6 +230,8 @@ namespace ScreenManager.ViewModel
                     EndpointAddress endpoint = new EndpointAddress(new Uri(address + "screenmanagement"),
                         System.ServiceModel.EndpointIdentity.CreateSpnIdentity(string.Empty), new AddressHeader[0]);
 
+                    if (_screenManagementProxy != null)
+                        _screenManagementProxy.Abort();
                     _screenManagementProxy = factory.CreateInstance(String.Empty, "SystemManager", this, eventList, binding, endpoint, false);
                 }
             }
