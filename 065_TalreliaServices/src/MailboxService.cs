@@ -247,6 +247,13 @@ namespace Talrelia.Services
         public void Dispose()
         {
             base.Dispose();
+
+            if (_workflowManagerServiceProxy.State == CommunicationState.Opened)
+                _workflowManagerServiceProxy.Close();
+
+            if (_databaseAccessService.State == CommunicationState.Opened)
+                _databaseAccessService.Close();
+
             _subscriberAccess.Dispose();
         }
 
