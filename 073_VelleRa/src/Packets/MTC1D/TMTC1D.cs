@@ -28,7 +28,7 @@ namespace VelleRa.Packets.MTC1D
                 int index;
                 byte[] fTMTC1D;
                 TLongMessages msg;
-                int info1;
+                int charIndex;
                 int count;
 
                 // Each record holds a group, an address, a 19-byte text field, a counter and a
@@ -58,14 +58,14 @@ namespace VelleRa.Packets.MTC1D
 
                     // An '@' becomes zero and a carriage return (char 13) becomes 143; other
                     // characters keep their low 8 bits.
-                    for (info1 = 0; info1 < msg.Message.Length; info1++)
+                    for (charIndex = 0; charIndex < msg.Message.Length; charIndex++)
                     {
-                        if (msg.Message[info1] == '@')
+                        if (msg.Message[charIndex] == '@')
                             fTMTC1D[index] = 0;
                         else
-                            fTMTC1D[index] = (byte)msg.Message[info1];
+                            fTMTC1D[index] = (byte)msg.Message[charIndex];
 
-                        if (msg.Message[info1] == (char)13)
+                        if (msg.Message[charIndex] == (char)13)
                         {
                             fTMTC1D[index] = 143;
                         }
@@ -78,7 +78,7 @@ namespace VelleRa.Packets.MTC1D
                     // for example, a 5-character message skips 14 bytes.
                     if (msg.Message.Length < 19)
                     {
-                        info1 = msg.Message.Length;
+                        charIndex = msg.Message.Length;
                         index = 19 - msg.Message.Length + index;
                     }
 

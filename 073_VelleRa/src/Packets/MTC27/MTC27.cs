@@ -83,12 +83,12 @@ namespace VelleRa.Packets.MTC27
         {
             using (TClick token = new TClick())
             {
-                List<TMessages>.Enumerator rr = FPadMessages.GetEnumerator();
+                List<TMessages>.Enumerator messages = FPadMessages.GetEnumerator();
                 byte[] fTMTC27;
                 TMessages msg;
                 int count;
-                int info1;
-                int info2;
+                int charIndex;
+                int addressIndex;
                 // Each record holds a group, an address and 12 text bytes; for example, 3 messages
                 // give 43 bytes, with records starting at bytes 1, 15 and 29.
                 count = numbOfMessages*14 + 1;
@@ -98,23 +98,23 @@ namespace VelleRa.Packets.MTC27
               fTMTC27[0] = (byte)numbOfMessages;
 
               // With an empty list, only the count byte is written and the rest stays zero.
-              if (rr.MoveNext())
+              if (messages.MoveNext())
               {
-                info2 = 2;
+                addressIndex = 2;
                 do
                 {
-                  msg = rr.Current;
-                  fTMTC27[info2 - 1] = msg.FGroup;
-                  fTMTC27[info2] = msg.FAddress;
-                  for (info1 = 0; info1 < msg.FMessage.Length && info1 < 12; info1++)
+                  msg = messages.Current;
+                  fTMTC27[addressIndex - 1] = msg.FGroup;
+                  fTMTC27[addressIndex] = msg.FAddress;
+                  for (charIndex = 0; charIndex < msg.FMessage.Length && charIndex < 12; charIndex++)
                   {
                     // Characters are copied as their low 8 bits, without the '@' substitution used
                     // by the other message packets. Unused text bytes stay zero from the array
                     // allocation.
-                    fTMTC27[info2 + 1 + info1] = (byte)msg.FMessage[info1];
+                    fTMTC27[addressIndex + 1 + charIndex] = (byte)msg.FMessage[charIndex];
                   }
-                  info2 += 14;
-                } while (rr.MoveNext());
+                  addressIndex += 14;
+                } while (messages.MoveNext());
               }
               return token.FormatSend(0x27, fTMTC27, count);
             }

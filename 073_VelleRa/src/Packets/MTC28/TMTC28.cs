@@ -27,7 +27,7 @@ namespace VelleRa.Packets.MTC28
                 int fIndex;
                 byte[] fTMTC28;
                 int msgcnt;
-                int info1;
+                int charIndex;
                 int count;
 
                 count = (numbOfMessages * 23) + 2;
@@ -61,22 +61,22 @@ namespace VelleRa.Packets.MTC28
                         fTMTC28[fIndex] = KeypadMessages[msgcnt].KeypadAddress;
                         fIndex++;
 
-                        for (info1 = 0; info1 < KeypadMessages[msgcnt].Message.Length; info1++)
+                        for (charIndex = 0; charIndex < KeypadMessages[msgcnt].Message.Length; charIndex++)
                         {
-                            if (KeypadMessages[msgcnt].Message[info1] == '@')
+                            if (KeypadMessages[msgcnt].Message[charIndex] == '@')
                             {
                                 fTMTC28[fIndex] = 0;
                                 fIndex++;
                             }
                             else
                             {
-                                fTMTC28[fIndex] = (byte)KeypadMessages[msgcnt].Message[info1];
+                                fTMTC28[fIndex] = (byte)KeypadMessages[msgcnt].Message[charIndex];
                                 fIndex++;
                             }
 
                             // A carriage return overwrites the byte just written with 143; fIndex
                             // has already moved past it, hence the minus one.
-                            if (KeypadMessages[msgcnt].Message[info1] == (char)13)
+                            if (KeypadMessages[msgcnt].Message[charIndex] == (char)13)
                             {
                                 fTMTC28[fIndex - 1] = 143;
                             }
