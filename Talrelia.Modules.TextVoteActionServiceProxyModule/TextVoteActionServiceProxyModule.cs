@@ -11,7 +11,7 @@ using Microsoft.Practices.Composite.Presentation.Events;
 namespace Talrelia.Modules
 {
     /// <summary>
-    /// The client's ITextVoteActionService, as the multiple-choice module (058) is for its service: forwards calls to the
+    /// The client's ITextVoteActionService, as the multiple-choice module (Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule) is for its service: forwards calls to the
     /// TextVoteActionService at the address of EndpointAddressChangedEvent and publishes its callbacks as the Text… events.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Single)]

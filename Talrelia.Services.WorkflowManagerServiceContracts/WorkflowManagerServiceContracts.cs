@@ -34,7 +34,7 @@ namespace Talrelia.Services
     public enum WorkflowManagerServiceSubscriptionTopics
     {
         HubEndpointListChanged,
-        // the names the subscribers (066, 065) use for the same topic
+        // the names the subscribers (Talrelia.Services.MultipleChoiceVoteActionService, Talrelia.Services.MailboxService) use for the same topic
         ProcessServiceEvents = HubEndpointListChanged,
         Availability = HubEndpointListChanged
     }

@@ -32,7 +32,7 @@ namespace TalreliaServicesHost
         {
             // Under Mono every net.tcp listener and channel holds a pool thread while it waits
             ThreadPool.SetMinThreads(64, 64);
-            // the events of the hubs' multichoicevoting and display services, which 066 and 065 subscribe to
+            // the events of the hubs' multichoicevoting and display services, which Talrelia.Services.MultipleChoiceVoteActionService and Talrelia.Services.MailboxService subscribe to
             APIInterfaces.KnownTypesRegistration.RegisterTypes();
             _portSharing = portSharing;
             WorkflowManager = new WorkflowManagerService();

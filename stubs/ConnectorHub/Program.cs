@@ -1,4 +1,4 @@
-// Stand-in for the Connector hub's own services: starts the real hub (018) as its Program does and hosts connector management, audio
+// Stand-in for the Connector hub's own services: starts the real hub (Talrelia.TalreliaHub) as its Program does and hosts connector management, audio
 // and microphones with the hub's services, at its one base address (BaseAddress and BaseStationAddress of the hub's App.config).
 using System;
 using System.Configuration;

@@ -55,7 +55,7 @@ namespace Satellite
 
         public List<EventBase> Subscribe(List<string> eventTypes, string subscriberName)
         {
-            // 079 lists the basestations at the satellite's location when their list comes: the location (connection status) goes first
+            // SatelliteConnectionManager lists the basestations at the satellite's location when their list comes: the location (connection status) goes first
             return _subscribers.Subscribe(eventTypes, subscriberName).OrderBy(e => e is BasestationListEvent).ToList();
         }
 

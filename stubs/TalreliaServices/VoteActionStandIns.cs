@@ -1,6 +1,6 @@
-// Stand-in: the NumericVoteAction and TextVoteAction servers (held only as contracts, 047 and 025, and proxies, 014 and 036), with the
-// operations ViewPoint calls (038's ServiceStatusMonitor and LiveServiceDataAdapter) and their proxy modules' subscriptions. The numeric one
-// follows the hubs the WorkflowManager hands out, as MultipleChoiceVoteAction (066) does, builds its status and runs its range votes through
+// Stand-in: the NumericVoteAction and TextVoteAction servers (held only as contracts, Talrelia.Services.NumericVoteActionServiceContracts and Talrelia.Services.TextVoteActionServiceContracts, and proxies, Talrelia.Services.NumericVoteActionServiceProxy and Talrelia.Services.TextVoteActionServiceProxy), with the
+// operations ViewPoint calls (Talrelia.ViewPoint.DataServiceInterface's ServiceStatusMonitor and LiveServiceDataAdapter) and their proxy modules' subscriptions. The numeric one
+// follows the hubs the WorkflowManager hands out, as MultipleChoiceVoteAction (Talrelia.Services.MultipleChoiceVoteActionService) does, builds its status and runs its range votes through
 // each hub's numericvoting service, and tells its subscribers of both; no hub serves text voting, so the text one keeps its questions and
 // fails each text vote.
 using System;
@@ -322,7 +322,7 @@ namespace TalreliaServicesStandIn
             }
         }
 
-        // no hub serves text voting (018 hosts multichoicevoting and numericvoting): a text vote opens on none and fails with no action, so none closes
+        // no hub serves text voting (Talrelia.TalreliaHub hosts multichoicevoting and numericvoting): a text vote opens on none and fails with no action, so none closes
         public void StartTextVote(string voteActionName, string captionText, OptionalIdentityType identityType, Dictionary<string, TextVoteDeviceOptionFlags> perDeviceOverrideFlags)
         {
             Subscribers.Publish(TextVoteActionServiceSubscriptionTopics.TextVoteFailed, c => c.TextVoteFailed(0));

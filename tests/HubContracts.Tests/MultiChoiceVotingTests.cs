@@ -19,7 +19,7 @@ namespace HubContracts.Tests
         public MultiChoiceHub()
         {
             Subscribers.RegisterGetForType(typeof(FeatureStatusEvent).FullName, () => new FeatureStatusEvent("hub:1", new FeatureStatus(true, true) { LicensedDeviceLimit = 25 }));
-            // as 003's KeypadData getter: publishes the state instead of returning it
+            // as ClickController's KeypadData getter: publishes the state instead of returning it
             Subscribers.RegisterGetForType(typeof(ModalStateEvent).FullName, () =>
             {
                 Subscribers.Publish(new ModalStateEvent("hub:1", true, 3));

@@ -1,4 +1,4 @@
-// Test program: starts the hub as 018's Program does, then, behind its licence checks, sets the licensed state from test code
+// Test program: starts the hub as Talrelia.TalreliaHub's Program does, then, behind its licence checks, sets the licensed state from test code
 // alone (the driver's licence and the receiver's dongle licence), as the hub tests do in their own process.
 // Usage: LicensedHub.exe <base address> [<base station host:port> [connector]]. Prints "ready" once the base station is connected; then each line
 // "satellite <address>" on standard input adds that satellite's connection, which the satellite licence check refuses without a dongle.

@@ -14,7 +14,7 @@ using Xunit;
 namespace PersonRegistration.Tests
 {
     /// <summary>
-    /// 076's adapter, connected as the meeting manager connects it, against the services program as the README starts it, in a
+    /// Talrelia.Modules.PersonRegistrationServiceProxyModule's adapter, connected as the meeting manager connects it, against the services program as the README starts it, in a
     /// process of its own (its PersonRegistration stand-in; no hub answers at the HubEndpoints given).
     /// </summary>
     public class ServiceDataAdapterTests : IDisposable
@@ -31,7 +31,7 @@ namespace PersonRegistration.Tests
                 { "BaseAddress", "net.tcp://" + _server }, { "HubEndpoints", "net.tcp://127.0.0.1:" + ProgramProcess.FreePort() + "/TalreliaHub/" }
             });
             _services.WaitFor("Talrelia services at");
-            // Mono looks the configuration's contract name up in every loaded assembly; its first look fails on 019, whose
+            // Mono looks the configuration's contract name up in every loaded assembly; its first look fails on Talrelia.Modules.PersonRegistrationModule, whose
             // WPF references are missing here, and the later ones succeed: the first look is made here
             try
             {
@@ -74,7 +74,7 @@ namespace PersonRegistration.Tests
         }
 
         // The register's columns (identity types) and attribute settings show; a person keeps the ids of the identities kept
-        // across an edit, and an identity issued to someone else is refused, the message (019's) naming the person.
+        // across an edit, and an identity issued to someone else is refused, the message (Talrelia.Modules.PersonRegistrationModule's) naming the person.
         [Fact]
         public void AdapterAddsAndEditsPeopleWithHandsetIndexesCredentialsAndAttributes()
         {
@@ -108,7 +108,7 @@ namespace PersonRegistration.Tests
             Assert.Equal("Ada Twin: the identity is already issued to another attendee. ada", ErrorMessageGenerator.GetErrorString(refused, 1));
         }
 
-        // Handset numbers for the selected people, as 019 registers them (PersonRegistrationViewModel's RegisterSelectedHandsetIndex):
+        // Handset numbers for the selected people, as Talrelia.Modules.PersonRegistrationModule registers them (PersonRegistrationViewModel's RegisterSelectedHandsetIndex):
         // numbered on from the highest number of those not selected, in one save, where a selected person may take the number another gives up.
         [Fact]
         public void SelectedPeopleAreRenumberedTogether()

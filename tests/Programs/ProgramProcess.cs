@@ -20,7 +20,7 @@ namespace Programs
         private readonly string _folder;
         private readonly List<string> _output = new List<string>();
 
-        /// <param name="exe">the program's path below the repo's root, e.g. 018_TalreliaTalreliaHub/bin/Debug/Talrelia.TalreliaHub.exe</param>
+        /// <param name="exe">the program's path below the repo's root, e.g. Talrelia.TalreliaHub/bin/Debug/Talrelia.TalreliaHub.exe</param>
         public ProgramProcess(string exe, IDictionary<string, string> appSettings, params string[] args)
         {
             string source = Path.Combine(RepoRoot, exe);

@@ -77,7 +77,7 @@ namespace Services.Tests
         [Fact]
         public void ProxyModulesOfTheClientAndViewPointSubscribeAtTheOneAddress()
         {
-            // the proxy modules of the client's catalog and of ViewPoint whose services the services program serves (076's adapter, the same proxy
+            // the proxy modules of the client's catalog and of ViewPoint whose services the services program serves (Talrelia.Modules.PersonRegistrationServiceProxyModule's adapter, the same proxy
             // base, stays out: its WPF types break Mono's configuration lookups in this process); each subscribes when the address is published
             foreach (Type module in new[] { typeof(DatabaseManagerServiceProxyModule), typeof(MailboxServiceProxyModule), typeof(AgendaServiceProxyModule),
                 typeof(IdentifiedVoteServiceProxyModule), typeof(MultipleChoiceVoteActionServiceProxyModule), typeof(FundraiserActionServiceProxyModule),

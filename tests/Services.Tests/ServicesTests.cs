@@ -32,7 +32,7 @@ namespace Services.Tests
             }
         }
 
-        /// <summary>021 implements its subscription contract alone; 065, as 039 and 066, also implements events contracts that its callback contract inherits from</summary>
+        /// <summary>Talrelia.Services.WorkflowManagerService implements its subscription contract alone; Talrelia.Services.MailboxService, as Talrelia.Services.IdentifiedVoteService and Talrelia.Services.MultipleChoiceVoteActionService, also implements events contracts that its callback contract inherits from</summary>
         [Fact]
         public void ServiceStatusEventsReachASubscriberAndCloseAndOpenReturn()
         {
@@ -83,7 +83,7 @@ namespace Services.Tests
                 question.Choices.Add(new ChoiceSet { Text = "Yes", Value = 1 });
                 question.Choices.Add(new ChoiceSet { Text = "No", Value = 2 });
                 int questionId = database.SaveQuestion(question);
-                // 066 has subscribed to the hub's multichoicevoting and heard its licensed receiver
+                // Talrelia.Services.MultipleChoiceVoteActionService has subscribed to the hub's multichoicevoting and heard its licensed receiver
                 Until(() => vote.GetServiceStatus().HubFeatureStatuses.Any(h => h.FeatureLicenced));
 
                 Assert.Equal(questionId, vote.SubmitQuestion(question));   // the stored question, found by its guid

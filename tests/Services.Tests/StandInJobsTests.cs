@@ -35,7 +35,7 @@ namespace Services.Tests
             events.GetEvent<ServicesHaveOpenedMeetingSuccessfullyEvent>().Subscribe(d => opened.Add(d));
             events.GetEvent<DatabaseClosedEvent>().Subscribe(o => closed++);
             events.GetEvent<DatabaseBackupCompletedEvent>().Subscribe(p => { lock (backups) backups.Add(p); });
-            // as DatabaseHelper.DoAction (049) does it: exclusive access, close the current meeting, then open or restore
+            // as DatabaseHelper.DoAction (Talrelia.Modules.MeetingManager) does it: exclusive access, close the current meeting, then open or restore
             Func<Func<Database>, Database> act = openOrRestore =>
             {
                 int wasOpened = opened.Count, wasClosed = closed;
@@ -59,9 +59,9 @@ namespace Services.Tests
                 Assert.Subset(new HashSet<string>(databases.GetDatabases().Select(d => d.DatabaseName)), new HashSet<string> { "Talrelia_Sales", "Talrelia_Staff" });
                 Assert.Equal("Talrelia_Sales", act(() => databases.OpenDatabase("Talrelia_Sales")).DatabaseName);
 
-                // a backup as the meeting manager makes it (049 ExecuteBackupMeeting: it keeps the handle once the call returns, then
+                // a backup as the meeting manager makes it (Talrelia.Modules.MeetingManager ExecuteBackupMeeting: it keeps the handle once the call returns, then
                 // yields; OnDatabaseBackupComplete takes only the completion under that handle and, on a host that is not this machine,
-                // reads the file in chunks to where the user asked), then a restore from that file (049 DatabaseHelper)
+                // reads the file in chunks to where the user asked), then a restore from that file (Talrelia.Modules.MeetingManager DatabaseHelper)
                 using (var proxy = new DatabaseManagerServiceSendOnlyProxy("DatabaseManagerServiceClient", "net.tcp://" + _fixture.Server) { RetryOpen = false })
                 {
                     Assert.True(proxy.GetExclusiveAccess(null));
@@ -103,7 +103,7 @@ namespace Services.Tests
         {
             public volatile bool Hidden;
             public void HideWizard() { Hidden = true; }
-            // 049's IsLocalMachine takes "localhost:<port>" for another machine
+            // Talrelia.Modules.MeetingManager's IsLocalMachine takes "localhost:<port>" for another machine
             public bool IsLocalMachine(string machineName) { return false; }
             public bool ShowMessagePanel(string title, string message, MeetingMessageViewModel.MeetingMessageMode mode) { throw new InvalidOperationException(title + ": " + message); }
             public IMeetingManagerView View { get { return null; } }

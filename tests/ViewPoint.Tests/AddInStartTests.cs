@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ViewPoint.Tests
 {
-    /// <summary>The add-in's start (071 GlobalState) without its WPF part, as the host loads the add-in twice.</summary>
+    /// <summary>The add-in's start (Talrelia.ViewPoint.AddIn GlobalState) without its WPF part, as the host loads the add-in twice.</summary>
     public class AddInStartTests
     {
         [Fact]

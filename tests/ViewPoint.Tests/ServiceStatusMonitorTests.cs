@@ -18,7 +18,7 @@ namespace ViewPoint.Tests
 {
     /// <summary>
     /// The status monitor over the MultipleChoiceVoteAction contract on loopback: a minimal service of the contract in the
-    /// test (the services program changes a hub's status only on the hub's base station events), the proxy (068) as client.
+    /// test (the services program changes a hub's status only on the hub's base station events), the proxy (Talrelia.Services.MultipleChoiceVoteActionServiceProxy) as client.
     /// </summary>
     public class ServiceStatusMonitorTests : IDisposable
     {
@@ -37,7 +37,7 @@ namespace ViewPoint.Tests
             _host.AddServiceEndpoint(typeof(IMultipleChoiceVoteActionSubscriptionService), new NetTcpBinding(SecurityMode.None), address + "/MultipleChoiceVoteActionService");
             _host.Open();
 
-            // as the proxy module (058) subscribes
+            // as the proxy module (Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule) subscribes
             _proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(_events), "MultipleChoiceVoteActionServiceClient", address);
             _proxy.Subscribe(MultipleChoiceVoteActionServiceSubscriptionTopics.ServiceStatus, "MultipleChoiceVoteActionServiceProxyModule");
         }
@@ -83,7 +83,7 @@ namespace ViewPoint.Tests
         }
     }
 
-    /// <summary>Publishes the service's callbacks as the proxy module (058) does, without its dispatcher hop (not in Mono).</summary>
+    /// <summary>Publishes the service's callbacks as the proxy module (Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule) does, without its dispatcher hop (not in Mono).</summary>
     [CallbackBehavior(UseSynchronizationContext = false)]
     public class PrismRelay : IMultipleChoiceVoteActionServiceEvents
     {

@@ -39,7 +39,7 @@ namespace ViewPoint.Tests
             var events = new EventAggregator();
             using (var proxy = new MultipleChoiceVoteActionServiceProxy(new PrismRelay(events), "MultipleChoiceVoteActionServiceClient"))
             {
-                // the subscriptions of the proxy module (058)
+                // the subscriptions of the proxy module (Talrelia.Modules.MultipleChoiceVoteActionServiceProxyModule)
                 foreach (var topic in new[] { MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStarted, MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteStopped,
                     MultipleChoiceVoteActionServiceSubscriptionTopics.MultipleChoiceVoteResponsesReceived })
                 {
