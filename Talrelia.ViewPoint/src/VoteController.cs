@@ -715,8 +715,8 @@ namespace Talrelia.ViewPoint
                     Log.Info("VoteClosed in vote controller");
                     if (VoteResponsesReadyCallback != null)
                         VoteResponsesReadyCallback.Invoke(Responses);
-                if (_votePromptState == null)
-                    return;
+                    if (_votePromptState == null)
+                        return;
                     _votePromptState.VoteState = VoteState.Inactive;
                     UpdateVotePrompt();
                 }));
