@@ -354,12 +354,7 @@ namespace Talrelia.Services
                         // we only stop a vote if one is running
                         if (IsCurrentVoteActionActive())
                         {
-                            lock (_proxies)
-                            {
-                                CloseAnyOpenVote();
-                            }
-                            MultipleChoiceVoteStopped();
-                            MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Ready);
+                            StopActiveVote();
                         }
                     }
 
@@ -713,12 +708,7 @@ namespace Talrelia.Services
                         // Leave the current action the same so we still now which voting action was cancelled.
                         if (_currentSession != null && IsCurrentVoteActionActive())
                         {
-                            lock (_proxies)
-                            {
-                                CloseAnyOpenVote();
-                            }
-                            MultipleChoiceVoteStopped();
-                            MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Ready);
+                            StopActiveVote();
                         }
 
                         _databaseManagerService.DatabaseClosingActionsComplete("MultipleChoiceVoteActionService");
@@ -1243,6 +1233,16 @@ namespace Talrelia.Services
         {
             // if we have a vote action, and is active
             return _currentVoteAction != null && _currentVoteAction.IsStarted;
+        }
+
+        private void StopActiveVote()
+        {
+            lock (_proxies)
+            {
+                CloseAnyOpenVote();
+            }
+            MultipleChoiceVoteStopped();
+            MultipleChoiceVoteQuestionStatusChanged(MultipleChoiceVoteQuestionStatusFlags.Ready);
         }
 
         private void CancelActiveVote()
