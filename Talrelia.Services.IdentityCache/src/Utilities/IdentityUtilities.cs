@@ -44,47 +44,38 @@ namespace Talrelia.Services.Utilities
         {
             List<Talrelia.Data.Identity> identities = new List<Talrelia.Data.Identity>();
 
-            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
-            {
-                var hubSmartcardIdentity = (APIInterfaces.SmartcardIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.SmartcardIdentity).FirstOrDefault();
+            var hubSmartcardIdentity = (APIInterfaces.SmartcardIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.SmartcardIdentity).FirstOrDefault();
 
-                if (hubSmartcardIdentity != null)
+            if (hubSmartcardIdentity != null)
+            {
+                identities.Add(new Talrelia.Data.SmartcardIdentity()
                 {
-                    identities.Add(new Talrelia.Data.SmartcardIdentity()
-                    {
-                        SmartcardUid = (int)hubSmartcardIdentity.SmartcardId,
-                        IsActive = true
-                    });
-                }
+                    SmartcardUid = (int)hubSmartcardIdentity.SmartcardId,
+                    IsActive = true
+                });
             }
 
-            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
-            {
-                var hubUsernamePasswordIdentity = (APIInterfaces.UsernamePasswordIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.UsernamePasswordIdentity).FirstOrDefault();
+            var hubUsernamePasswordIdentity = (APIInterfaces.UsernamePasswordIdentity)talreliaHubIdentities.Where(i => i is APIInterfaces.UsernamePasswordIdentity).FirstOrDefault();
 
-                if (hubUsernamePasswordIdentity != null)
+            if (hubUsernamePasswordIdentity != null)
+            {
+                identities.Add(new Talrelia.Data.UsernamePasswordIdentity()
                 {
-                    identities.Add(new Talrelia.Data.UsernamePasswordIdentity()
-                    {
-                        Username = hubUsernamePasswordIdentity.Username.ToLower(),
-                        Password = hubUsernamePasswordIdentity.Password.ToLower(),
-                        IsActive = true
-                    });
-                }
+                    Username = hubUsernamePasswordIdentity.Username.ToLower(),
+                    Password = hubUsernamePasswordIdentity.Password.ToLower(),
+                    IsActive = true
+                });
             }
 
-            foreach (IIdentity identity in talreliaHubIdentities.Take(1))
-            {
-                var hubIndexIdentity = (IndexIdentity)talreliaHubIdentities.Where(i => i is IndexIdentity).FirstOrDefault();
+            var hubIndexIdentity = (IndexIdentity)talreliaHubIdentities.Where(i => i is IndexIdentity).FirstOrDefault();
 
-                if (hubIndexIdentity != null && hubIndexIdentity.Index != 0)    //Index identity = 0 means the handset is disconnected.
+            if (hubIndexIdentity != null && hubIndexIdentity.Index != 0)    //Index identity = 0 means the handset is disconnected.
+            {
+                identities.Add(new Talrelia.Data.HandsetIndexIdentity()
                 {
-                    identities.Add(new Talrelia.Data.HandsetIndexIdentity()
-                    {
-                        HandsetIndex = hubIndexIdentity.Index,
-                        IsActive = true
-                    });
-                }
+                    HandsetIndex = hubIndexIdentity.Index,
+                    IsActive = true
+                });
             }
 
             return identities;
