@@ -273,7 +273,7 @@ namespace Talrelia.Modules.PersonRegistrationModule
                     AddPeopleToFilteredList(persons, responsePersonList);
                 }
 
-                foreach (var person in persons)
+                foreach (var person in persons.Where(p => !p.IsDeleted))
                 {
                     PersonEditorViewModel personEditorViewModel = _container.Resolve<PersonEditorViewModel>();
                     personEditorViewModel.Parent = this;

@@ -18,7 +18,7 @@ namespace Talrelia.Services
         public decimal EventAmount { get; set; }
 
         [DataMember]
-        public int PreEventAmount { get; set; }
+        public decimal PreEventAmount { get; set; }
 
         [DataMember]
         public int UniquePayeeCount { get; set; }

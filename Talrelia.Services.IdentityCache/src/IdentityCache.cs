@@ -218,18 +218,21 @@ namespace Talrelia.Services
         {
             // Get list of identities not in the identity cache
             List<Identity> identitiesUnknown = new List<Identity>();
-            identities.ForEach(identity =>
+            lock (this)
             {
-                Identity id = _identities.Values.Where(i => i.IsSameAs(identity) && i.IsActive).FirstOrDefault();
-                if (id == null)
+                identities.ForEach(identity =>
                 {
-                    identitiesUnknown.Add(identity);
-                }
-            });
+                    Identity id = _identities.Values.Where(i => i.IsSameAs(identity) && i.IsActive).FirstOrDefault();
+                    if (id == null)
+                    {
+                        identitiesUnknown.Add(identity);
+                    }
+                });
+            }
 
             // Fetch the unknown identities from the Person Registration Service and add them to the identity cache
             var results = _personRegistrationService.GetOrCreateIdentities(identitiesUnknown);
-            lock (_identities)
+            lock (this)
             {
                 foreach (Identity id in results)
                 {
@@ -267,7 +270,7 @@ namespace Talrelia.Services
                 if (identity != null)
                 {
                     // Add a copy to the cache
-                    lock (_identities)
+                    lock (this)
                     {
                         if (!_identities.ContainsKey(identity.IdentityId))
                             _identities.Add(identity.IdentityId, identity);

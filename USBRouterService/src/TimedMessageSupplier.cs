@@ -62,27 +62,4 @@ namespace USBRouterService
             return count;
         }
     }
-
-    class BackgroundMessageSupplier
-    {
-        private BackgroundMessageSupplierCallback _callback;
-
-        internal BackgroundMessageSupplier(BackgroundMessageSupplierCallback callback)
-        {
-            _callback = callback;
-        }
-
-        public int SendMessage(USBRouter router)
-        {
-            int count = 0;
-            byte[] message = _callback();
-
-            if (message != null)
-            {
-                router.SendMessage("{77C99034-2428-424a-8130-DC481841429B}", message);
-                count++;
-            }
-            return count;
-        }
-    }
 }

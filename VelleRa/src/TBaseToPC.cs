@@ -347,6 +347,7 @@ namespace VelleRa
           index = 17;
         }
 
+        this.KeypadData.UserData = string.Empty;
         if (dataPointer[2] - index >= 0)
         {
           i = index + 2;

@@ -106,6 +106,18 @@ namespace Driver.Tests
         }
 
         [Fact]
+        public void AVoteFromBeyondTheKeypadTableLeavesNoTextForTheNextVote()
+        {
+            Connect();
+            driver.AddKeypad("0000A1", 12, false);
+            driver.BeginQuestion(4, ClickBase.AnswerType.SingleDigit);
+            station.SendVote(0xD4, 550, 5, "9");
+            station.SendVote(0xA1, 12, 5, "3");
+
+            Assert.Equal("3", NextVote()[5]);
+        }
+
+        [Fact]
         public void QueuedKeypadMessageIsSentAndAcknowledged()
         {
             Connect();

@@ -22,9 +22,9 @@ namespace Talrelia.SystemManager.HandsetManager.Converters
             if (value == null)
                 return string.Empty;
 
-            // False gives the Yes text and true gives the No text. A non-null value that is not a
+            // True gives the Yes text and false gives the No text. A non-null value that is not a
             // bool throws InvalidCastException.
-            return (((bool)value) == false) ? Resources.Yes : Resources.No;
+            return (((bool)value) == false) ? Resources.No : Resources.Yes;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,
